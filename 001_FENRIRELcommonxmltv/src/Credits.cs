@@ -10,7 +10,7 @@ namespace FENRIREL.common.xmltv
         /// Every list is created before any import, so Count and Export never meet a null list,
         /// even when no element is given.
         /// </summary>
-        public Credits(XmlElement el = null) : base("credits")
+        public Credits(XmlElement el = null) : base("credits", null, null, null)
         {
             Directors = new List<Director>();
             Actors = new List<Actor>();

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using FENRIREL.common.timezone;
+using FENRIREL.Common;
 
 namespace FENRIREL.common.xmltv
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using FENRIREL.common.timezone;
+using FENRIREL.Common;
 
 namespace FENRIREL.common.xmltv
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FENRIREL.common.timezone;
+using FENRIREL.Common;
 
 namespace FENRIREL.common.xmltv
 {

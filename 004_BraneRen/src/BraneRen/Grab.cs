@@ -128,7 +128,7 @@ namespace BraneRen
         /// </summary>
         public static bool SetUseUnsafeHeaderParsing(bool b)
         {
-            System.Reflection.Assembly aNetAssembly = System.Reflection.Assembly.GetAssembly(typeof(System.Net.Configuration.SettingsSection));
+            System.Reflection.Assembly aNetAssembly = Type.GetType("System.Net.Configuration.SettingsSection, System")?.Assembly;
             if (aNetAssembly != null)
             {
                 Type aSettingsType = aNetAssembly.GetType("System.Net.Configuration.SettingsSectionInternal");

@@ -1,4 +1,3 @@
-using FENRIREL.Common.IniConstructs;
 
 namespace BraneRen
 {

@@ -1,6 +1,5 @@
 namespace BraneRen
 {
-	using FENRIREL.Common.IniConstructs;
 	/// <summary>
 	/// Specific MDB-Elements
 	/// </summary>

@@ -9,7 +9,6 @@ using System.Text;
 using System.Xml.Serialization;
 using System.Reflection;
 using System.Linq.Expressions;
-using WG_Specific;
 using FENRIREL.Common;
 using FENRIREL.Common.Extentions;
 

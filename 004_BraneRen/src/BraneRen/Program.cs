@@ -11,7 +11,6 @@ using System.Text.RegularExpressions;
 
 using FENRIREL.Common;
 using FENRIREL.Common.Extentions;
-using xmltv;
 
 
 namespace BraneRen

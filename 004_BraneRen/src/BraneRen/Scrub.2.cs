@@ -22,7 +22,7 @@ namespace BraneRen
         /// <param name="element">(string) tags separated by |</param>
         /// <param name="style">(string) style: upper, lower etc.</param>
         /// <param name="vals">(string) values to select location of string!</param>
-        public string Cleanup(string element, string style, string[] vals)
+        public string Cleanup(string element, string style = "none", string[] vals = null)
         {
             // Style names are compared in lower case, so callers may pass any casing; a ",ext"
             // suffix is split off further down.

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Reflection;
 using FENRIREL.Common;
 using System.IO;
-using System.Windows.Forms;
 
 namespace BraneRen
 {

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using FENRIREL.Common;
-using System.Windows.Forms;
 using System.Web;
 
 namespace BraneRen
@@ -787,7 +786,7 @@ namespace BraneRen
                 return element;
             }
 
-            TimeZoneInfo startzone = TimeZones.Database.GetZone(timezone);
+            TimeZones.Zone startzone = TimeZones.Database.GetZone(timezone);
             // The offset is taken at the parsed date, so daylight saving in the source zone is
             // honoured.
             TimeSpan sourcetimezone = startzone.GetOffset(date);

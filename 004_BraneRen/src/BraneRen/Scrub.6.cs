@@ -3,12 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using FENRIREL.Common;
-using FENRIREL.Common.Constants;
-using FENRIREL.Common.DataModels;
-using FENRIREL.Common.DataModels.Entities;
-using FENRIREL.Common.DataModels.Entities.Interfaces;
 using FENRIREL.Common.Extentions;
-using FENRIREL.Common.Helpers.FuzzyDate;
 using Environment = System.Environment;
 
 namespace BraneRen

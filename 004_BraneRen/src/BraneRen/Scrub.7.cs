@@ -7,8 +7,6 @@ using System.Reflection;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
-using System.Windows.Forms;
-using WG.Plugins;
 using FENRIREL.Common;
 using FENRIREL.Common.Extentions;
 using FENRIREL.common.xmltv;

@@ -4,18 +4,14 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Windows.Forms;
 using System.Globalization;
 using FENRIREL.Common;
-using WG.Timezone;
 using System.Reflection;
 
 namespace BraneRen
 {
     partial class Scrub
     {
-        private static Regex Regex_ProductionDateSplit = new Regex(@"\D+", RegexOptions.Compiled);
-
         public partial class Times
         {
             private DateTime m_date;
@@ -166,7 +162,7 @@ namespace BraneRen
         /// from the remote html source (html) the elements are grabbed according to the filters given 
         /// starting at the fromstring.
         /// </summary>
-        public string GetElements(string from, string[] filters, bool fromscrub)
+        public string GetElements(string from, string[] filters, bool fromscrub = true)
         {
             // When called from the scrub itself, debug output is switched off first and may be
             // switched back on below only if the scrub name asks for it.

@@ -614,30 +614,13 @@ namespace BraneRen
             return result;
         }
 
-        public enum eMode
-        {
-            mode_substring,
-            mode_replace,
-            mode_remove
-        };
-
-        public enum eType
-        {
-            type_regex,
-            type_char,
-            type_sentence,
-            type_word,
-            type_paragraph,
-            type_element
-        };
-
         /// <summary>
         /// Runs the site's edit commands in key order from 0 to Count-1, so the keys must be
         /// contiguous from 0. type names the scrub phase and filters which elements may be edited.
         /// channelfile is not read. next marks a follow-up index page, where changes are not pushed
         /// to the channel.
         /// </summary>
-        public void ScrubOperations(Dictionary<int, string> operations, string type, bool channelfile, bool next)
+        public void ScrubOperations(Dictionary<int, string> operations, string type, bool channelfile = false, bool next = false)
         {
             m_istime = false;
             bool IsLoop = false;

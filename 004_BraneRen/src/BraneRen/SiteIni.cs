@@ -9,7 +9,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using FENRIREL.Common;
 using FENRIREL.Common.Extentions;
-using FENRIREL.Common.TimeZones;
+using static FENRIREL.Common.TimeZones;
 
 #if APP
 using System.Windows.Forms;

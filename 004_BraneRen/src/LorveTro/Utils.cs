@@ -8,10 +8,35 @@ using System.IO.Compression;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
+using BraneRen;
 
-namespace LorveTro
+namespace FENRIREL.Common
 {
-    partial class Utils
+    /// <summary>
+    /// Copies the sequence into a list when enumeration starts, so the source may be changed
+    /// while iterating the copy.
+    /// </summary>
+    public class Isolator : IEnumerable
+    {
+        private IEnumerable inner;
+
+        public Isolator(IEnumerable enumerable)
+        {
+            inner = enumerable;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            ArrayList al = new ArrayList();
+            foreach (object o in inner)
+            {
+                al.Add(o);
+            }
+            return al.GetEnumerator();
+        }
+    }
+
+    public static partial class Utils
     {
         /// <summary>
         /// Classic edit distance: the minimum count of single-character inserts, deletes and
@@ -68,85 +93,31 @@ namespace LorveTro
             }
         }
 
-        /// <summary>
-        /// Copies the sequence into a list when enumeration starts, so the source may be changed
-        /// while iterating the copy.
-        /// </summary>
-        public class Isolator : IEnumerable
-        {
-            private IEnumerable inner;
-
-            public Isolator(IEnumerable enumerable)
-            {
-                inner = enumerable;
-            }
-
-            public IEnumerator GetEnumerator()
-            {
-                ArrayList al = new ArrayList();
-                foreach (object o in inner)
-                {
-                    al.Add(o);
-                }
-                return al.GetEnumerator();
-            }
-        }
-
-        private bool m_logging;
-        public bool Logging
+        private static bool m_logging;
+        public static bool Logging
         {
             get { return m_logging; }
             set { m_logging = value; }
         }
 
-        private string xmlfile;
-        private string logfile;
-        private int m_nbrOfUpdates;
-        private TimeSpan m_timeAllUpdates;
-        private TimeSpan m_timePerUpdate;
+        private static string logfile;
+        private static int m_nbrOfUpdates;
+        private static TimeSpan m_timeAllUpdates;
+        private static TimeSpan m_timePerUpdate;
 
-        private DateTime Ticks;
+        private static DateTime Ticks;
 
-        public Utils()
-        {
-        }
-
-        public Utils(bool forcelogging)
-        {
-            if (forcelogging)
-            {
-                m_logging = true;
-            }
-        }
-
-        /// <summary>
-        /// Logging turns on when either the config or forcelogging asks for it; the log file lives
-        /// under the config's log path.
-        /// </summary>
-        public Utils(Config config, bool forcelogging)
-        {
-            m_logging = config.Logging;
-            if (forcelogging)
-            {
-                m_logging = true;
-            }
-            xmlfile = config.XmltvFile; // needed to calculate the file time stamp for actual time offset in xmltv file
-            // attuned for logging and local channel identification
-            logfile = config.ConfigIniLogPath + "LorveTro++.log.txt";
-        }
-
-        public Utils(string file)
-        {
-            m_logging = true;
-            logfile = file;
-        }
+        // Parsing and number culture of the stamps and numbers handled here; ConvertToDouble sets
+        // its decimal separator, so it is a private writable copy.
+        private static CultureInfo CultureInside = CultureInfo.CreateSpecificCulture("en-GB");
 
         /// <summary>
         /// Expects an XMLTV stamp whose last five characters are a sign and hhmm offset, e.g.
         /// "20080303211400 +0100"; strings shorter than 14 characters throw in Substring. Seconds
-        /// are dropped, so 21:14:59 becomes 21:14.
+        /// are dropped, so 21:14:59 becomes 21:14. Called with the stamp alone it reads the time as
+        /// written, without offset correction.
         /// </summary>
-        public DateTime ConvertToTime(string strXmltvTime, bool NoOffset, TimeZones.Zone localzone)
+        public static DateTime ConvertToTime(string strXmltvTime, bool NoOffset = true, TimeZones.Zone localzone = null)
         // function converts a string into the corresponding datetime object
         // it takes into ccount any time offset
         {
@@ -164,7 +135,7 @@ namespace LorveTro
             // "20080303211400 +0100" ==> "2008-03-03T21:14",  now convertible to iso time.
             TimeSpan offset;
             DateTime dt;
-            dt = DateTime.Parse(strXmltvTime, Program.CultureInside);
+            dt = DateTime.Parse(strXmltvTime, CultureInside);
             dt = DateTime.SpecifyKind(dt, DateTimeKind.Local);
             if (!NoOffset)
             {
@@ -194,15 +165,59 @@ namespace LorveTro
             { offset = TimeSpan.FromHours(0); }
             // Re-parses the stamp so the result is Unspecified kind again; the Local kind set
             // earlier only served the localzone.GetOffset lookup.
-            dt = DateTime.Parse(strXmltvTime, Program.CultureInside);
+            dt = DateTime.Parse(strXmltvTime, CultureInside);
             return dt + offset;
+        }
+
+        /// <summary>
+        /// Tries each space-separated token in turn until one parses, either as a number or as HH:mm.
+        /// For example, "18:30" gives 18.5. If no token parses, the result is 0.
+        /// </summary>
+        public static double ConvertToDouble(string element)
+        {
+            double result = 0;
+
+            string[] SplittedEntries = element.Trim().Split(' ');
+            bool isexact = false;
+            bool isexactt = false;
+            bool iscorrect = false;
+            double resin;
+            DateTime hmRes = DateTime.Now;
+            int sE = 0;
+            do
+            {
+                // Quotes are removed and a comma is taken as the decimal mark, so "1,5" and "1.5" both
+                // give 1.5.
+                string numberstring = SplittedEntries[sE].Replace("\"", "").Replace(",", ".");
+                // This changes the shared CultureInside for every later caller as well.
+                CultureInside.NumberFormat.NumberDecimalSeparator = ".";
+                isexactt = double.TryParse(numberstring, System.Globalization.NumberStyles.Number, CultureInside, out resin);
+                if (isexactt)
+                {
+                    result = resin;
+                }
+                else
+                {
+                    isexact = DateTime.TryParseExact(numberstring, "HH:mm", CultureInside, System.Globalization.DateTimeStyles.None, out hmRes);
+                    if (isexact)
+                    {
+                        string[] hourminute = hmRes.ToString("HH:mm", CultureInside).Split(':');
+                        double min = double.Parse(hourminute[1]) / 60;
+                        result = double.Parse(hourminute[0]) + min;
+                    }
+                }
+                iscorrect = (isexactt) || isexact;
+                sE++;
+            } while (!iscorrect && sE < SplittedEntries.Length);
+
+            return result;
         }
 
         /// <summary>
         /// Turns an id into an XML name: characters not allowed in an NCName become '_', and a
         /// leading digit gets a '_' prefix.
         /// </summary>
-        public string XmlName(string xmltv_id)
+        public static string XmlName(string xmltv_id)
         {
             char[] channel = xmltv_id.ToCharArray();
             string tmp = "";
@@ -225,7 +240,7 @@ namespace LorveTro
         /// Drops every space-separated word containing a bracket or parsing as a number, e.g. "John
         /// Smith (1970)" becomes "John Smith".
         /// </summary>
-        public string RemoveNoNameComponents(string credit)
+        public static string RemoveNoNameComponents(string credit)
         {
             string result = credit;
             double d;
@@ -248,13 +263,13 @@ namespace LorveTro
         /// <summary>
         /// indices name the '|'-separated items to drop; "a|b|c" with {1} gives "a|c".
         /// </summary>
-        public string RemoveElements(string multielement, int[] indices, bool debug)
+        public static string RemoveElements(string multielement, int[] indices, bool debug)
         {
             if (debug)
             {
                 Logging = true;
-                this.Log("       element before the operation:");
-                this.Log(multielement);
+                Log("       element before the operation:");
+                Log(multielement);
             }
             if (multielement != "")
             {
@@ -286,9 +301,10 @@ namespace LorveTro
         /// <summary>
         /// Literal '*' and '?' in both strings are swapped for marker sequences so they match only
         /// each other; text inside [ ] in the pattern keeps its wildcard meaning. Matching ignores
-        /// case; mode "contains" wraps the pattern in '*'.
+        /// case; mode "contains" wraps the pattern in '*'. The modes "full exact" and "contains
+        /// exact" match the same way but case-sensitive.
         /// </summary>
-        public bool Match(string str, string wildcard, string mode)
+        public static bool Match(string str, string wildcard, string mode)
         {
             string[] optional = wildcard.Split(new[] { '[', ']' });
             wildcard = "";
@@ -304,9 +320,14 @@ namespace LorveTro
             }
             str = str.Replace("*", "#|#|#").Replace("?", "|#|#|");
 
-            if (mode == "contains")
+            if (mode.StartsWith("contains"))
             {
                 wildcard = "*" + wildcard + "*";
+            }
+            RegexOptions options = RegexOptions.Singleline;
+            if (!mode.EndsWith("exact"))
+            {
+                options = options | RegexOptions.IgnoreCase;
             }
 
             // Collapses runs of '*' so the regex does not get repeated ".*" groups.
@@ -316,11 +337,11 @@ namespace LorveTro
             } while (wildcard.Contains("**"));
 
             Regex regex = new Regex("^" + Regex.Escape(wildcard).Replace(@"\*", ".*").Replace(@"\?", ".") + '$',
-                RegexOptions.Singleline | RegexOptions.IgnoreCase);
+                options);
             return regex.IsMatch(str);
         }
 
-        public float NameMatchLev(string X_Name, string I_Name) // a match in percentages string distance units
+        public static float NameMatchLev(string X_Name, string I_Name) // a match in percentages string distance units
         {
             // Empty input scores 0 before the equality test, so two empty names also score 0.
             if ((X_Name == "") || (I_Name == "")) { return 0; }
@@ -356,7 +377,7 @@ namespace LorveTro
         /// letter shifts every later character; the score is truncated integer percent of the
         /// longer name.
         /// </summary>
-        public float NameMatch(string X_Name, string I_Name) // in percentages
+        public static float NameMatch(string X_Name, string I_Name) // in percentages
         {
             float wordmatch = 0;
 
@@ -383,7 +404,7 @@ namespace LorveTro
             return wordmatch;
         }
 
-        public float TitleMatch(string X_Title, string I_Title) // a match in percentages
+        public static float TitleMatch(string X_Title, string I_Title) // a match in percentages
         {
             float titlematch = 0;
             I_Title = I_Title.Replace("'", "").Replace(",", "").Replace(";", "").Replace(":", "").Replace("(", "").Replace(")", "").Replace("[", "").Replace("]", "").Replace("{", "").Replace("}", "");
@@ -558,7 +579,7 @@ namespace LorveTro
             return titlematch; // returns the best match of all pairs
         }
 
-        public float TitleMatchLev(string X_Title, string I_Title) // a match in percentages
+        public static float TitleMatchLev(string X_Title, string I_Title) // a match in percentages
         {
             float titlematch = 0;
             float levmatch = 0;
@@ -689,7 +710,36 @@ namespace LorveTro
             return titlematch; // returns the best match of all pairs
         }
 
-        public byte[] Decompress(byte[] gzip)
+        /// <summary>
+        /// A title string may hold several titles separated by '|', as the multi-value elements
+        /// do; TitleMatch and TitleMatchLev compare every title of one with every title of the
+        /// other. Leading and trailing bars give no empty first or last title.
+        /// </summary>
+        public static string[] SplitTitles(string titles)
+        {
+            return titles.Trim(new char[] { '|' }).Split(new char[] { '|' });
+        }
+
+        /// <summary>
+        /// True when the (lower case) word spells number 1..12 as an English cardinal ("two"), an
+        /// ordinal ("second", "2nd") or a Roman numeral ("ii"), so "rocky ii" and "rocky 2" are
+        /// taken for the same episode. Any other number gives false.
+        /// </summary>
+        public static bool WordIsNumber(string word, int number)
+        {
+            if ((number < 1) || (number > 12)) { return false; }
+            string[] cardinals = { "", "one", "two", "three", "four", "five", "six", "seven", "eight", "nine", "ten", "eleven", "twelve" };
+            string[] ordinals = { "", "first", "second", "third", "fourth", "fifth", "sixth", "seventh", "eighth", "ninth", "tenth", "eleventh", "twelfth" };
+            string[] romans = { "", "i", "ii", "iii", "iv", "v", "vi", "vii", "viii", "ix", "x", "xi", "xii" };
+            string suffix = "th"; // 1st 2nd 3rd, then 4th .. 12th
+            if (number == 1) { suffix = "st"; }
+            if (number == 2) { suffix = "nd"; }
+            if (number == 3) { suffix = "rd"; }
+            word = word.ToLower();
+            return (word == cardinals[number]) || (word == ordinals[number]) || (word == romans[number]) || (word == number + suffix);
+        }
+
+        public static byte[] Decompress(byte[] gzip)
         {
             // Create a GZIP stream with decompression mode.
             // ... Then create a buffer and write into while reading from the GZIP stream.
@@ -715,7 +765,7 @@ namespace LorveTro
             }
         }
 
-        public string HTMLEncodeSpecialChars(string text)
+        public static string HTMLEncodeSpecialChars(string text)
         {
             StringBuilder sb = new StringBuilder();
             foreach (char c in text)
@@ -728,7 +778,7 @@ namespace LorveTro
             return sb.ToString();
         }
 
-        public string Unidecode(string s)
+        public static string Unidecode(string s, CultureInfo culture)
         {
             if (s.Contains(@"\u"))
             {
@@ -741,9 +791,9 @@ namespace LorveTro
                     {
                         int key = 0;
                         string tmp = s.Substring(i, 6);
-                        if (tmp.Substring(1, 1).ToLower(Program.CultureInside) == "u")
+                        if (tmp.Substring(1, 1).ToLower(culture) == "u")
                         {
-                            if (int.TryParse(tmp.Substring(2), NumberStyles.HexNumber, Program.CultureInside, out key))
+                            if (int.TryParse(tmp.Substring(2), NumberStyles.HexNumber, culture, out key))
                             {
                                 char ch = (char)key;
                                 retStr += ch;
@@ -765,9 +815,10 @@ namespace LorveTro
         /// <summary>
         /// Blanks later entries that match an earlier one, so the earliest occurrence is kept; span
         /// limits how many following entries each one is compared against, and "all" or an
-        /// unparsable span compares against all of them.
+        /// unparsable span compares against all of them. With keep "keeplast" the earlier entry is
+        /// blanked instead, so the last occurrence is kept; any other keep keeps the first.
         /// </summary>
-        public string[] RemoveDuplicates(string[] candidates, string mode, int matchminimum, bool saveindices, string span)
+        public static string[] RemoveDuplicates(string[] candidates, string mode, int matchminimum, bool saveindices, string span, string keep)
         {
             // scan the candidate lists for doubles, lower part of the list dominates.
             // equal_mode = "equal" ; equal default
@@ -802,6 +853,9 @@ namespace LorveTro
                     if (i2 > candidates.Length) { i2 = candidates.Length; }
                     for (int l2 = i1 + 1; l2 < i2; l2++)
                     {
+                        // the entry that is blanked when the pair matches
+                        int rem = l2;
+                        if (keep == "keeplast") { rem = i1; }
                         switch (mode)
                         {
                             case "equal":
@@ -810,8 +864,8 @@ namespace LorveTro
                                     {
                                         // Blanking the entry also stops it from acting as s1
                                         // later, since blank s1 values are skipped.
-                                        candidates[l2] = "";
-                                        removeindices = removeindices + l2 + ",";
+                                        candidates[rem] = "";
+                                        removeindices = removeindices + rem + ",";
                                     }
                                     break;
                                 }
@@ -819,9 +873,9 @@ namespace LorveTro
                                 {
                                     if ((s1 != "") && (NameMatchLev(candidates[l2], s1) > matchminimum)) // the original is kept
                                     {
-                                        candidates[l2] = "";
+                                        candidates[rem] = "";
 
-                                        removeindices = removeindices + l2 + ",";
+                                        removeindices = removeindices + rem + ",";
                                     }
                                     break;
                                 }
@@ -829,9 +883,9 @@ namespace LorveTro
                                 {
                                     if ((s1 != "") && (TitleMatchLev(candidates[l2], s1) > matchminimum)) // the original is kept
                                     {
-                                        candidates[l2] = "";
+                                        candidates[rem] = "";
 
-                                        removeindices = removeindices + l2 + ",";
+                                        removeindices = removeindices + rem + ",";
                                     }
                                     break;
                                 }
@@ -839,13 +893,15 @@ namespace LorveTro
                                 {
                                     if ((s1 != "") && (candidates[l2] == s1)) // the original is kept
                                     {
-                                        candidates[l2] = "";
+                                        candidates[rem] = "";
 
-                                        removeindices = removeindices + l2 + ",";
+                                        removeindices = removeindices + rem + ",";
                                     }
                                     break;
                                 }
                         }
+                        // with "keeplast" a blanked original stops comparing with its mates
+                        s1 = candidates[i1];
                     } // one candidate has been checked with all its mates
                     i1++;
                 }
@@ -868,7 +924,7 @@ namespace LorveTro
 //%F6 ==> ö
 //%C3%BB ==> û
 
-public string UnescapeString (string stIn){
+public static string UnescapeString (string stIn){
     string stOut = "";
     int iPos = 0;
     int iEnd = 0;
@@ -887,7 +943,7 @@ public string UnescapeString (string stIn){
                 if (skeyStr.Contains(" ")) // assure that no spaces have sneaked in
                 { convert = false; } 
                     if (convert && int.TryParse(skeyStr, System.Globalization.NumberStyles.HexNumber
-                        , Program.CultureInside, out skey))
+                        , CultureInside, out skey))
                 {
                     char c = (char)skey;
                     if ((skey>127)&&(skey<256))
@@ -930,7 +986,7 @@ public string UnescapeString (string stIn){
         /// </summary>
         /// <param name="stIn"></param>
         /// <returns></returns>
-        public string RemoveDiacritics(string stIn)
+        public static string RemoveDiacritics(string stIn)
         {
             // Decomposing to FormD splits accented letters into base letter plus combining marks,
             // which are then dropped; FormC recomposes what remains.
@@ -950,7 +1006,7 @@ public string UnescapeString (string stIn){
 
         }
 
-        public string stripNonValidXMLCharacters(string textIn)
+        public static string stripNonValidXMLCharacters(string textIn)
         // removes characters that are illegal in XML
         {
             if (textIn != null)
@@ -991,7 +1047,7 @@ public string UnescapeString (string stIn){
         /// <param name="path"></param>
         /// <param name="searchPattern"></param>
         /// <param name="nMaxDepth"></param>
-        public void GetAllFiles(List<string> list, string path, string searchPattern, int nMaxDepth)
+        public static void GetAllFiles(List<string> list, string path, string searchPattern, int nMaxDepth)
         {
             GetAllFiles(list, path, searchPattern, nMaxDepth, 0); // start recursion
         }
@@ -1000,7 +1056,7 @@ public string UnescapeString (string stIn){
         /// Depth 0 lists only path itself; nMaxDepth 1 adds its direct subfolders. Directory errors
         /// are not caught and end the whole search.
         /// </summary>
-        public void GetAllFiles(List<string> list, string path, string searchPattern, int nMaxDepth, int currentDepth)
+        public static void GetAllFiles(List<string> list, string path, string searchPattern, int nMaxDepth, int currentDepth)
         {
             //get all the files in this folder
             list.AddRange(Directory.GetFiles(path, searchPattern, SearchOption.TopDirectoryOnly));
@@ -1016,7 +1072,121 @@ public string UnescapeString (string stIn){
             }
         }
 
-        public void Log(UpdatedChannel chan, Show show, string text)
+        /// <summary>
+        /// Finds the ini of a site: "site.ini" directly in folder wins. Otherwise the copy with the
+        /// highest "* @Revision" in its header, found up to 3 folder levels below folder's
+        /// siteini.user folder or, when none is there, below its siteini.pack folder. Files
+        /// without a revision line in their header are not taken. Without a hit the result is
+        /// folder's "empty.ini", a path that does not end in "site.ini".
+        /// </summary>
+        public static string LocateIni(string folder, string site)
+        {
+            string sPath = Path.Combine(folder, "empty.ini");
+            if (File.Exists(Path.Combine(folder, site + ".ini")))
+            {
+                return Path.Combine(folder, site + ".ini");
+            }
+            foreach (string subfolder in new string[] { Program.SiteIniUserFolderName, Program.SiteIniPackFolderName })
+            {
+                string inifolder = Path.Combine(folder, subfolder);
+                if (!Directory.Exists(inifolder)) { continue; }
+                List<string> inis = new List<string>(); // collect all site.ini filenames below inifolder
+                try { GetAllFiles(inis, inifolder, site + ".ini", 3); }
+                catch (Exception ex)
+                {
+                    FENRIREL.Common.Log.LogLine(FENRIREL.Common.Log.Lvl.Error, ex.Message, true, FENRIREL.Common.Log.OutputType.All);
+                    continue;
+                }
+                // all available site.ini files in all sub-directories - get the file with the highest revision
+                Dictionary<int, string> iniR = new Dictionary<int, string>();
+                foreach (string iniFile in inis)
+                {
+                    // retrieve revision number
+                    // match only in the header lines of the ini file, up to the first empty line
+                    StringReader iniReader = new StringReader(File.ReadAllText(iniFile));
+                    string aLine = "";
+                    while ((aLine = iniReader.ReadLine()) != "")
+                    {
+                        if (aLine == null)
+                        {
+                            break;
+                        }
+                        if (aLine.StartsWith("* @Revision") || aLine.StartsWith("*@Revision"))
+                        {
+                            // Example: "* @Revision 7 - something" gives 7. If two files have the
+                            // same revision, the first file found is kept.
+                            int rev = Int32.Parse(aLine.Split(new char[] { '-' })[0].Replace("* @Revision", "").Replace("*@Revision", "").Trim());
+                            if (!iniR.ContainsKey(rev)) { iniR.Add(rev, iniFile); }
+                            break;
+                        }
+                    }
+                }
+                // get the file with the highest revision number
+                if (iniR.Count > 0)
+                {
+                    int hR = -1;
+                    foreach (KeyValuePair<int, string> revF in iniR)
+                    {
+                        if (revF.Key > hR) { sPath = revF.Value; hR = revF.Key; }
+                    }
+                    return sPath;
+                }
+            }
+            return sPath;
+        }
+
+        /// <summary>
+        /// Returns a random string for the user agent. The length is in the range from minlength up
+        /// to, but not including, maxlength.
+        /// </summary>
+        public static string RandomWord(int minlength, int maxlength)
+        {
+            string strReturnWord = String.Empty;
+            Random random = new Random();
+            int iWordLength = random.Next(minlength, maxlength);
+
+            // Set your valid Char values in here
+            string strValidChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789-_               ";
+
+            // after space only Uppercase, before space anything is allowed - no consecutive space allowed
+            int charsAllowed = "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Length;
+
+            for (int i = 0; i < iWordLength; i++)
+            {
+                // The first pick, and any pick after a space, is limited to the first 26
+                // characters, so it is always an uppercase letter. This keeps spaces from
+                // following each other or starting the string. The trailing spaces in the valid
+                // set raise the chance of a space.
+                int iPosition = random.Next(charsAllowed);
+                char nextChar = strValidChars.ToCharArray()[iPosition];
+                if (nextChar == ' ')
+                {
+                    charsAllowed = 26;
+                }
+                else
+                {
+                    charsAllowed = strValidChars.Length;
+                }
+                strReturnWord += nextChar.ToString();
+            }
+            return strReturnWord;
+        }
+
+        /// <summary>
+        /// Makes an XPath string literal of value: abc gives "abc", and a value holding double
+        /// quotes becomes a concat() of double-quoted parts and '"', so a"b gives
+        /// concat("a",'"',"b").
+        /// </summary>
+        public static string XPathEscapeDoubleQuotes(string value)
+        {
+            if (!value.Contains("\""))
+            {
+                return "\"" + value + "\"";
+            }
+            return "concat(\"" + value.Replace("\"", "\",'\"',\"") + "\")";
+        }
+
+        internal static void Log(UpdatedChannel chan, Show show, string text)
         {
             if (m_logging)
             {
@@ -1090,7 +1260,7 @@ public string UnescapeString (string stIn){
             }
         }
 
-        public void Log(string text)
+        public static void Log(string text)
         {
             if (m_logging)
             {
@@ -1123,7 +1293,7 @@ public string UnescapeString (string stIn){
         /// <summary>
         /// Busy-waits on a Stopwatch, keeping a CPU core occupied for the whole duration.
         /// </summary>
-        public void Wait(double seconds)
+        public static void Wait(double seconds)
         {
             if (seconds > 0)
             {
@@ -1134,16 +1304,16 @@ public string UnescapeString (string stIn){
             }
         }
 
-        public int NbrOfUpdates
+        public static int NbrOfUpdates
         {
             get { return m_nbrOfUpdates; }
             set { m_nbrOfUpdates = value; }
         }
-        public TimeSpan tsTimeAllUpdates
+        public static TimeSpan tsTimeAllUpdates
         {
             get { return m_timeAllUpdates; }
         }
-        public TimeSpan tsTimePerUpdate
+        public static TimeSpan tsTimePerUpdate
         {
             get { return m_timePerUpdate; }
         }
@@ -1152,7 +1322,7 @@ public string UnescapeString (string stIn){
         /// Expects "Start" and "Stop" in pairs; "Stop" without any earlier "Start" since "Reset"
         /// divides by a zero count and throws.
         /// </summary>
-        public void recordTimePerUpdate(string StartStopReset)
+        public static void recordTimePerUpdate(string StartStopReset)
         // starts and stops a counter to measure the time per update spent and count the update operations
         {
             switch (StartStopReset)

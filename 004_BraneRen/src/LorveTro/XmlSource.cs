@@ -3,20 +3,21 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 using System.IO;
-using System.Data;
+using FENRIREL.Common;
 
 /* repairs the input file from corruption
     * adds missing channels to the xmltv file
     * remove the superfluous shows (when using update = incremental, smart, light
     */
 
-namespace LorveTro
+namespace BraneRen
 {
     internal class XmlSource
     {
         private XmlDocument m_xsource;
         private bool m_pass;
         private Dictionary<string, XmlDocument> m_xchannels;
+        private Dictionary<string, XmlDocument> m_xchannelsoriginal;
         private Dictionary<string, Dictionary<int, string>> m_repairs;
 
         public XmlDocument XSource
@@ -32,6 +33,16 @@ namespace LorveTro
         public Dictionary<string, XmlDocument> XChannels
         {
             get { return m_xchannels; }
+        }
+
+        /// <summary>
+        /// The channel and its shows as they were in the loaded guide, one tv document per
+        /// xmltv_id, so a failed update can put them back in the target. Null when no guide file
+        /// was found.
+        /// </summary>
+        public Dictionary<string, XmlDocument> XChannelsOriginal
+        {
+            get { return m_xchannelsoriginal; }
         }
 
         /// <summary>
@@ -59,17 +70,22 @@ namespace LorveTro
         /// Loads and repairs the existing xmltv file, or starts a new guide when none exists. Pass
         /// is true only when a usable tv document results.
         /// </summary>
-        public XmlSource(Config config, Utils utils)
+        public XmlSource(Config config)
         {
             m_repairs = new Dictionary<string, Dictionary<int, string>>();
             m_pass = false;
             m_xsource = new XmlDocument();
             string filepath;
 
+            // the channels of all groups, in config order
+            List<ConfigGroupChannel> configChannels = new List<ConfigGroupChannel>();
+            foreach (ConfigGroup group in config.ChannelGroups)
+            { configChannels.AddRange(group.Channels); }
+
             if (File.Exists(config.XmltvFile))
             {
                 // read the existing xmltv file input
-                utils.Log("\nxmltv input file - " + config.XmltvFile + " - found");
+                Log.LogLine(Log.Lvl.Info, "\nxmltv input file - " + config.XmltvFile + " - found", true, Log.OutputType.LogFile);
                 filepath = config.XmltvFile;
 
                 // see if file is corrupt, try to repair
@@ -88,14 +104,14 @@ namespace LorveTro
                     if (!line.Contains("</tv>"))
                     {
                         // file is corrupt, try to repair
-                        utils.Log("\ncorrupt xmltv input file - " + config.XmltvFile);
-                        utils.Log("  .. attempt to recover the file .. ");
-                        Console.WriteLine("\ncorrupt Xmltv input file - " + config.XmltvFile);
-                        Console.WriteLine("  .. attempt to recover the file .. ");
+                        Log.LogLine(Log.Lvl.Warning, "\ncorrupt xmltv input file - " + config.XmltvFile, true, Log.OutputType.LogFile);
+                        Log.LogLine(Log.Lvl.Warning, "  .. attempt to recover the file .. ", true, Log.OutputType.LogFile);
+                        Log.LogLine(Log.Lvl.Warning, "\ncorrupt Xmltv input file - " + config.XmltvFile, true, Log.OutputType.Console);
+                        Log.LogLine(Log.Lvl.Warning, "  .. attempt to recover the file .. ", true, Log.OutputType.Console);
 
-                        File.Delete(config.ConfigIniLogPath + "temp.xml");
+                        File.Delete(Path.Combine(config.ConfigFolder, "temp.xml"));
 
-                        StreamWriter sw = new StreamWriter(config.ConfigIniLogPath + "temp.xml", true, Encoding.GetEncoding("UTF-8"));
+                        StreamWriter sw = new StreamWriter(Path.Combine(config.ConfigFolder, "temp.xml"), true, Encoding.GetEncoding("UTF-8"));
                         // The scan stops at index 1, so the first line is never taken as the cut
                         // point; if no closing tag is found, filepath stays on the original file.
                         for (int j = (i - 1); j > 0; j--)
@@ -112,9 +128,9 @@ namespace LorveTro
                                 sw.Flush();
                                 sw.Close();
 
-                                filepath = config.ConfigIniLogPath + "temp.xml";
-                                utils.Log(config.XmltvFile + " successfully recovered!!\n");
-                                Console.WriteLine(config.XmltvFile + " successfully recovered!!\n");
+                                filepath = Path.Combine(config.ConfigFolder, "temp.xml");
+                                Log.LogLine(Log.Lvl.Info, config.XmltvFile + " successfully recovered!!\n", true, Log.OutputType.LogFile);
+                                Log.LogLine(Log.Lvl.Info, config.XmltvFile + " successfully recovered!!\n", true, Log.OutputType.Console);
                                 break;
                             }
                         }
@@ -145,8 +161,8 @@ namespace LorveTro
                 if (ndt)
                 {
                     // need to write another temp file
-                    File.Delete(config.ConfigIniLogPath + "temp.xml");
-                    StreamWriter sw = new StreamWriter(config.ConfigIniLogPath + "temp.xml", true, Encoding.GetEncoding("UTF-8"));
+                    File.Delete(Path.Combine(config.ConfigFolder, "temp.xml"));
+                    StreamWriter sw = new StreamWriter(Path.Combine(config.ConfigFolder, "temp.xml"), true, Encoding.GetEncoding("UTF-8"));
                     i = 0;
                     for (; i < lines.Length; i++)
                     {
@@ -155,7 +171,7 @@ namespace LorveTro
                     }
                     sw.Flush();
                     sw.Close();
-                    filepath = config.ConfigIniLogPath + "temp.xml";
+                    filepath = Path.Combine(config.ConfigFolder, "temp.xml");
                 }
 
                 // load the (repaired) file
@@ -166,13 +182,13 @@ namespace LorveTro
                 }
                 catch (Exception e)
                 {
-                    utils.Log("corrupt Xmltv input file - " + config.XmltvFile);
-                    utils.Log("\n" + e.Message);
-                    Console.WriteLine("\ncorrupt Xmltv input file - " + config.XmltvFile + "\n");
+                    Log.LogLine(Log.Lvl.Error, "corrupt Xmltv input file - " + config.XmltvFile, true, Log.OutputType.LogFile);
+                    Log.LogLine(Log.Lvl.Error, "\n" + e.Message, true, Log.OutputType.LogFile);
+                    Log.LogLine(Log.Lvl.Error, "\ncorrupt Xmltv input file - " + config.XmltvFile + "\n", true, Log.OutputType.Console);
                 }
                 // The temp file from the truncation repair is deleted only when the DOCTYPE step
                 // has run too.
-                if (ndt) { File.Delete(config.ConfigIniLogPath + "temp.xml"); }
+                if (ndt) { File.Delete(Path.Combine(config.ConfigFolder, "temp.xml")); }
 
                 XmlNodeList tv = xml.SelectNodes("//tv");
 
@@ -191,10 +207,10 @@ namespace LorveTro
 
                     // remove all the channel elements
                     XmlNodeList channelElements = m_xsource.SelectNodes("//channel");
-                    // The node list is wrapped in Utils.Isolator before removal, since removing
+                    // The node list is wrapped in an Isolator before removal, since removing
                     // nodes from a live XmlNodeList while iterating over it would disturb the
                     // enumeration.
-                    foreach (XmlNode e in new Utils.Isolator(channelElements))
+                    foreach (XmlNode e in new Isolator(channelElements))
                     {
                         e.ParentNode.RemoveChild(e);
                     }
@@ -202,10 +218,10 @@ namespace LorveTro
                     // now add the missing ones in the proper format in the correct order
                     string lastChannel = "";
                     string lastChannelSite = "";
-                    foreach (DataRow dr in config.Channels.Rows)
+                    foreach (ConfigGroupChannel chan in configChannels)
                     {
                         // only store unique xmltv_id's
-                        if ((string)dr["xmltv_id"] != lastChannel)
+                        if (chan.XmltvId != lastChannel)
                         {
                             string strsite = "empty";
                             string strurl = "";
@@ -213,20 +229,20 @@ namespace LorveTro
                             //try to get the site and their url for this channel
                             try
                             {
-                                strsite = (string)dr["site"];
+                                strsite = chan.Site;
                                 strurl = config.Sites[strsite].SiteUrl;
                             }
                             catch { }
 
-                            lastChannel = (string)dr["xmltv_id"];
+                            lastChannel = chan.XmltvId;
                             try
                             {
-                                lastChannelSite = config.Sites[(string)dr["site"]].SiteIniCultureInfo.TwoLetterISOLanguageName;
+                                lastChannelSite = config.Sites[chan.Site].SiteIniCultureInfo.TwoLetterISOLanguageName;
                             }
                             catch { }
                             // get the xmlChannel element that has to be added
                             XmlElement xmlc = m_xsource.CreateElement("channel");
-                            xmlc.SetAttribute("id", (string)dr["xmltv_id"]);
+                            xmlc.SetAttribute("id", chan.XmltvId);
                                                                                     
                             //add the element at the end of the channels
                             XmlNodeList xp = m_xsource.SelectNodes("/tv/programme");
@@ -238,7 +254,7 @@ namespace LorveTro
                             // create the subelement
                             XmlElement xmlName = m_xsource.CreateElement("display-name");
                             xmlName.SetAttribute("lang", lastChannelSite);
-                            xmlName.InnerText = (string)dr["channel_Text"];
+                            xmlName.InnerText = chan.Name;
                             xmlc.AppendChild(xmlName);
                             // strurl is empty rather than null when the site lookup fails, so a
                             // url element is added in that case too.
@@ -253,28 +269,28 @@ namespace LorveTro
 
                     // get all the channel nodes 
                     XmlNodeList channels = m_xsource.SelectNodes("//channel");
-                    Console.Write("processing " + config.XmltvFile + " ");
+                    Log.LogRaw(Log.Lvl.Info, "processing " + config.XmltvFile + " ", Log.OutputType.Console);
 
                     // check if there is a change in any sites with their timeoffset
                     // if yes adjust all the timings for that site
-                    Console.Write(".");
+                    Log.LogRaw(Log.Lvl.Info, ".", Log.OutputType.Console);
                     bool offsetChangeFound = false;
                     int SitesChanged = 0;
                     string[] SitesChangeLog = new string[config.Sites.Count];
                     string prevChannel = "";
                     int cIndex = -1;
 
-                    bool isSameAs = config.Channels.Columns["same_as"] != null;
+                    bool isSameAs = configChannels.Exists(cgc => cgc.SameAs != null);
                     bool hasSameAs = false;
 
 
-                    foreach (DataRow dr in config.Channels.Rows)
+                    foreach (ConfigGroupChannel chan in configChannels)
                     {
                         if (isSameAs)
                         {
                             // Rows with a same_as value reuse another channel's data and are
                             // skipped in the offset check.
-                            if (!System.DBNull.Value.Equals(dr["same_as"]))
+                            if (chan.SameAs != null)
                             {
                                 hasSameAs = true;
                             }
@@ -289,26 +305,26 @@ namespace LorveTro
 
                             // cIndex follows the position of this row among the rows that have no
                             // same_as value, and is used to look ahead at the next row's xmltv_id.
-                            if (cIndex < config.Channels.Rows.Count)
+                            if (cIndex < configChannels.Count)
                             { cIndex++; }
 
                             string strsite = "empty";
                             try
                             {
-                                strsite = (string)dr["site"];
+                                strsite = chan.Site;
                             }
                             catch { }
 
                             // get the timings for each xmltv_id 
                             string prevPrevChannel = prevChannel;
-                            prevChannel = (string)dr["xmltv_id"];
+                            prevChannel = chan.XmltvId;
 
                             // check if the current channel is the same as the previous, this indicates a multi-epg source with 2 epg stet for the same channel
                             bool duplicateChannel = false;
                             string nextChannel = "";
-                            if (cIndex < config.Channels.Rows.Count - 1)
+                            if (cIndex < configChannels.Count - 1)
                             {
-                                nextChannel = (string)config.Channels.Rows[cIndex + 1]["xmltv_id"];
+                                nextChannel = configChannels[cIndex + 1].XmltvId;
                             }
 
                             // The same xmltv_id in an adjacent row means two sources feed one
@@ -410,53 +426,42 @@ namespace LorveTro
                     }
 
                     // remove the superfluous programmes based on the update value
-                    Console.Write(".");
+                    Log.LogRaw(Log.Lvl.Info, ".", Log.OutputType.Console);
                     
                     DateTime dt = DateTime.Now;
-                    Dictionary<string, string> days = new Dictionary<string, string>();
-                    days.Add("none", dt.ToString("yyyyMMdd"));
-                    days.Add("incremental", dt.ToString("yyyyMMdd"));
-                    days.Add("light", dt.AddDays(1).ToString("yyyyMMdd"));
-                    days.Add("smart", dt.AddDays(2).ToString("yyyyMMdd"));
-                    days.Add("full", dt.AddDays(30).ToString("yyyyMMdd"));
+                    Dictionary<Config.UpdateType, string> days = new Dictionary<Config.UpdateType, string>();
+                    days.Add(Config.UpdateType.None, dt.ToString("yyyyMMdd"));
+                    days.Add(Config.UpdateType.Incremental, dt.ToString("yyyyMMdd"));
+                    days.Add(Config.UpdateType.Light, dt.AddDays(1).ToString("yyyyMMdd"));
+                    days.Add(Config.UpdateType.Smart, dt.AddDays(2).ToString("yyyyMMdd"));
+                    days.Add(Config.UpdateType.Force, dt.AddDays(30).ToString("yyyyMMdd"));
 
                     int xtrot = 0;
-                    // A global update mode applies one cut-off to all shows; otherwise each
-                    // channel row uses its own update column, which must hold one of the keys
-                    // above.
-                    if (config.Update != "")
+                    // Each channel uses its own update type, which already holds the update mode
+                    // of its group or of the global settings.
+                    foreach (ConfigGroupChannel chan in configChannels)
                     {
                         // Shows whose start date (first 8 characters) sorts before the cut-off day
                         // for the update mode are dropped; for example smart keeps shows from the
                         // day after tomorrow onward. The string comparison works because the
                         // format is yyyyMMdd.
-                        XmlNodeList xtro = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < \"" + days[config.Update] + "\"]");
-                        xtrot = xtro.Count;
-                        foreach (XmlNode xnr in new Utils.Isolator(xtro))
+                        XmlNodeList xtro;
+                        if (chan.XmltvId.Contains("\""))
+                        {
+                            xtro = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < '" + days[chan.UpdateT] + "' and @channel = '" + chan.XmltvId + "']");
+                        }
+                        else
+                        {
+                            xtro = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < \"" + days[chan.UpdateT] + "\" and @channel = \"" + chan.XmltvId + "\"]");
+                        }
+
+                        xtrot += xtro.Count;
+                        foreach (XmlNode xnr in new Isolator(xtro))
                         { xnr.ParentNode.RemoveChild(xnr); }
                     }
-                    else
-                    {
-                        foreach (DataRow dr in config.Channels.Rows)
-                        {
-                            XmlNodeList xtro;
-                            if (((string)dr["xmltv_id"]).Contains("\""))
-                            {
-                                xtro = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < '" + days[(string)dr["update"]] + "' and @channel = '" + (string)dr["xmltv_id"] + "']");
-                            }
-                            else
-                            {
-                                xtro = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < \"" + days[(string)dr["update"]] + "\" and @channel = \"" + (string)dr["xmltv_id"] + "\"]");
-                            }
+                    Log.LogLine(Log.Lvl.Info, Convert.ToString(xtrot) + " superfluous shows removed", true, Log.OutputType.LogFile);
 
-                            xtrot += xtro.Count;
-                            foreach (XmlNode xnr in new Utils.Isolator(xtro))
-                            { xnr.ParentNode.RemoveChild(xnr); }
-                        }
-                    }
-                    utils.Log(Convert.ToString(xtrot) + " superfluous shows removed");
-
-                    Console.Write(".");
+                    Log.LogRaw(Log.Lvl.Info, ".", Log.OutputType.Console);
 
                     // time check for the rest of the source, check if there are overlapping shows, remove them
                     // for every cahnnel
@@ -466,17 +471,8 @@ namespace LorveTro
                         string stempsite = "empty";
                         try
                         {
-                            // mono uses \ as an escape
-                            Type type = Type.GetType("Mono.Runtime");
-
-                            if (null != type) // running under mono
-                            {
-                                cid = cid.Replace(@"\", @"\\");
-                            }
-
-                            // DataTable.Select needs single quotes in its filter doubled; under
-                            // Mono, backslashes are doubled as well.
-                            stempsite = (string)config.Channels.Select("xmltv_id = '" + cid.Replace("'", "''") + "'")[0]["site"];
+                            // the site of the first config channel with this xmltv_id
+                            stempsite = configChannels.Find(cgc => cgc.XmltvId == cid).Site;
                         }
                         catch { }
                         // A failed lookup leaves "empty", which must exist as a site key or this
@@ -555,7 +551,7 @@ namespace LorveTro
                                     // are recorded; the later channel split writes these two
                                     // values as the repair window's start and stop.
                                     addRepair(scatid, stime + "," + ptime);
-                                    utils.Log("removed " + (k + 1) + " overlapping shows in " + scatid + " starting after " + utils.ConvertToTime(stime + cname, true, null).ToString());
+                                    Log.LogLine(Log.Lvl.Info, "removed " + (k + 1) + " overlapping shows in " + scatid + " starting after " + Utils.ConvertToTime(stime + cname, true, null).ToString(), true, Log.OutputType.LogFile);
                                 }
                             }
                             else
@@ -572,7 +568,7 @@ namespace LorveTro
                                 {
                                     m_xsource.DocumentElement.RemoveChild(xnp[prevK+1]);
                                     addRepair(scatid, stime + "," + ptime);
-                                    utils.Log("removed a show that is not in time increasing order in " + scatid + " starting after " + utils.ConvertToTime(stime + cname, true, null).ToString());
+                                    Log.LogLine(Log.Lvl.Info, "removed a show that is not in time increasing order in " + scatid + " starting after " + Utils.ConvertToTime(stime + cname, true, null).ToString(), true, Log.OutputType.LogFile);
                                 }
                             }
                             
@@ -585,7 +581,7 @@ namespace LorveTro
                         }
                     }
 
-                    Console.Write(".");
+                    Log.LogRaw(Log.Lvl.Info, ".", Log.OutputType.Console);
 
                     // clean descriptions with the added (a) timings for each new site output of the grabber
                     XmlNodeList xnonew = m_xsource.SelectNodes("/tv/programme[contains(desc,'(n)') or contains(desc,'(g)') or contains(desc,'(c)') or contains(desc,'(r)') or contains(desc,'(f)')]");
@@ -599,14 +595,22 @@ namespace LorveTro
                         xmlnode["desc"].InnerText = tText;
                     }
 
-                    Console.Write(".");
+                    Log.LogRaw(Log.Lvl.Info, ".", Log.OutputType.Console);
                     // generate the separate channels for testing
                     m_xchannels = new Dictionary<string, XmlDocument>();
+                    m_xchannelsoriginal = new Dictionary<string, XmlDocument>();
                     foreach (XmlNode xn in channels)
                     {
                         // create a document for each channel
                         string cid = xn.Attributes["id"].InnerText;
                         m_xchannels[cid] = new XmlDocument();
+
+                        // and a tv document with a copy of the channel element and its shows, as the
+                        // target gets them
+                        m_xchannelsoriginal[cid] = new XmlDocument();
+                        XmlElement otv = m_xchannelsoriginal[cid].CreateElement("tv");
+                        m_xchannelsoriginal[cid].AppendChild(otv);
+                        otv.AppendChild(m_xchannelsoriginal[cid].ImportNode(xn, true));
 
                         // create a new channel element
                         XmlElement c = m_xchannels[cid].CreateElement("channel");
@@ -635,6 +639,7 @@ namespace LorveTro
 
                             // append it to the target doc
                             m_xchannels[cid].DocumentElement.AppendChild(pnode);
+                            otv.AppendChild(m_xchannelsoriginal[cid].ImportNode(s, true));
                         }
 
                         // add the repair items the the channel xmldoc
@@ -660,7 +665,7 @@ namespace LorveTro
                                 xelement.AppendChild(xrepair);
                             }
                         }
-                        Console.Write(".");
+                        Log.LogRaw(Log.Lvl.Info, ".", Log.OutputType.Console);
                     }
 
                     // if there seems to be equipment problems or other hefty changes, correct it          
@@ -671,29 +676,29 @@ namespace LorveTro
                             if (schannel != null)
                             {
                                 string[] sschannel = schannel.Split(',');
-                                utils.Log("time offset change for site " + sschannel[0] + " from:" + sschannel[1] + " to:" + sschannel[2]);
-                                Console.Write("\ntime offset change detected for site " + sschannel[0] + " corrected ... ");
+                                Log.LogLine(Log.Lvl.Warning, "time offset change for site " + sschannel[0] + " from:" + sschannel[1] + " to:" + sschannel[2], true, Log.OutputType.LogFile);
+                                Log.LogRaw(Log.Lvl.Warning, "\ntime offset change detected for site " + sschannel[0] + " corrected ... ", Log.OutputType.Console);
                             }
                         }
                     }
                 }
                 else
                 {
-                    utils.Log("\ninput file " + config.XmltvFile + " is not a proper xmltv file ");
-                    utils.Log("try another file or run again without input file");
-                    Console.Write("file " + config.XmltvFile + " is not a proper xmltv file \n");
-                    Console.Write("job finished, see log file for instructions");
+                    Log.LogLine(Log.Lvl.Error, "\ninput file " + config.XmltvFile + " is not a proper xmltv file ", true, Log.OutputType.LogFile);
+                    Log.LogLine(Log.Lvl.Error, "try another file or run again without input file", true, Log.OutputType.LogFile);
+                    Log.LogLine(Log.Lvl.Error, "file " + config.XmltvFile + " is not a proper xmltv file ", true, Log.OutputType.Console);
+                    Log.LogRaw(Log.Lvl.Error, "job finished, see log file for instructions", Log.OutputType.Console);
                     m_pass = false;
                 }
             }
             else
             {
                 // start with an empty xmltv file, first run
-                utils.Log("\ninput file " + config.XmltvFile + " not found   ... created a new one ... ");
-                Console.Write("file " + config.XmltvFile + " not found, creating a new one .. \n");
+                Log.LogLine(Log.Lvl.Info, "\ninput file " + config.XmltvFile + " not found   ... created a new one ... ", true, Log.OutputType.LogFile);
+                Log.LogLine(Log.Lvl.Info, "file " + config.XmltvFile + " not found, creating a new one .. ", true, Log.OutputType.Console);
 
                 XmlElement xmltv = m_xsource.CreateElement("tv");
-                xmltv.SetAttribute("generator-info-name", config.NameVersionAuthor);
+                xmltv.SetAttribute("generator-info-name", ProgramInfo.NameVersionAuthor);
 
                 m_xsource.AppendChild(xmltv);
 
@@ -703,19 +708,19 @@ namespace LorveTro
                 // generate all the channel nodes and save them seperately an combined
                 string lastChannel = "";
 
-                // Here every row's site must exist in config.Sites; unlike the load path, no
+                // Here every channel's site must exist in config.Sites; unlike the load path, no
                 // lookup failure is caught.
-                foreach (DataRow dr in config.Channels.Rows)
+                foreach (ConfigGroupChannel chan in configChannels)
                 {
                     string lastChannelSite;
 
-                    lastChannelSite = config.Sites[(string)dr["site"]].SiteIniCultureInfo.TwoLetterISOLanguageName;
+                    lastChannelSite = config.Sites[chan.Site].SiteIniCultureInfo.TwoLetterISOLanguageName;
 
                     // get the xmlChannel element that has to be added
                     XmlElement xmlc = m_xsource.CreateElement("channel");
 
                     // only add channels that are not already added (only add xmltv_id once for multiple sites for 1 channel)
-                    string thischannel = (string)dr["xmltv_id"];
+                    string thischannel = chan.XmltvId;
                     if (thischannel != lastChannel)
                     {
 
@@ -729,15 +734,15 @@ namespace LorveTro
                         XmlElement xmlName = m_xsource.CreateElement("display-name");
                         xmlName.SetAttribute("lang", lastChannelSite);
 
-                        xmlName.InnerText = (string)dr["channel_Text"];
+                        xmlName.InnerText = chan.Name;
                         xmlc.AppendChild(xmlName);
 
                         XmlElement xmlurl = m_xsource.CreateElement("url");
-                        xmlurl.InnerText = "http://www." + (string)dr["site"];
+                        xmlurl.InnerText = "http://www." + chan.Site;
                         xmlc.AppendChild(xmlurl);
 
                         // create the channel xmldoc
-                        m_xchannels[(string)dr["xmltv_id"]] = new XmlDocument();
+                        m_xchannels[chan.XmltvId] = new XmlDocument();
 
                         // create the channel in the new xmldoc
                         XmlElement xchannel = m_xchannels[thischannel].CreateElement("channel");
@@ -758,8 +763,8 @@ namespace LorveTro
         {
             XmlDocument xchannel = m_xchannels[channelid];
             // remove all programme nodes
-            XmlNodeList xnp = xchannel.SelectNodes("/tv/programme");
-            foreach (XmlNode xn in new Utils.Isolator(xnp))
+            XmlNodeList xnp = xchannel.SelectNodes("/channel/programme");
+            foreach (XmlNode xn in new Isolator(xnp))
             { xn.ParentNode.RemoveChild(xn); }
 
             // append the channel info from the target for channelid
@@ -784,12 +789,12 @@ namespace LorveTro
         {
             XmlDocument xchannel = xsource.XChannels[xmltv_id];
             // remove all programme nodes
-            XmlNodeList xnp = xchannel.SelectNodes("/tv/programme");
-            foreach (XmlNode xn in new Utils.Isolator(xnp))
+            XmlNodeList xnp = xchannel.SelectNodes("/channel/programme");
+            foreach (XmlNode xn in new Isolator(xnp))
             { xn.ParentNode.RemoveChild(xn); }
 
             // get a fresh start
-            XmlNodeList xnps = xchannel.SelectNodes("/tv/programme");
+            XmlNodeList xnps = xchannel.SelectNodes("/channel/programme");
 
             // append the channel info from the target for channelid
             XmlNodeList xnpt = xtarget.XTarget.SelectNodes("/tv/programme[@channel = \"" + xmltv_id + "\"]");
@@ -802,7 +807,7 @@ namespace LorveTro
                 xchannel.DocumentElement.AppendChild(xnode);
             }
 
-            xnps = xchannel.SelectNodes("/tv/programme");
+            xnps = xchannel.SelectNodes("/channel/programme");
 
             xsource.XChannels[xmltv_id] = xchannel;
         }
