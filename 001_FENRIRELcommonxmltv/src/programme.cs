@@ -158,7 +158,7 @@ namespace FENRIREL.common.xmltv
             foreach (System.Xml.XmlElement lel in el.SelectNodes("credits"))
                 Credits = new Credits(lel);
             // SelectSingleNode returns the first match or null. date, Language, OrigLanguage,
-            // Length, Video, Audio, Premiere and LastChance are built even from null, so an
+            // Length, Video, Audio and LastChance are built even from null, so an
             // imported programme always has these objects, unlike the default constructor.
             System.Xml.XmlElement el3 = (System.Xml.XmlElement)el.SelectSingleNode("date");
             date = new date(el3);
@@ -184,13 +184,14 @@ namespace FENRIREL.common.xmltv
             Video = new Video(el3);
             el3 = (System.Xml.XmlElement)el.SelectSingleNode("audio");
             Audio = new Audio(el3);
-            // previously-shown and new are built only when present, because the element's presence
-            // is itself the information.
+            // previously-shown, premiere and new are built only when present, because the element's
+            // presence is itself the information.
             el3 = (System.Xml.XmlElement)el.SelectSingleNode("previously-shown");
             if (null != el3)
                 PreviouslyShown = new PreviouslyShown(el3);
             el3 = (System.Xml.XmlElement)el.SelectSingleNode("premiere");
-            Premiere = new Premiere(el3);
+            if (null != el3)
+                Premiere = new Premiere(el3);
             el3 = (System.Xml.XmlElement)el.SelectSingleNode("last-chance");
             LastChance = new LastChance(el3);
             el3 = (System.Xml.XmlElement)el.SelectSingleNode("new");
