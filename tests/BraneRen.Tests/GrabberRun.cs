@@ -108,13 +108,15 @@ namespace BraneRen.Tests
             return port;
         }
 
+        /// <summary>Copies the config folder without what an earlier run of the README example wrote there.</summary>
         private static void CopyFolder(string from, string to)
         {
+            Regex written = new Regex(@"(guide.*\.xml|LorveTro\+\+\.log\.txt|hot_cookies\.txt|\.robots|html\.source\.htm|\.channels\.xml)$");
+            Directory.CreateDirectory(to);
             foreach (string dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
                 Directory.CreateDirectory(dir.Replace(from, to));
-            Directory.CreateDirectory(to);
             foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-                File.Copy(file, file.Replace(from, to));
+                if (!written.IsMatch(file)) File.Copy(file, file.Replace(from, to));
         }
     }
 }

@@ -794,7 +794,7 @@ namespace BraneRen
                                 streamResponse = response.GetResponseStream();
                                 // The read timeout uses the base timeout and does not grow with
                                 // the attempt number.
-                                streamResponse.ReadTimeout = timeout;
+                                if (streamResponse.CanTimeout) streamResponse.ReadTimeout = timeout;
 
                                 // Automatic redirect support for RFC 2068 violations
                                 redirect = wr.RequestUri != wr.Address;

@@ -2310,7 +2310,7 @@ namespace BraneRen
                                         sourcecode = " (" + thisShow.Type + ")";
                                     };
 
-                                    thisShow.Description = prev_end + strDesc + sourcesites + sourcecode.Trim();
+                                    thisShow.Description = prev_end + strDesc + sourcesites + sourcecode;
                                 };
                             }
 

@@ -200,7 +200,6 @@ namespace BraneRen
                     int extra = 0;
                     string sName = "";
                     string big_str = "";
-                    string el_str = "";
                     string es_str = "";
                     string ee_str = "";
                     string be_str = "";
@@ -259,21 +258,6 @@ namespace BraneRen
                     else
                     {
                         big_str = null;
-                    }
-                    if (filters.Length > extra + 1)
-                    {
-                        //el_str
-                        el_str = filters[extra + 1];
-                        el_str = el_str.Replace("'index_variable_element'", ChannelToUpdate.VariableElement);
-                        foreach (PropertyInfo s in typeof(RW_GlobalElements).GetProperties())
-                        {
-                            el_str = el_str.Replace("'global_" + s.Name + "'", s.GetValue(ChannelToUpdate.Globals, null).ToString());
-                        }
-                        extra++;
-                    }
-                    else
-                    {
-                        el_str = null;
                     }
                     if (filters.Length > extra + 1)
                     {
@@ -376,9 +360,9 @@ namespace BraneRen
                             {
                                 Log.LogLine(Log.Lvl.Debug, "     blockstart   (bs): " + big_str, true, Log.OutputType.All);
                             }
-                            if (el_str != null)
+                            if (es_str != null)
                             {
-                                Log.LogLine(Log.Lvl.Debug, "     elementstart (es): " + el_str, true, Log.OutputType.All);
+                                Log.LogLine(Log.Lvl.Debug, "     elementstart (es): " + es_str, true, Log.OutputType.All);
                             }
                             if (ee_str != null)
                             {
