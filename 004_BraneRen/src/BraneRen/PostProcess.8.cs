@@ -51,9 +51,7 @@ namespace BraneRen
                     Log.LogLine(Log.Lvl.Warning, "!! Warning : Target xmltv file must be different from   " + Program.config.XmltvFile + " !!", true, Log.OutputType.All);
                     Log.LogLine(Log.Lvl.Warning, "             Path of the Target xmltvfile changed to    " + Path.Combine(Program.config.ConfigFolder, subfolder), true, Log.OutputType.All);
                     Log.LogLine(Log.Lvl.Warning, "             Change the <filename> in " + subfolder + ".config.xml", true, Log.OutputType.All);
-                    // The fallback puts the grabber's file name under MdbConfigIniLogPath. The
-                    // warning above names ConfigFolder\subfolder instead.
-                    filename = Path.Combine(MdbConfigIniLogPath, Path.GetFileName(Program.config.XmltvFile));
+                    filename = Path.Combine(Program.config.ConfigFolder, subfolder, Path.GetFileName(Program.config.XmltvFile));
                 }
 
                 return filename;
@@ -173,7 +171,7 @@ namespace BraneRen
             /// </summary>
             private Dictionary<int, string[]> EvaluateContent(string MdborRex, XmlNodeList tryNodes, Dictionary<int, string[]> Content)
             {
-                // remove-/keeponly elements credits and presenters (<prensenter>)
+                // remove-/keeponly elements credits and presenters (<presenter>)
 
                 string xn = tryNodes[0].Name;
                 bool contentfound = false;
@@ -183,9 +181,7 @@ namespace BraneRen
                     case "credits":
                         removekeeponlyelement = true;
                         break;
-                    // This matches the element name exactly as spelled here. Any other spelling
-                    // falls to the default and is not treated as remove/keep only.
-                    case "prensenter":
+                    case "presenter":
                         removekeeponlyelement = true;
                         break;
                     case "writer":
@@ -206,10 +202,10 @@ namespace BraneRen
                     case "date":
                         removekeeponlyelement = true;
                         break;
-                    case "quality":
+                    case "videoquality":
                         removekeeponlyelement = true;
                         break;
-                    case "aspect":
+                    case "videoaspect":
                         removekeeponlyelement = true;
                         break;
                     default:

@@ -1,0 +1,77 @@
+using System.IO;
+using System.Xml;
+using Xunit;
+
+namespace BraneRen.Tests
+{
+    /// <summary>
+    /// The REX post-process: &lt;postprocess run="y"&gt;rex&lt;/postprocess&gt; in the config rearranges the
+    /// grabbed guide by rex/rex.config.xml into the file that config names.
+    /// </summary>
+    public class RexTests
+    {
+        private static GrabberRun WithRex(GrabberRun run, string rexConfig = null)
+        {
+            string config = Path.Combine(run.Folder, "LorveTro++.config.xml");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("</settings>", "  <postprocess run=\"y\">rex</postprocess>\n</settings>"));
+            if (rexConfig != null) File.WriteAllText(Path.Combine(run.Folder, "rex", "rex.config.xml"), rexConfig);
+            return run;
+        }
+
+        private static XmlDocument Guide(GrabberRun run, string name)
+        {
+            XmlDocument guide = new XmlDocument();
+            guide.LoadXml(run.File_(name));
+            return guide;
+        }
+
+        [Fact]
+        public void Rex_WritesTheRearrangedGuideAndLeavesTheGrabbersOwn()
+        {
+            using (GrabberRun run = WithRex(new GrabberRun()).Run())
+            {
+                Assert.True(run.ExitCode == 0, run.Output);
+                XmlNode grabbed = Guide(run, "guide.xml").SelectSingleNode("/tv/programme[title='Morning News']");
+                Assert.Equal("Early edition", grabbed.SelectSingleNode("sub-title").InnerText);
+                Assert.NotNull(grabbed.SelectSingleNode("credits"));
+
+                // example/rex/rex.config.xml: the sub-title goes in front of the description, sub-title and credits go
+                XmlDocument rex = Guide(run, "rex/guide-rex.xml");
+                Assert.Equal(17, rex.SelectNodes("/tv/programme").Count);
+                Assert.Empty(rex.SelectNodes("//sub-title | //credits"));
+                XmlNode first = rex.SelectSingleNode("/tv/programme[title='Morning News']");
+                Assert.StartsWith("Early edition: The news of the morning, with weather and traffic", first.SelectSingleNode("desc").InnerText);
+                Assert.EndsWith("(n)", first.SelectSingleNode("desc").InnerText);
+                Assert.Equal("News", first.SelectSingleNode("category").InnerText);
+                Assert.StartsWith("Animated shorts for young viewers", rex.SelectSingleNode("/tv/programme[title='Cartoon Time']/desc").InnerText);
+                Assert.Contains("Finished Postprocess REX", run.Log);
+
+                // a <filename> naming the grabber's guide is turned into the rex folder
+                string rexConfig = Path.Combine(run.Folder, "rex", "rex.config.xml");
+                File.WriteAllText(rexConfig, File.ReadAllText(rexConfig).Replace("guide-rex.xml", "../guide.xml"));
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Contains("Target xmltv file must be different from", run.Log);
+                Assert.Equal(9, Guide(run, "guide.xml").SelectNodes("//sub-title").Count);
+                Assert.Empty(Guide(run, "rex/guide.xml").SelectNodes("//sub-title"));
+            }
+        }
+
+        [Fact]
+        public void Rex_RemoveKeepOnlyElementsWithContentAreReportedAndIgnored()
+        {
+            string rexConfig = "<settings>\n  <filename>guide-rex.xml</filename>\n  <credits>director</credits>\n  <presenter>'title'</presenter>\n  <sub-title></sub-title>\n</settings>\n";
+            using (GrabberRun run = WithRex(new GrabberRun(), rexConfig).Run())
+            {
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Contains("xmltv element -credits- is 'remove/keep' only!", run.Log);
+                Assert.Contains("Irregular rex.config specification: <credits>director</credits> , ignored!!", run.Log);
+                Assert.Contains("xmltv element -presenter- is 'remove/keep' only!", run.Log);
+
+                XmlDocument rex = Guide(run, "rex/guide-rex.xml");
+                Assert.Equal("Anna Byrne", rex.SelectSingleNode("/tv/programme[title='Morning News']/credits/director").InnerText);
+                Assert.Empty(rex.SelectNodes("//sub-title"));
+            }
+        }
+    }
+}
