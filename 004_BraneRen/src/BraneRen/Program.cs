@@ -867,7 +867,8 @@ namespace BraneRen
                                             };
                                             // The restored target has already been written above,
                                             // so the normal write at the end of the channel loop
-                                            // is skipped.
+                                            // is skipped; the channel still counts.
+                                            cnt++;
                                             continue;  // next channel please
                                         }
 

@@ -304,12 +304,15 @@ namespace BraneRen
             // Read the file line by line.
             StringReader sr = new StringReader(siteinitext);
             int linenr = 0;
+            SiteIniSyntaxChecker checker = new SiteIniSyntaxChecker();
 
             try
             {
                 while ((siteinirecord = sr.ReadLine()) != null)
                 {
                     linenr++;
+                    // Each line is checked as written, before its closing } is cut off below.
+                    if (!checker.checkLine(linenr, siteinirecord)) throw new InvalidSiteIniSyntaxException(checker.error);
 
                     siteinirecord = siteinirecord.Trim();
                     int bracketpos;

@@ -1,0 +1,137 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml;
+using Xunit;
+
+namespace BraneRen.Tests
+{
+    /// <summary>
+    /// The grab job: a missing channel and robots.txt, the merge of a second run into the guide,
+    /// the mode letters, and the siteini checks (debug dump, exit 4000 on a bad line).
+    /// </summary>
+    public class GrabTests
+    {
+        private const string Config = "LorveTro++.config.xml";
+        private const string Ini = "siteini.user/stubtv.ini";
+
+        [Fact]
+        public void Grab_SkipsAMissingChannelAndFlagsOneRobotsDisallows()
+        {
+            using (GrabberRun run = new GrabberRun())
+            {
+                // ch9 has no index page (404); the page of "private" sits under /private/, which the stub robots.txt disallows
+                Edit(run, Config, "<timespan>1</timespan>", "<timespan>0</timespan>");
+                Edit(run, Config, "  <channel update=\"i\" site=\"stubtv\" site_id=\"ch2\"",
+                     "  <channel update=\"i\" site=\"stubtv\" site_id=\"ch9\" xmltv_id=\"Missing.stub\">Missing</channel>\n" +
+                     "  <channel update=\"i\" site=\"stubtv\" site_id=\"private\" xmltv_id=\"Private.stub\">Private</channel>\n" +
+                     "  <channel update=\"i\" site=\"stubtv\" site_id=\"ch2\"");
+                run.Mode("").Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Contains("no index page data received from Missing.stub", run.Log);
+                Assert.Contains("(   4/4   ) STUBTV -- chan. (xmltv_id=StubTwo.stub)", run.Log);
+                XmlDocument guide = Guide(run, "guide.xml");
+                Assert.Equal(0, guide.SelectNodes("/tv/programme[@channel='Missing.stub']").Count);
+                Assert.Equal(4, guide.SelectNodes("/tv/programme[@channel='StubTwo.stub']").Count);
+
+                // robots.txt is kept in robots/; a disallowed channel is flagged, and grabbed as the code does
+                Assert.Contains("Disallow: /private/", File.ReadAllText(Path.Combine(run.Folder, "robots", "127.0.0.1:" + run.Port + ".robots")));
+                Assert.Contains("stubtv doesn't allow epg grabbing", run.Log);
+                Assert.Equal("Closed Doors", guide.SelectSingleNode("/tv/programme[@channel='Private.stub']/title").InnerText);
+
+                // mode ! skips robots.txt
+                Directory.Delete(Path.Combine(run.Folder, "robots"), true);
+                run.Mode("!").Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.DoesNotContain("allow epg grabbing", run.Log);
+                Assert.False(Directory.Exists(Path.Combine(run.Folder, "robots")));
+            }
+        }
+
+        [Fact]
+        public void SecondRun_KeepsSameShowsChangesAChangedOneAndAddsANewOne()
+        {
+            using (GrabberRun run = new GrabberRun().Mode("").Run())
+            {
+                // between the runs: today's Midday Report starts 15 minutes later, Stub Two's last show is gone
+                XmlDocument guide = Guide(run, "guide.xml");
+                XmlElement midday = (XmlElement)guide.SelectSingleNode("/tv/programme[title='Midday Report']");
+                string start = midday.GetAttribute("start");
+                midday.SetAttribute("start", start.Replace("120000", "121500"));
+                XmlNode last = guide.SelectNodes("/tv/programme[@channel='StubTwo.stub']").Cast<XmlNode>().Last();
+                last.ParentNode.RemoveChild(last);
+                guide.Save(Path.Combine(run.Folder, "guide.xml"));
+
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Contains("ii.........", run.Output);
+                Assert.Contains("ii..c....n", run.Output);
+                guide = Guide(run, "guide.xml");
+                Assert.Equal(17, guide.SelectNodes("/tv/programme").Count);
+                Assert.Equal(start, ((XmlElement)guide.SelectSingleNode("/tv/programme[title='Midday Report']")).GetAttribute("start"));
+                Assert.Equal(new[] { "News and weather at noon (c)", "A concert recorded last summer (n)" },
+                             guide.SelectNodes("/tv/programme/desc[contains(., ')')]").Cast<XmlNode>().Select(n => n.InnerText));
+            }
+        }
+
+        [Fact]
+        public void ModeLetters_NoWaitsDebugGuideVerifyTimingsNoSuffixesNoUpload()
+        {
+            using (GrabberRun run = new GrabberRun().Mode("dvmn"))
+            {
+                Stopwatch watch = Stopwatch.StartNew();
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                // ~: without it the run ends with waits of 3 s and 5 s
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(8), watch.Elapsed.ToString());
+                // d: the guide goes to guide-debug.xml instead
+                Assert.False(File.Exists(Path.Combine(run.Folder, "guide.xml")));
+                XmlDocument guide = Guide(run, "guide-debug.xml");
+                // v: a second pass per channel that adds nothing twice
+                Assert.Equal(2, Regex.Matches(run.Log, "Verifying result and performing remaining updates").Count);
+                Assert.Equal(17, guide.SelectNodes("/tv/programme").Count);
+                // m: time per update; n: no "(n)" after the descriptions; #: no statistics upload
+                Assert.Contains(" sec/update", run.Log);
+                Assert.Equal(0, guide.SelectNodes("/tv/programme/desc[contains(., '(n)')]").Count);
+                Assert.DoesNotContain("statistics upload", run.Log);
+            }
+        }
+
+        [Fact]
+        public void SiteIni_DebugWritesThePageAndABadLineEndsWith4000()
+        {
+            using (GrabberRun run = new GrabberRun().Mode(""))
+            {
+                Edit(run, Ini, "index_title.scrub {single|", "index_title.scrub {single(debug)|");
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Contains("<span class=\"title\">", run.File_("html.source.htm"));
+
+                Edit(run, Ini, "|</span>|</span>}\nindex_description", "|</span>|</span>\nindex_description");
+                run.Run();
+                Assert.Equal(4000 % 256, run.ExitCode);
+                Assert.Contains("InvalidSiteIniSyntaxException", run.Log);
+                Assert.Contains("stubtv.ini", run.Log);
+                Assert.Contains("line: 15", run.Log);
+                Assert.Contains("No end of the command line } found", run.Log);
+            }
+        }
+
+        private static void Edit(GrabberRun run, string file, string from, string to)
+        {
+            string path = Path.Combine(run.Folder, file);
+            string text = File.ReadAllText(path);
+            Assert.Contains(from, text);
+            File.WriteAllText(path, text.Replace(from, to));
+        }
+
+        private static XmlDocument Guide(GrabberRun run, string file)
+        {
+            XmlDocument guide = new XmlDocument();
+            guide.LoadXml(run.File_(file));
+            return guide;
+        }
+    }
+}
