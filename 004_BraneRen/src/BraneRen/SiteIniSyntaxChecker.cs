@@ -119,6 +119,9 @@ namespace BraneRen
 					case "index_urlsubdetail":
 					case "index_showicon":
 					case "url_index":
+					case "url_preload":
+					case "urlsubdetail":
+					case "detail_urlsubdetail":
 					case "url_primarysearch":
 					case "url_mdb_p1":
 					case "url_mdb_p2":
@@ -197,6 +200,12 @@ namespace BraneRen
 					case "select":
 					case "sort":
 					case "list":
+					case "set":
+					case "timezone":
+					// format
+					case "number":
+					case "letter":
+					case "xmltv":
 
 						// This pattern also consumes whitespace inside the class, so the remaining
 						// line starts at (, | or }.
