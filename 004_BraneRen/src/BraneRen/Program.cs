@@ -311,9 +311,9 @@ namespace BraneRen
                                                                     Chan.Channel.UpdateT, cnt + 1, config.TotalChannelCnt),
                                                                       true, Log.OutputType.All);
                                         // For combined channels, the source channel document is
-                                        // rebuilt from the target's current programmes before the
-                                        // first site adds to it.
-                                        if (Chan.Channel.IsCombiChannel && Chan.Channel.IsCombiChannelFirst)
+                                        // rebuilt from the target's current programmes before each
+                                        // later site adds to it, so it sees what the earlier ones added.
+                                        if (Chan.Channel.IsCombiChannel && !Chan.Channel.IsCombiChannelFirst)
                                         {
                                             RefreshXChannel(xSource, xTarget, Chan.Channel.XmltvId);
                                         }
@@ -1274,7 +1274,6 @@ namespace BraneRen
                     //        
                     string SkipReason = "";
                     bool DoOnlyThis = false;
-                    string Date = date.ToString("dd/MM/yyyy", CultureInfo.CurrentCulture);
                     string strShow = sShows[n];
 
                     // this one does the actual scrubbing of the show index and stores all element into the fiel SHOW, which we continue to use still.
@@ -1299,6 +1298,8 @@ namespace BraneRen
                     // now show is added
                     string logStart = times.LogStart;
                     date = times.Date;
+                    // the channel period is laid on the day this show starts
+                    string Date = times.Start.ToString("dd/MM/yyyy", CultureInfo.CurrentCulture);
                     bool Crap = times.Crap; SkipReason = times.strCrap;
 
                     String start = "";

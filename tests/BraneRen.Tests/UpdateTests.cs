@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Xunit;
+
+namespace BraneRen.Tests
+{
+    /// <summary>
+    /// Update modes, channel groups, special channels and one-show-only, each from the program's
+    /// start on the stub site (ch1: 5 shows today, 4 tomorrow; ch2: 4 and 4), with the config
+    /// written into the temporary copy before the run.
+    /// </summary>
+    public class UpdateTests
+    {
+        private static void WriteConfig(GrabberRun run, string settings)
+        {
+            File.WriteAllText(Path.Combine(run.Folder, "LorveTro++.config.xml"),
+                "<?xml version=\"1.0\"?>\n<settings>\n  <filename>guide.xml</filename>\n  <mode>~#</mode>\n" +
+                "  <logging>on</logging>\n  <retry time-out=\"5\">2</retry>\n" + settings + "</settings>\n");
+        }
+
+        private static XmlDocument Guide(GrabberRun run)
+        {
+            Assert.True(run.ExitCode == 0, run.Output);
+            XmlDocument guide = new XmlDocument();
+            guide.LoadXml(run.File_("guide.xml"));
+            return guide;
+        }
+
+        private static string[] Titles(XmlDocument guide, string channel, string filter = "")
+        {
+            return guide.SelectNodes("/tv/programme[@channel='" + channel + "'" + filter + "]/title")
+                        .Cast<XmlNode>().Select(n => n.InnerText).ToArray();
+        }
+
+        [Fact]
+        public void UpdateTypes_KeepAndFetchAgainWhatTheirModeSays()
+        {
+            using (GrabberRun run = new GrabberRun().Mode("").Run())
+            {
+                // the existing guide: every description "old", tomorrow's "City of Glass" missing,
+                // and a show of yesterday in front of StubOne's
+                XmlDocument old = Guide(run);
+                foreach (XmlNode desc in old.SelectNodes("/tv/programme/desc")) desc.InnerText = "old";
+                XmlNode city = old.SelectSingleNode("/tv/programme[title='City of Glass']");
+                city.ParentNode.RemoveChild(city);
+                XmlElement first = (XmlElement)old.SelectSingleNode("/tv/programme[@channel='StubOne.stub']");
+                XmlElement past = (XmlElement)first.CloneNode(true);
+                string zone = first.GetAttribute("start").Substring(14);
+                past.SetAttribute("start", DateTime.Today.AddDays(-1).ToString("yyyyMMdd") + "120000" + zone);
+                past.SetAttribute("stop", DateTime.Today.AddDays(-1).ToString("yyyyMMdd") + "130000" + zone);
+                past["title"].InnerText = "Yesterday";
+                first.ParentNode.InsertBefore(past, first);
+
+                // StubTwo has no update value and is skipped; StubOne's shows that keep "old" are the
+                // ones its update type keeps of the guide, the others were fetched again
+                string tomorrow = " and starts-with(@start,'" + DateTime.Today.AddDays(1).ToString("yyyyMMdd") + "')";
+                var expected = new[] {
+                    new { Type = "none", Shows = 8, Old = Titles(old, "StubOne.stub", " and title!='Yesterday'") },
+                    new { Type = "i", Shows = 9, Old = Titles(old, "StubOne.stub", " and title!='Yesterday'") },
+                    new { Type = "l", Shows = 9, Old = Titles(old, "StubOne.stub", tomorrow) },
+                    new { Type = "s", Shows = 9, Old = new string[0] },
+                    new { Type = "f", Shows = 9, Old = new string[0] } };
+                foreach (var e in expected)
+                {
+                    old.Save(Path.Combine(run.Folder, "guide.xml"));
+                    WriteConfig(run, "  <timespan>1</timespan>\n" +
+                        "  <channel update=\"" + e.Type + "\" site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"StubOne.stub\">Stub One</channel>\n" +
+                        "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"StubTwo.stub\">Stub Two</channel>\n");
+                    XmlDocument guide = Guide(run.Run());
+                    Assert.True(e.Shows == Titles(guide, "StubOne.stub").Length, e.Type);
+                    Assert.True(e.Old.SequenceEqual(Titles(guide, "StubOne.stub", " and desc='old'")), e.Type);
+                    Assert.Empty(Titles(guide, "StubOne.stub", " and title='Yesterday'"));
+                    Assert.Equal(8, Titles(guide, "StubTwo.stub", " and desc='old'").Length);
+                    Assert.Contains("(xmltv_id=StubTwo.stub) -- skipped .. mode None", run.Log);
+                }
+
+                // a channel group overrides the global timespan and update: StubTwo today only, all
+                // fetched again (force), while StubOne keeps the global incremental update
+                old.Save(Path.Combine(run.Folder, "guide.xml"));
+                WriteConfig(run, "  <timespan>1</timespan>\n  <update>i</update>\n" +
+                    "  <channel site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"StubOne.stub\">Stub One</channel>\n" +
+                    "  <channels name=\"today only\">\n    <timespan>0</timespan>\n    <update>f</update>\n" +
+                    "    <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"StubTwo.stub\">Stub Two</channel>\n  </channels>\n");
+                XmlDocument grouped = Guide(run.Run());
+                Assert.Equal(8, Titles(grouped, "StubOne.stub", " and desc='old'").Length);
+                Assert.Equal(new[] { "Cartoon Time", "Wild Coasts", "Midday Report", "Football Tonight" }, Titles(grouped, "StubTwo.stub"));
+                Assert.Empty(Titles(grouped, "StubTwo.stub", " and desc='old'"));
+                Assert.Contains("Group (", run.Log);
+                Assert.Contains(") today only:", run.Log);
+            }
+        }
+
+        [Fact]
+        public void SpecialChannels_PeriodIncludeExcludeCombiAndSameAs()
+        {
+            using (GrabberRun run = new GrabberRun())
+            {
+                WriteConfig(run, "  <timespan>1</timespan>\n  <update>i</update>\n" +
+                    "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"Mornings.stub\" period=\"07:00-10:00\">Mornings</channel>\n" +
+                    "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"NoNews.stub\" exclude=\"report|tonight\">No news</channel>\n" +
+                    "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"Cartoons.stub\" include=\"cartoon\">Cartoons</channel>\n" +
+                    "  <channel site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"Combo.stub\" period=\"06:00-08:00\">Combo</channel>\n" +
+                    "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"Combo.stub\" period=\"07:30-13:00\">Combo</channel>\n" +
+                    "  <channel same_as=\"Mornings.stub\" offset=\"1\" xmltv_id=\"MorningsPlus1.stub\">Mornings +1</channel>\n" +
+                    "  <channel same_as=\"Combo.stub\" xmltv_id=\"ComboToo.stub\">Combo too</channel>\n");
+                XmlDocument guide = Guide(run.Run());
+
+                // the period holds on each day, also for the first show of a new day
+                Assert.Equal(new[] { "Cartoon Time", "Wild Coasts", "Cartoon Time", "Wild Coasts" }, Titles(guide, "Mornings.stub"));
+                Assert.Equal(new[] { "Cartoon Time", "Wild Coasts", "Cartoon Time", "Wild Coasts", "Stars on Stage" }, Titles(guide, "NoNews.stub"));
+                Assert.Equal(new[] { "Cartoon Time", "Cartoon Time" }, Titles(guide, "Cartoons.stub"));
+
+                // two sites merged under one xmltv_id: the later one fits its shows between the
+                // earlier one's, so the channel's shows follow each other without overlap
+                Assert.Equal(new[] { "Morning News", "Garden Hour", "Wild Coasts", "Midday Report", "Morning News", "Cooking Together", "Wild Coasts", "Midday Report" },
+                             Titles(guide, "Combo.stub"));
+                string stop = "";
+                foreach (XmlElement show in guide.SelectNodes("/tv/programme[@channel='Combo.stub']"))
+                {
+                    Assert.True(string.CompareOrdinal(show.GetAttribute("start"), stop) >= 0, show.OuterXml);
+                    stop = show.GetAttribute("stop");
+                }
+
+                // same_as with an offset copies the shows an hour later; without one it only adds
+                // its name to the original channel
+                XmlElement[] mornings = guide.SelectNodes("/tv/programme[@channel='Mornings.stub']").Cast<XmlElement>().ToArray();
+                XmlElement[] plus1 = guide.SelectNodes("/tv/programme[@channel='MorningsPlus1.stub']").Cast<XmlElement>().ToArray();
+                Assert.Equal(mornings.Length, plus1.Length);
+                for (int i = 0; i < plus1.Length; i++)
+                {
+                    DateTime start = DateTime.ParseExact(mornings[i].GetAttribute("start").Substring(0, 14), "yyyyMMddHHmmss", null);
+                    Assert.StartsWith(start.AddHours(1).ToString("yyyyMMddHHmmss"), plus1[i].GetAttribute("start"));
+                    Assert.Equal(mornings[i]["title"].InnerText, plus1[i]["title"].InnerText);
+                }
+                Assert.Equal(new[] { "Combo", "Combo too" },
+                             guide.SelectNodes("/tv/channel[@id='Combo.stub']/display-name").Cast<XmlNode>().Select(n => n.InnerText));
+                Assert.Null(guide.SelectSingleNode("/tv/channel[@id='ComboToo.stub']"));
+            }
+        }
+
+        [Fact]
+        public void OneShowOnly_KeepsTheShowOnAtTheTimeAndRenewsIt()
+        {
+            using (GrabberRun run = new GrabberRun())
+            {
+                // 22:30 inline for the global group; 20:15 by attribute in a channel group
+                WriteConfig(run, "  <timespan>1 22:30</timespan>\n  <update>i</update>\n" +
+                    "  <channel site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"StubOne.stub\">Stub One</channel>\n" +
+                    "  <channels>\n    <timespan oneshowonly=\"20:15\">1</timespan>\n" +
+                    "    <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"StubTwo.stub\">Stub Two</channel>\n  </channels>\n");
+                XmlDocument guide = Guide(run.Run());
+                Assert.Equal(new[] { "City of Glass" }, Titles(guide, "StubOne.stub"));
+                Assert.Equal(new[] { "Football Tonight" }, Titles(guide, "StubTwo.stub"));
+                Assert.Contains("one-show-only mode for show around 22:30", run.Log);
+
+                // the next run renews the kept show instead of leaving it as it is
+                guide = Guide(run.Run());
+                Assert.Equal(new[] { "City of Glass" }, Titles(guide, "StubOne.stub"));
+                Assert.EndsWith("(r)", guide.SelectSingleNode("/tv/programme[@channel='StubTwo.stub']/desc").InnerText);
+            }
+        }
+    }
+}
