@@ -244,7 +244,7 @@ namespace BraneRen
                     // off for the run.
                     Log.Enable = true;
                     Log.LogLine(Log.Lvl.Debug, "\nWARNING :", true, Log.OutputType.All);
-                    Log.LogLine(Log.Lvl.Debug, "\tno credentials with site_id - " + grpChan.Site + " - in " + Program.ConfigIniLogPath + "LorveTro++.xml", true, Log.OutputType.All);
+                    Log.LogLine(Log.Lvl.Debug, "\tno credentials with site_id - " + grpChan.Site + " - in " + Program.ConfigIniLogPath + "LorveTro++.config.xml", true, Log.OutputType.All);
                     m_user = "??";
                     m_password = "??";
                 }

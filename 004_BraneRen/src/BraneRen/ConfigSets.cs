@@ -329,7 +329,7 @@ namespace BraneRen
                     if (parent == null)
                     {
                         // we are a global setting
-                        if (!(("filename" == n.Name) || ("mode" == n.Name) || ("postprocess" == n.Name) || ("logging" == n.Name) || ("skip" == n.Name) || ("channels" == n.Name) || ("retry" == n.Name) || ("proxy" == n.Name) || ("user-agent" == n.Name) || ("timespan" == n.Name) || ("update" == n.Name) || ("channel" == n.Name)))
+                        if (!(("filename" == n.Name) || ("mode" == n.Name) || ("postprocess" == n.Name) || ("logging" == n.Name) || ("skip" == n.Name) || ("channels" == n.Name) || ("retry" == n.Name) || ("proxy" == n.Name) || ("user-agent" == n.Name) || ("timespan" == n.Name) || ("update" == n.Name) || ("channel" == n.Name) || ("credentials" == n.Name)))
                         {
                             InvalidConfigException e = new InvalidConfigException(new FENRIREL.Common.LogMessage(FENRIREL.Common.Log.Lvl.Error, "Settings element contains invalid sub-element \"" + n.Name + "\""));
                             e.Line = ((PositionXmlElement)n).LineNumber;

@@ -1,0 +1,3 @@
+#!/bin/sh
+# writes its arguments in capitals
+echo "$*" | tr a-z A-Z
