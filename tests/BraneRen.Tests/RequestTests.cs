@@ -109,7 +109,7 @@ namespace BraneRen.Tests
                 XmlDocument list = new XmlDocument();
                 list.LoadXml(run.File_("stubreq.channels.xml"));
                 Assert.Equal("stubreq", list.DocumentElement.GetAttribute("site"));
-                Assert.Equal(new[] { "news|Stub News|Stub News", "sport|Stub Sport|Stub Sport", "kids|Stub Kids|Stub Kids" },
+                Assert.Equal(new[] { "news|news|Stub News", "sport|sport|Stub Sport", "kids|kids|Stub Kids" },
                              list.SelectNodes("/site/channels/channel[@site='stubreq' and @update='i']").Cast<XmlElement>()
                                  .Select(c => c.GetAttribute("site_id") + "|" + c.GetAttribute("xmltv_id") + "|" + c.InnerText));
             }

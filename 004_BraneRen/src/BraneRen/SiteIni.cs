@@ -1112,10 +1112,7 @@ namespace BraneRen
                                         string alloc = siteinielement[0].Split(new string[] { "alloc=", ")" }, StringSplitOptions.RemoveEmptyEntries)[1];
                                         m_indexsitechannelallocs = alloc.Split(',');
                                     }
-                                    else
-                                    {
-                                        m_indexsitechannel[m_indexsitechannel.Count] = siteinielement;
-                                    }
+                                    m_indexsitechannel[m_indexsitechannel.Count] = siteinielement;
                                 }
                             }
                             if (siteinirecord.StartsWith("index_site_channel.modify"))
@@ -1138,10 +1135,7 @@ namespace BraneRen
                                         string alloc = siteinielement[0].Split(new string[] { "alloc=", ")" }, StringSplitOptions.RemoveEmptyEntries)[1];
                                         m_indexsiteidallocs = alloc.Split(',');
                                     }
-                                    else
-                                    {
-                                        m_indexsiteid[m_indexsiteid.Count] = siteinielement;
-                                    }
+                                    m_indexsiteid[m_indexsiteid.Count] = siteinielement;
                                 }
                             }
                             if (siteinirecord.StartsWith("index_site_id.modify"))
