@@ -35,7 +35,7 @@ namespace BraneRen.Tests
                         Assert.True(run.ExitCode == 0, run.Output);
                         Assert.Empty(site.Refused);
                         Assert.Equal(new[] { "Early News", "Morning Desk", "Lunch Report", "Evening News", "Late Talk" }, Titles(run));
-                        Assert.Contains("POST /guide channel=news&day=0&part=pm", site.Served);
+                        Assert.Contains("POST /guide channel=news&day=0&part=pm&user=viewer", site.Served);
                     }
                 }
             }

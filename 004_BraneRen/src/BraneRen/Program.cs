@@ -580,6 +580,7 @@ namespace BraneRen
 
                                                                         headevalue = headevalue.Replace("'urldate'", Chan.UrlDate[days]);
                                                                         headevalue = headevalue.Replace("'channel'", Chan.Channel.SiteId);
+                                                                        if (headevalue.Contains("'config_credentials")) { headevalue = headevalue.Replace("'config_credentials_user'", Chan.User).Replace("'config_credentials_password'", Chan.Password); }
                                                                         if (!Chan.ScrubStrings.UrlIndexPostBack)
                                                                         {
                                                                             headevalue = headevalue.Replace("'index_variable_element'", Chan.VariableElement);
