@@ -249,8 +249,7 @@ namespace BraneRen
 
             /// <summary>
             /// Scrubs one title per configured title definition and then runs the "match"
-            /// operations on each. A slot is filled only when operations exist, so other entries
-            /// stay null.
+            /// operations on each; every definition fills one slot.
             /// </summary>
             private string[] GetTitles(MdbIni mi) 
             {
@@ -286,10 +285,9 @@ namespace BraneRen
                                  where p.GetPublicCustomAttributes(false).Any(a => a is TempElement)
                                  select "mdb_" + p.Name).ToList();
                         PostProcess.scrub.ScrubOperations(SelectedOperations(elements, "match"), "mdb", false, false);
-
-                        titles[titlenr] = m_mdb.title;
-                        titlenr += 1;
                     }
+                    titles[titlenr] = m_mdb.title;
+                    titlenr += 1;
                 }
                 return titles;
             }

@@ -1076,7 +1076,7 @@ namespace BraneRen
                             // A new credits element is placed after the last desc, otherwise after
                             // the last sub-title, otherwise after the last title. This keeps it in
                             // that order within the programme.
-                            if (xn.SelectSingleNode("credits") == null)
+                            if (xn.SelectSingleNode("credits") == null && splitDirectors.Length != 0)
                             {
                                 Credits[0] = Xmltv.CreateElement("credits");
                                 int rntc = xn.SelectNodes("desc").Count;
@@ -1148,7 +1148,7 @@ namespace BraneRen
                             splitActors = Utils.RemoveDuplicates(splitActors, "name", mdbini.StringMatch, false, "all", "keepfirst"); // names have no particular order
                             XmlElement[] Credits = new XmlElement[1];
                             XmlElement[] Actors = new XmlElement[splitActors.Length];
-                            if (xn.SelectSingleNode("credits") == null)
+                            if (xn.SelectSingleNode("credits") == null && splitActors.Length != 0)
                             {
                                 Credits[0] = Xmltv.CreateElement("credits");
                                 int rntc = xn.SelectNodes("desc").Count;
