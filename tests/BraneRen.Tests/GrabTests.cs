@@ -32,7 +32,7 @@ namespace BraneRen.Tests
                 Assert.True(run.ExitCode == 0, run.Output);
                 Assert.Contains("no index page data received from Missing.stub", run.Log);
                 Assert.Contains("(   4/4   ) STUBTV -- chan. (xmltv_id=StubTwo.stub)", run.Log);
-                XmlDocument guide = Guide(run, "guide.xml");
+                XmlDocument guide = run.Xml("guide.xml");
                 Assert.Equal(0, guide.SelectNodes("/tv/programme[@channel='Missing.stub']").Count);
                 Assert.Equal(4, guide.SelectNodes("/tv/programme[@channel='StubTwo.stub']").Count);
 
@@ -56,7 +56,7 @@ namespace BraneRen.Tests
             using (GrabberRun run = new GrabberRun().Mode("").Run())
             {
                 // between the runs: today's Midday Report starts 15 minutes later, Stub Two's last show is gone
-                XmlDocument guide = Guide(run, "guide.xml");
+                XmlDocument guide = run.Xml("guide.xml");
                 XmlElement midday = (XmlElement)guide.SelectSingleNode("/tv/programme[title='Midday Report']");
                 string start = midday.GetAttribute("start");
                 midday.SetAttribute("start", start.Replace("120000", "121500"));
@@ -68,7 +68,7 @@ namespace BraneRen.Tests
                 Assert.True(run.ExitCode == 0, run.Output);
                 Assert.Contains("ii.........", run.Output);
                 Assert.Contains("ii..c....n", run.Output);
-                guide = Guide(run, "guide.xml");
+                guide = run.Xml("guide.xml");
                 Assert.Equal(17, guide.SelectNodes("/tv/programme").Count);
                 Assert.Equal(start, ((XmlElement)guide.SelectSingleNode("/tv/programme[title='Midday Report']")).GetAttribute("start"));
                 Assert.Equal(new[] { "News and weather at noon (c)", "A concert recorded last summer (n)" },
@@ -88,7 +88,7 @@ namespace BraneRen.Tests
                 Assert.True(watch.Elapsed < TimeSpan.FromSeconds(8), watch.Elapsed.ToString());
                 // d: the guide goes to guide-debug.xml instead
                 Assert.False(File.Exists(Path.Combine(run.Folder, "guide.xml")));
-                XmlDocument guide = Guide(run, "guide-debug.xml");
+                XmlDocument guide = run.Xml("guide-debug.xml");
                 // v: a second pass per channel that adds nothing twice
                 Assert.Equal(2, Regex.Matches(run.Log, "Verifying result and performing remaining updates").Count);
                 Assert.Equal(17, guide.SelectNodes("/tv/programme").Count);
@@ -127,11 +127,5 @@ namespace BraneRen.Tests
             File.WriteAllText(path, text.Replace(from, to));
         }
 
-        private static XmlDocument Guide(GrabberRun run, string file)
-        {
-            XmlDocument guide = new XmlDocument();
-            guide.LoadXml(run.File_(file));
-            return guide;
-        }
     }
 }

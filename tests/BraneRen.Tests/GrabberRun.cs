@@ -67,6 +67,13 @@ namespace BraneRen.Tests
         public string File_(string name) { return File.ReadAllText(Path.Combine(Folder, name)); }
         public string Log { get { return File_("LorveTro++.log.txt"); } }
 
+        public System.Xml.XmlDocument Xml(string name)
+        {
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.LoadXml(File_(name));
+            return doc;
+        }
+
         /// <summary>Serves the stub site's files, as python3 -m http.server does for the README example.</summary>
         private void Serve()
         {

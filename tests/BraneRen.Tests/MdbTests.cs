@@ -31,12 +31,6 @@ namespace BraneRen.Tests
             return guide;
         }
 
-        private static XmlDocument Load(GrabberRun run, string name)
-        {
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml(run.File_(name));
-            return doc;
-        }
 
         [Fact]
         public void Mdb_MatchesAFilmAndASeriesEpisode()
@@ -52,7 +46,7 @@ namespace BraneRen.Tests
 
                 Assert.True(run.ExitCode == 0, run.Output);
                 Assert.Equal(guide, run.File_("guide.xml"));
-                XmlDocument mdb = Load(run, "mdb/guide-mdb.xml");
+                XmlDocument mdb = run.Xml("mdb/guide-mdb.xml");
 
                 XmlNode film = mdb.SelectSingleNode("/tv/programme[title='City of Glass']");
                 Assert.Equal(new[] { "Hugo Brandt" }, film.SelectNodes("credits/director").Cast<XmlNode>().Select(n => n.InnerText));
@@ -66,7 +60,7 @@ namespace BraneRen.Tests
                 Assert.Equal(new[] { "Jane Fern", "Tom Ash" }, episode.SelectNodes("credits/actor").Cast<XmlNode>().Select(n => n.InnerText));
 
                 // the local movie database keeps both, the episode with its number
-                XmlDocument lmdb = Load(run, "mdb/lmdb.xml");
+                XmlDocument lmdb = run.Xml("mdb/lmdb.xml");
                 Assert.Equal(new[] { "202", "101" }, lmdb.SelectNodes("/shows/show/showid").Cast<XmlNode>().Select(n => n.InnerText));
                 Assert.Equal("S02E03", lmdb.SelectSingleNode("/shows/show[showid='202']/episode-num").InnerText);
             }
@@ -88,9 +82,9 @@ namespace BraneRen.Tests
                 run.Run();
 
                 Assert.True(run.ExitCode == 0, run.Output);
-                Assert.Equal(Load(run, "guide.xml").SelectNodes("/tv/programme").Cast<XmlNode>().Select(n => n.OuterXml),
-                             Load(run, "mdb/guide-mdb.xml").SelectNodes("/tv/programme").Cast<XmlNode>().Select(n => n.OuterXml));
-                Assert.Equal(2, Load(run, "mdb/lmdb.xml").SelectNodes("/shows/no-match").Count);
+                Assert.Equal(run.Xml("guide.xml").SelectNodes("/tv/programme").Cast<XmlNode>().Select(n => n.OuterXml),
+                             run.Xml("mdb/guide-mdb.xml").SelectNodes("/tv/programme").Cast<XmlNode>().Select(n => n.OuterXml));
+                Assert.Equal(2, run.Xml("mdb/lmdb.xml").SelectNodes("/shows/no-match").Count);
             }
         }
     }

@@ -18,12 +18,6 @@ namespace BraneRen.Tests
             return run;
         }
 
-        private static XmlDocument Guide(GrabberRun run, string name)
-        {
-            XmlDocument guide = new XmlDocument();
-            guide.LoadXml(run.File_(name));
-            return guide;
-        }
 
         [Fact]
         public void Rex_WritesTheRearrangedGuideAndLeavesTheGrabbersOwn()
@@ -31,12 +25,12 @@ namespace BraneRen.Tests
             using (GrabberRun run = WithRex(new GrabberRun()).Run())
             {
                 Assert.True(run.ExitCode == 0, run.Output);
-                XmlNode grabbed = Guide(run, "guide.xml").SelectSingleNode("/tv/programme[title='Morning News']");
+                XmlNode grabbed = run.Xml("guide.xml").SelectSingleNode("/tv/programme[title='Morning News']");
                 Assert.Equal("Early edition", grabbed.SelectSingleNode("sub-title").InnerText);
                 Assert.NotNull(grabbed.SelectSingleNode("credits"));
 
                 // example/rex/rex.config.xml: the sub-title goes in front of the description, sub-title and credits go
-                XmlDocument rex = Guide(run, "rex/guide-rex.xml");
+                XmlDocument rex = run.Xml("rex/guide-rex.xml");
                 Assert.Equal(17, rex.SelectNodes("/tv/programme").Count);
                 Assert.Empty(rex.SelectNodes("//sub-title | //credits"));
                 XmlNode first = rex.SelectSingleNode("/tv/programme[title='Morning News']");
@@ -52,8 +46,8 @@ namespace BraneRen.Tests
                 run.Run();
                 Assert.True(run.ExitCode == 0, run.Output);
                 Assert.Contains("Target xmltv file must be different from", run.Log);
-                Assert.Equal(9, Guide(run, "guide.xml").SelectNodes("//sub-title").Count);
-                Assert.Empty(Guide(run, "rex/guide.xml").SelectNodes("//sub-title"));
+                Assert.Equal(9, run.Xml("guide.xml").SelectNodes("//sub-title").Count);
+                Assert.Empty(run.Xml("rex/guide.xml").SelectNodes("//sub-title"));
             }
         }
 
@@ -68,7 +62,7 @@ namespace BraneRen.Tests
                 Assert.Contains("Irregular rex.config specification: <credits>director</credits> , ignored!!", run.Log);
                 Assert.Contains("xmltv element -presenter- is 'remove/keep' only!", run.Log);
 
-                XmlDocument rex = Guide(run, "rex/guide-rex.xml");
+                XmlDocument rex = run.Xml("rex/guide-rex.xml");
                 Assert.Equal("Anna Byrne", rex.SelectSingleNode("/tv/programme[title='Morning News']/credits/director").InnerText);
                 Assert.Empty(rex.SelectNodes("//sub-title"));
             }

@@ -23,9 +23,7 @@ namespace BraneRen.Tests
         private static XmlDocument Guide(GrabberRun run)
         {
             Assert.True(run.ExitCode == 0, run.Output);
-            XmlDocument guide = new XmlDocument();
-            guide.LoadXml(run.File_("guide.xml"));
-            return guide;
+            return run.Xml("guide.xml");
         }
 
         private static string[] Titles(XmlDocument guide, string channel, string filter = "")
