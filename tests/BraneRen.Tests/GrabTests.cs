@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -9,8 +10,9 @@ using Xunit;
 namespace BraneRen.Tests
 {
     /// <summary>
-    /// The grab job: a missing channel and robots.txt, the merge of a second run into the guide,
-    /// the mode letters, and the siteini checks (debug dump, exit 4000 on a bad line).
+    /// The grab job: a missing channel, a missing siteini and robots.txt, summer time starting
+    /// during the grab, the merge of a second run into the guide, the mode letters, and the
+    /// siteini checks (debug dump, exit 4000 on a bad line).
     /// </summary>
     public class GrabTests
     {
@@ -47,6 +49,47 @@ namespace BraneRen.Tests
                 Assert.True(run.ExitCode == 0, run.Output);
                 Assert.DoesNotContain("allow epg grabbing", run.Log);
                 Assert.False(Directory.Exists(Path.Combine(run.Folder, "robots")));
+            }
+        }
+
+        [Fact]
+        public void Grab_AChannelWithoutSiteIniTakesTheEmptyIniAndTheRunGoesOn()
+        {
+            using (GrabberRun run = new GrabberRun())
+            {
+                // there is no nosuch.ini: the channel gets the config folder's empty.ini, which yields no shows
+                Edit(run, Config, "  <channel update=\"i\" site=\"stubtv\" site_id=\"ch2\"",
+                     "  <channel update=\"i\" site=\"nosuch\" site_id=\"x\" xmltv_id=\"Nosuch.tv\">No such</channel>\n" +
+                     "  <channel update=\"i\" site=\"stubtv\" site_id=\"ch2\"");
+                run.Mode("").Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Contains("empty.ini assumed, will yield no results!", run.Log);
+                XmlDocument guide = run.Xml("guide.xml");
+                Assert.Equal(0, guide.SelectNodes("/tv/programme[@channel='Nosuch.tv']").Count);
+                Assert.Equal(8, guide.SelectNodes("/tv/programme[@channel='StubTwo.stub']").Count);
+            }
+        }
+
+        [Fact]
+        public void SummerTimeStartingTomorrow_HoldsForEveryChannelOfTheSite_WithTheZoneDataBesideTheProgram()
+        {
+            using (GrabberRun run = new GrabberRun().Mode(""))
+            {
+                // a copy of the program with a timezonesdata.txt beside it: zone Test/Dst, +0100, summer time from tomorrow 03:00
+                string program = Path.Combine(run.Folder, "program");
+                Directory.CreateDirectory(program);
+                foreach (string file in new[] { "BraneRen.dll", "BraneRen.runtimeconfig.json" })
+                    File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(program, file));
+                DateTime on = DateTime.Today.AddDays(1), off = on.AddDays(30);
+                File.WriteAllText(Path.Combine(program, "timezonesdata.txt"), string.Format(CultureInfo.InvariantCulture,
+                    "Rule Tst {0:yyyy} only - {0:MMM d} 3:00 1:00 S\nRule Tst {1:yyyy} only - {1:MMM d} 3:00 0 -\nZone Test/Dst 1:00 Tst T%sT\n", on, off));
+                Edit(run, Ini, "timezone=Europe/Amsterdam", "timezone=Test/Dst");
+                run.Run(program: Path.Combine(program, "BraneRen.dll"));
+                Assert.True(run.ExitCode == 0, run.Output);
+                // today's 9 shows in winter time, tomorrow's 8 (4 per channel) in summer time
+                XmlDocument guide = run.Xml("guide.xml");
+                Assert.Equal(9, guide.SelectNodes("/tv/programme[contains(@start, ' +0100')]").Count);
+                Assert.Equal(8, guide.SelectNodes("/tv/programme[starts-with(@start, '" + on.ToString("yyyyMMdd") + "') and contains(@start, ' +0200')]").Count);
             }
         }
 
@@ -96,6 +139,18 @@ namespace BraneRen.Tests
                 Assert.Contains(" sec/update", run.Log);
                 Assert.Equal(0, guide.SelectNodes("/tv/programme/desc[contains(., '(n)')]").Count);
                 Assert.DoesNotContain("statistics upload", run.Log);
+            }
+        }
+
+        [Fact]
+        public void ModeD_WritesTheDebugGuideIntoAFolderThatIsNotThereYet()
+        {
+            using (GrabberRun run = new GrabberRun().Mode("d"))
+            {
+                Edit(run, Config, "<filename>guide.xml</filename>", "<filename>out/guide.xml</filename>");
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Equal(17, run.Xml("out/guide-debug.xml").SelectNodes("/tv/programme").Count);
             }
         }
 

@@ -49,10 +49,11 @@ namespace BraneRen.Tests
             return this;
         }
 
-        public GrabberRun Run(string folder = null)
+        /// <summary>Runs the built program, or the copy of it at program.</summary>
+        public GrabberRun Run(string folder = null, string program = null)
         {
             ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "BraneRen.dll"));
+            start.ArgumentList.Add(program ?? Path.Combine(AppContext.BaseDirectory, "BraneRen.dll"));
             start.ArgumentList.Add(folder ?? Folder);
             using (Process p = Process.Start(start))
             {

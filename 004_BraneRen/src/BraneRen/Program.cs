@@ -272,6 +272,8 @@ namespace BraneRen
                             foreach (ConfigGroupChannel chan in group.Channels)
                             {
                                 ChannelToUpdate Chan = new ChannelToUpdate(config, xSource.XChannels, group, chan);
+                                // the siteini is shared by the site's channels: each starts from the zone's current DST state, as at the siteini's load
+                                Chan.ScrubStrings.Dst = Chan.ScrubStrings.Zone.IsDst(Chan.ScrubStrings.Zone.Now);
                                 Scrub tmpscrub = new Scrub(Chan, false);
                                 bool cookiefailed = false;
                                 if (Chan.ScrubStrings.LoadCookie != null)

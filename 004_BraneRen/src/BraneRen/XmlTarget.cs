@@ -759,6 +759,7 @@ namespace BraneRen
 		public void Write(string test)
 		{
 			int point = m_xfile.LastIndexOf(".xml");
+			Directory.CreateDirectory(Path.GetDirectoryName(m_xfile)); // create output directory if not exists
 			XmlTextWriter xw = new XmlTextWriter(m_xfile.Substring(0, point) + "-" + test + ".xml", Encoding.UTF8);
 			xw.Formatting = Formatting.Indented;
 			xw.WriteProcessingInstruction("xml", "version=\"1.0\" encoding=\"UTF-8\"");

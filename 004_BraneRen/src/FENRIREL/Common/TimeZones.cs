@@ -85,8 +85,8 @@ namespace FENRIREL.Common
         {
             // Data is looked up next to the executable. A single file wins over the folder, and
             // the folder wins over the embedded copy.
-            string folder = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + Path.DirectorySeparatorChar + "tzdata";
-            string file = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + Path.DirectorySeparatorChar + "timezonesdata.txt";
+            string folder = Path.Combine(AppContext.BaseDirectory, "tzdata");
+            string file = Path.Combine(AppContext.BaseDirectory, "timezonesdata.txt");
 
             Log.LogLine(Log.Lvl.Debug, "Loading timezone data", true, Log.OutputType.All);
             if (File.Exists(file))
