@@ -74,15 +74,23 @@ namespace BraneRen.Tests
                     Assert.Contains("(xmltv_id=StubTwo.stub) -- skipped .. mode None", run.Log);
                 }
 
-                // a channel group overrides the global timespan and update: StubTwo today only, all
-                // fetched again (force), while StubOne keeps the global incremental update
+                // a channel whose site does not answer gets its shows back as the guide had them
                 old.Save(Path.Combine(run.Folder, "guide.xml"));
-                WriteConfig(run, "  <timespan>1</timespan>\n  <update>i</update>\n" +
+                WriteConfig(run, "  <timespan>1</timespan>\n" +
+                    "  <channel update=\"f\" site=\"stubtv\" site_id=\"gone\" xmltv_id=\"StubOne.stub\">Stub One</channel>\n");
+                Assert.Equal(Titles(old, "StubOne.stub"), Titles(Guide(run.Run()), "StubOne.stub"));
+                Assert.Contains("Existing guide data restored!", run.Log);
+
+                // a channel group overrides the global timespan and update: StubTwo today only, all
+                // fetched again (force), while StubOne keeps the global incremental update and, by
+                // the global keeppastdays, yesterday's show
+                old.Save(Path.Combine(run.Folder, "guide.xml"));
+                WriteConfig(run, "  <timespan keeppastdays=\"1\">1</timespan>\n  <update>i</update>\n" +
                     "  <channel site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"StubOne.stub\">Stub One</channel>\n" +
                     "  <channels name=\"today only\">\n    <timespan>0</timespan>\n    <update>f</update>\n" +
                     "    <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"StubTwo.stub\">Stub Two</channel>\n  </channels>\n");
                 XmlDocument grouped = Guide(run.Run());
-                Assert.Equal(8, Titles(grouped, "StubOne.stub", " and desc='old'").Length);
+                Assert.Equal(9, Titles(grouped, "StubOne.stub", " and desc='old'").Length);
                 Assert.Equal(new[] { "Cartoon Time", "Wild Coasts", "Midday Report", "Football Tonight" }, Titles(grouped, "StubTwo.stub"));
                 Assert.Empty(Titles(grouped, "StubTwo.stub", " and desc='old'"));
                 Assert.Contains("Group (", run.Log);
@@ -97,6 +105,7 @@ namespace BraneRen.Tests
             {
                 WriteConfig(run, "  <timespan>1</timespan>\n  <update>i</update>\n" +
                     "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"Mornings.stub\" period=\"07:00-10:00\">Mornings</channel>\n" +
+                    "  <channel site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"Nights.stub\" period=\"21:30-06:30\">Nights</channel>\n" +
                     "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"NoNews.stub\" exclude=\"report|tonight\">No news</channel>\n" +
                     "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"Cartoons.stub\" include=\"cartoon\">Cartoons</channel>\n" +
                     "  <channel site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"Combo.stub\" period=\"06:00-08:00\">Combo</channel>\n" +
@@ -107,6 +116,10 @@ namespace BraneRen.Tests
 
                 // the period holds on each day, also for the first show of a new day
                 Assert.Equal(new[] { "Cartoon Time", "Wild Coasts", "Cartoon Time", "Wild Coasts" }, Titles(guide, "Mornings.stub"));
+                // one past midnight takes a show before its end time into the period of the evening
+                // before, trimmed at the edges (06:00-07:00 to 06:00-06:30)
+                Assert.Equal(new[] { "Morning News", "Late Film: Harbour Lights", "Morning News", "City of Glass" }, Titles(guide, "Nights.stub"));
+                Assert.Equal("0630", ((XmlElement)guide.SelectSingleNode("/tv/programme[@channel='Nights.stub']")).GetAttribute("stop").Substring(8, 4));
                 Assert.Equal(new[] { "Cartoon Time", "Wild Coasts", "Cartoon Time", "Wild Coasts", "Stars on Stage" }, Titles(guide, "NoNews.stub"));
                 Assert.Equal(new[] { "Cartoon Time", "Cartoon Time" }, Titles(guide, "Cartoons.stub"));
 
@@ -147,10 +160,14 @@ namespace BraneRen.Tests
                 WriteConfig(run, "  <timespan>1 22:30</timespan>\n  <update>i</update>\n" +
                     "  <channel site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"StubOne.stub\">Stub One</channel>\n" +
                     "  <channels>\n    <timespan oneshowonly=\"20:15\">1</timespan>\n" +
-                    "    <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"StubTwo.stub\">Stub Two</channel>\n  </channels>\n");
+                    "    <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"StubTwo.stub\">Stub Two</channel>\n  </channels>\n" +
+                    "  <channels>\n    <timespan oneshowonly=\"07:00\">1</timespan>\n" +
+                    "    <channel site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"Sevens.stub\">Sevens</channel>\n  </channels>\n");
                 XmlDocument guide = Guide(run.Run());
                 Assert.Equal(new[] { "City of Glass" }, Titles(guide, "StubOne.stub"));
                 Assert.Equal(new[] { "Football Tonight" }, Titles(guide, "StubTwo.stub"));
+                // a show that ends at the time (06:00-07:00) is not on then
+                Assert.Equal(new[] { "Garden Hour", "Cooking Together" }, Titles(guide, "Sevens.stub"));
                 Assert.Contains("one-show-only mode for show around 22:30", run.Log);
 
                 // the next run renews the kept show instead of leaving it as it is

@@ -1300,7 +1300,7 @@ namespace BraneRen
                     // now show is added
                     string logStart = times.LogStart;
                     date = times.Date;
-                    // the channel period is laid on the day this show starts
+                    // the channel period is laid on the day this show starts, or the day before (below)
                     string Date = times.Start.ToString("dd/MM/yyyy", CultureInfo.CurrentCulture);
                     bool Crap = times.Crap; SkipReason = times.strCrap;
 
@@ -1313,8 +1313,10 @@ namespace BraneRen
                         DateTime xPeriodStart = DateTime.Parse(Date + " " + Chan.Period.Split('-')[0].Trim(), CultureInfo.CurrentCulture);
                         DateTime xPeriodEnd = DateTime.Parse(Date + " " + Chan.Period.Split('-')[1].Trim(), CultureInfo.CurrentCulture);
                         // A period such as "22:00-02:00" crosses midnight, so its end moves to the
-                        // next day.
-                        if (xPeriodEnd <= xPeriodStart) xPeriodEnd = xPeriodEnd.AddDays(1);
+                        // next day; a show that starts before the end time on its own day belongs to
+                        // the period that opened the evening before, so its start moves back a day.
+                        if (xPeriodEnd <= xPeriodStart && times.Start < xPeriodEnd) xPeriodStart = xPeriodStart.AddDays(-1);
+                        else if (xPeriodEnd <= xPeriodStart) xPeriodEnd = xPeriodEnd.AddDays(1);
                         if ((times.Start < xPeriodStart) || (times.Stop > xPeriodEnd))
                         {
                             Crap = true;
@@ -1350,9 +1352,9 @@ namespace BraneRen
                             timediff = timediff + TimeSpan.FromDays(1);
                         };
 
-                        // Only the show running at the requested time is kept. A show that starts
-                        // more than its own length before that time is skipped.
-                        if (timediff > showlength)
+                        // Only the show running at the requested time is kept. A show that ends at
+                        // or before that time is skipped.
+                        if (timediff >= showlength)
                         {
                             Crap = true;
                             SkipReason = "show starting at " + times.Start + ",  one-show-only mode!";

@@ -425,6 +425,9 @@ namespace BraneRen
                         }
                     }
 
+                    // the guide as loaded, before the update mode's trim, for XChannelsOriginal
+                    XmlDocument loaded = (XmlDocument)m_xsource.Clone();
+
                     // remove the superfluous programmes based on the update value
                     Log.LogRaw(Log.Lvl.Info, ".", Log.OutputType.Console);
                     
@@ -444,15 +447,17 @@ namespace BraneRen
                         // Shows whose start date (first 8 characters) sorts before the cut-off day
                         // for the update mode are dropped; for example smart keeps shows from the
                         // day after tomorrow onward. The string comparison works because the
-                        // format is yyyyMMdd.
+                        // format is yyyyMMdd. Shows of the keeppastdays days (of the channel's group)
+                        // before today stay.
+                        string past = dt.AddDays(-config.ChannelGroups.Find(g => g.Channels.Contains(chan)).Settings.KeepPastDays).ToString("yyyyMMdd");
                         XmlNodeList xtro;
                         if (chan.XmltvId.Contains("\""))
                         {
-                            xtro = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < '" + days[chan.UpdateT] + "' and @channel = '" + chan.XmltvId + "']");
+                            xtro = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < '" + days[chan.UpdateT] + "' and not(substring(@start,1,8) >= '" + past + "' and substring(@start,1,8) < '" + days[Config.UpdateType.None] + "') and @channel = '" + chan.XmltvId + "']");
                         }
                         else
                         {
-                            xtro = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < \"" + days[chan.UpdateT] + "\" and @channel = \"" + chan.XmltvId + "\"]");
+                            xtro = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < \"" + days[chan.UpdateT] + "\" and not(substring(@start,1,8) >= \"" + past + "\" and substring(@start,1,8) < \"" + days[Config.UpdateType.None] + "\") and @channel = \"" + chan.XmltvId + "\"]");
                         }
 
                         xtrot += xtro.Count;
@@ -605,8 +610,8 @@ namespace BraneRen
                         string cid = xn.Attributes["id"].InnerText;
                         m_xchannels[cid] = new XmlDocument();
 
-                        // and a tv document with a copy of the channel element and its shows, as the
-                        // target gets them
+                        // and a tv document with a copy of the channel element and its shows as they
+                        // were loaded, before the update mode's trim, as the target gets them
                         m_xchannelsoriginal[cid] = new XmlDocument();
                         XmlElement otv = m_xchannelsoriginal[cid].CreateElement("tv");
                         m_xchannelsoriginal[cid].AppendChild(otv);
@@ -639,7 +644,10 @@ namespace BraneRen
 
                             // append it to the target doc
                             m_xchannels[cid].DocumentElement.AppendChild(pnode);
-                            otv.AppendChild(m_xchannelsoriginal[cid].ImportNode(s, true));
+                        }
+                        foreach (XmlElement s in loaded.SelectNodes("/tv/programme"))
+                        {
+                            if (s.GetAttribute("channel") == cid) otv.AppendChild(m_xchannelsoriginal[cid].ImportNode(s, true));
                         }
 
                         // add the repair items the the channel xmldoc
