@@ -20,22 +20,25 @@ namespace BraneRen.Tests
         private const string Ini = "siteini.user/stubtv.ini";
 
         [Fact]
-        public void Grab_SkipsAMissingChannelAndFlagsOneRobotsDisallows()
+        public void Grab_SkipsAMissingChannelOrSiteIniAndFlagsOneRobotsDisallows()
         {
             using (GrabberRun run = new GrabberRun())
             {
-                // ch9 has no index page (404); the page of "private" sits under /private/, which the stub robots.txt disallows
+                // ch9 has no index page (404); there is no nosuch.ini, so that channel gets the config folder's
+                // empty.ini (no shows); the page of "private" sits under /private/, which the stub robots.txt disallows
                 Edit(run, Config, "<timespan>1</timespan>", "<timespan>0</timespan>");
                 Edit(run, Config, "  <channel update=\"i\" site=\"stubtv\" site_id=\"ch2\"",
                      "  <channel update=\"i\" site=\"stubtv\" site_id=\"ch9\" xmltv_id=\"Missing.stub\">Missing</channel>\n" +
+                     "  <channel update=\"i\" site=\"nosuch\" site_id=\"x\" xmltv_id=\"Nosuch.tv\">No such</channel>\n" +
                      "  <channel update=\"i\" site=\"stubtv\" site_id=\"private\" xmltv_id=\"Private.stub\">Private</channel>\n" +
                      "  <channel update=\"i\" site=\"stubtv\" site_id=\"ch2\"");
                 run.Mode("").Run();
                 Assert.True(run.ExitCode == 0, run.Output);
                 Assert.Contains("no index page data received from Missing.stub", run.Log);
-                Assert.Contains("(   4/4   ) STUBTV -- chan. (xmltv_id=StubTwo.stub)", run.Log);
+                Assert.Contains("empty.ini assumed, will yield no results!", run.Log);
+                Assert.Contains("(   5/5   ) STUBTV -- chan. (xmltv_id=StubTwo.stub)", run.Log);
                 XmlDocument guide = run.Xml("guide.xml");
-                Assert.Equal(0, guide.SelectNodes("/tv/programme[@channel='Missing.stub']").Count);
+                Assert.Equal(0, guide.SelectNodes("/tv/programme[@channel='Missing.stub' or @channel='Nosuch.tv']").Count);
                 Assert.Equal(4, guide.SelectNodes("/tv/programme[@channel='StubTwo.stub']").Count);
 
                 // robots.txt is kept in robots/; a disallowed channel is flagged, and grabbed as the code does
@@ -49,24 +52,6 @@ namespace BraneRen.Tests
                 Assert.True(run.ExitCode == 0, run.Output);
                 Assert.DoesNotContain("allow epg grabbing", run.Log);
                 Assert.False(Directory.Exists(Path.Combine(run.Folder, "robots")));
-            }
-        }
-
-        [Fact]
-        public void Grab_AChannelWithoutSiteIniTakesTheEmptyIniAndTheRunGoesOn()
-        {
-            using (GrabberRun run = new GrabberRun())
-            {
-                // there is no nosuch.ini: the channel gets the config folder's empty.ini, which yields no shows
-                Edit(run, Config, "  <channel update=\"i\" site=\"stubtv\" site_id=\"ch2\"",
-                     "  <channel update=\"i\" site=\"nosuch\" site_id=\"x\" xmltv_id=\"Nosuch.tv\">No such</channel>\n" +
-                     "  <channel update=\"i\" site=\"stubtv\" site_id=\"ch2\"");
-                run.Mode("").Run();
-                Assert.True(run.ExitCode == 0, run.Output);
-                Assert.Contains("empty.ini assumed, will yield no results!", run.Log);
-                XmlDocument guide = run.Xml("guide.xml");
-                Assert.Equal(0, guide.SelectNodes("/tv/programme[@channel='Nosuch.tv']").Count);
-                Assert.Equal(8, guide.SelectNodes("/tv/programme[@channel='StubTwo.stub']").Count);
             }
         }
 
@@ -124,14 +109,15 @@ namespace BraneRen.Tests
         {
             using (GrabberRun run = new GrabberRun().Mode("dvmn"))
             {
+                Edit(run, Config, "<filename>guide.xml</filename>", "<filename>out/guide.xml</filename>");
                 Stopwatch watch = Stopwatch.StartNew();
                 run.Run();
                 Assert.True(run.ExitCode == 0, run.Output);
                 // ~: without it the run ends with waits of 3 s and 5 s
                 Assert.True(watch.Elapsed < TimeSpan.FromSeconds(8), watch.Elapsed.ToString());
-                // d: the guide goes to guide-debug.xml instead
-                Assert.False(File.Exists(Path.Combine(run.Folder, "guide.xml")));
-                XmlDocument guide = run.Xml("guide-debug.xml");
+                // d: the guide goes to guide-debug.xml instead, in the guide's folder, which is made
+                Assert.False(File.Exists(Path.Combine(run.Folder, "out", "guide.xml")));
+                XmlDocument guide = run.Xml("out/guide-debug.xml");
                 // v: a second pass per channel that adds nothing twice
                 Assert.Equal(2, Regex.Matches(run.Log, "Verifying result and performing remaining updates").Count);
                 Assert.Equal(17, guide.SelectNodes("/tv/programme").Count);
@@ -139,18 +125,6 @@ namespace BraneRen.Tests
                 Assert.Contains(" sec/update", run.Log);
                 Assert.Equal(0, guide.SelectNodes("/tv/programme/desc[contains(., '(n)')]").Count);
                 Assert.DoesNotContain("statistics upload", run.Log);
-            }
-        }
-
-        [Fact]
-        public void ModeD_WritesTheDebugGuideIntoAFolderThatIsNotThereYet()
-        {
-            using (GrabberRun run = new GrabberRun().Mode("d"))
-            {
-                Edit(run, Config, "<filename>guide.xml</filename>", "<filename>out/guide.xml</filename>");
-                run.Run();
-                Assert.True(run.ExitCode == 0, run.Output);
-                Assert.Equal(17, run.Xml("out/guide-debug.xml").SelectNodes("/tv/programme").Count);
             }
         }
 
