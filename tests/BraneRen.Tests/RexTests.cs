@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Xunit;
 
@@ -65,6 +66,41 @@ namespace BraneRen.Tests
                 XmlDocument rex = run.Xml("rex/guide-rex.xml");
                 Assert.Equal("Anna Byrne", rex.SelectSingleNode("/tv/programme[title='Morning News']/credits/director").InnerText);
                 Assert.Empty(rex.SelectNodes("//sub-title"));
+            }
+        }
+
+        [Fact]
+        public void Rex_DirectorActorRulesWithoutMdbKeepDistinctNamesAndMergeDuplicates()
+        {
+            // REX alone: no mdb ini gives the name match; the second actor rule repeats every actor
+            string rexConfig = "<settings>\n  <filename>guide-rex.xml</filename>\n  <director>'director'</director>\n  <actor>'actor'</actor>\n  <actor>'actor'</actor>\n</settings>\n";
+            using (GrabberRun run = WithRex(new GrabberRun(), rexConfig).Run())
+            {
+                Assert.True(run.ExitCode == 0, run.Output);
+                XmlNode credits = run.Xml("rex/guide-rex.xml").SelectSingleNode("/tv/programme[title='Morning News']/credits");
+                Assert.Equal("Anna Byrne", credits.SelectSingleNode("director").InnerText);
+                Assert.Equal(2, credits.SelectNodes("actor").Count);
+                Assert.Equal("Lisa Marsh", credits.SelectSingleNode("actor[2]").InnerText);
+            }
+        }
+
+        [Fact]
+        public void Rex_NewElementsGoAfterWhatIsLeftWhenTheirAnchorIsRemoved()
+        {
+            // desc in place of the removed sub-title, episode-num in place of the removed category
+            string rexConfig = "<settings>\n  <filename>guide-rex.xml</filename>\n  <sub-title></sub-title>\n  <desc>'subtitle'</desc>\n  <category></category>\n  <episode-num>'title'</episode-num>\n</settings>\n";
+            using (GrabberRun run = new GrabberRun().Run())
+            {
+                // the grabbed guide without its descriptions; the next, incremental, run keeps its shows
+                string guide = Path.Combine(run.Folder, "guide.xml");
+                File.WriteAllText(guide, Regex.Replace(File.ReadAllText(guide), "<desc [^<]*</desc>", ""));
+                WithRex(run, rexConfig).Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                XmlNode first = run.Xml("rex/guide-rex.xml").SelectSingleNode("/tv/programme[title='Morning News']");
+                string names = "";
+                foreach (XmlNode n in first.ChildNodes) names += n.Name + " ";
+                Assert.Equal("title desc credits episode-num ", names);
+                Assert.Equal("Early edition", first.SelectSingleNode("desc").InnerText);
             }
         }
     }

@@ -1004,7 +1004,7 @@ namespace BraneRen
                         else
                         {
                             // find rootnode title as target for insertions
-                            if (epgsubtitle != "")
+                            if (xn.SelectSingleNode("sub-title") != null)
                             {
                                 RootNodeTag = "sub-title";
                             }
@@ -1334,15 +1334,15 @@ namespace BraneRen
                             {
                                 RootNodeTag = "date";
                             }
-                            else if (epgcredits != "")
+                            else if (xn.SelectSingleNode("credits") != null)
                             {
                                 RootNodeTag = "credits";
                             }
-                            else if (epgdescription != "")
+                            else if (xn.SelectSingleNode("desc") != null)
                             {
                                 RootNodeTag = "desc";
                             }
-                            else if (epgsubtitle != "")
+                            else if (xn.SelectSingleNode("sub-title") != null)
                             {
                                 RootNodeTag = "sub-title";
                             }
@@ -1464,7 +1464,7 @@ namespace BraneRen
                         else
                         {
                             // find rootnode title as target for insertions
-                            if (epgrating != "")
+                            if (xn.SelectSingleNode("rating") != null)
                             {
                                 RootNodeTag = "rating";
                             }
@@ -1496,23 +1496,23 @@ namespace BraneRen
                             {
                                 RootNodeTag = "icon";
                             }
-                            else if (epgcategory != "")
+                            else if (xn.SelectSingleNode("category") != null)
                             {
                                 RootNodeTag = "category";
                             }
-                            else if (epgproductiondate != "")
+                            else if (xn.SelectSingleNode("date") != null)
                             {
                                 RootNodeTag = "date";
                             }
-                            else if (epgcredits != "")
+                            else if (xn.SelectSingleNode("credits") != null)
                             {
                                 RootNodeTag = "credits";
                             }
-                            else if (epgdescription != "")
+                            else if (xn.SelectSingleNode("desc") != null)
                             {
                                 RootNodeTag = "desc";
                             }
-                            else if (epgsubtitle != "")
+                            else if (xn.SelectSingleNode("sub-title") != null)
                             {
                                 RootNodeTag = "sub-title";
                             }
@@ -1585,23 +1585,23 @@ namespace BraneRen
                             {
                                 RootNodeTag = "icon";
                             }
-                            else if (epgcategory != "")
+                            else if (xn.SelectSingleNode("category") != null)
                             {
                                 RootNodeTag = "category";
                             }
-                            else if (epgproductiondate != "")
+                            else if (xn.SelectSingleNode("date") != null)
                             {
                                 RootNodeTag = "date";
                             }
-                            else if (epgcredits != "")
+                            else if (xn.SelectSingleNode("credits") != null)
                             {
                                 RootNodeTag = "credits";
                             }
-                            else if (epgdescription != "")
+                            else if (xn.SelectSingleNode("desc") != null)
                             {
                                 RootNodeTag = "desc";
                             }
-                            else if (epgsubtitle != "")
+                            else if (xn.SelectSingleNode("sub-title") != null)
                             {
                                 RootNodeTag = "sub-title";
                             }
@@ -1663,23 +1663,23 @@ namespace BraneRen
                         else
                         {
                             // find rootnode title as target for insertions
-                            if (epgcategory != "")
+                            if (xn.SelectSingleNode("category") != null)
                             {
                                 RootNodeTag = "category";
                             }
-                            else if (epgproductiondate != "")
+                            else if (xn.SelectSingleNode("date") != null)
                             {
                                 RootNodeTag = "date";
                             }
-                            else if (epgcredits != "")
+                            else if (xn.SelectSingleNode("credits") != null)
                             {
                                 RootNodeTag = "credits";
                             }
-                            else if (epgdescription != "")
+                            else if (xn.SelectSingleNode("desc") != null)
                             {
                                 RootNodeTag = "desc";
                             }
-                            else if (epgsubtitle != "")
+                            else if (xn.SelectSingleNode("sub-title") != null)
                             {
                                 RootNodeTag = "sub-title";
                             }

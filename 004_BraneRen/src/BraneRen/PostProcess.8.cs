@@ -997,6 +997,7 @@ namespace BraneRen
             public int StringMatch
             {
                 get { return m_stringmatch; }
+                set { m_stringmatch = value; }
             }
             public string EpisodeSystem
             {

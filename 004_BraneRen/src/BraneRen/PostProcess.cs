@@ -689,6 +689,9 @@ namespace BraneRen
             }
 
             // End Loading configuration
+            // REX has no mdb ini: names in the credits are matched as a siteini matches them by default
+            mdbini = new MdbIni();
+            mdbini.StringMatch = new SiteIni().TitleMatch;
             Log.LogLine(Log.Lvl.Info, "Starting REX Postprocess", true, Log.OutputType.All);
 
             Xmltv = this.XSource(Program.config.XmltvFile);
