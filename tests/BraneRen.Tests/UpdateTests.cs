@@ -74,11 +74,12 @@ namespace BraneRen.Tests
                     Assert.Contains("(xmltv_id=StubTwo.stub) -- skipped .. mode None", run.Log);
                 }
 
-                // a channel whose site does not answer gets its shows back as the guide had them
+                // a channel whose site does not answer gets its shows back as the guide had them, but
+                // for yesterday's (no keeppastdays)
                 old.Save(Path.Combine(run.Folder, "guide.xml"));
                 WriteConfig(run, "  <timespan>1</timespan>\n" +
                     "  <channel update=\"f\" site=\"stubtv\" site_id=\"gone\" xmltv_id=\"StubOne.stub\">Stub One</channel>\n");
-                Assert.Equal(Titles(old, "StubOne.stub"), Titles(Guide(run.Run()), "StubOne.stub"));
+                Assert.Equal(Titles(old, "StubOne.stub", " and title!='Yesterday'"), Titles(Guide(run.Run()), "StubOne.stub"));
                 Assert.Contains("Existing guide data restored!", run.Log);
 
                 // a channel group overrides the global timespan and update: StubTwo today only, all

@@ -450,6 +450,9 @@ namespace BraneRen
                         // format is yyyyMMdd. Shows of the keeppastdays days (of the channel's group)
                         // before today stay.
                         string past = dt.AddDays(-config.ChannelGroups.Find(g => g.Channels.Contains(chan)).Settings.KeepPastDays).ToString("yyyyMMdd");
+                        // and the shows before those days are not restored for a failed channel either
+                        foreach (XmlElement s in new Isolator(loaded.SelectNodes("/tv/programme[substring(@start,1,8) < " + past + "]")))
+                        { if (s.GetAttribute("channel") == chan.XmltvId) s.ParentNode.RemoveChild(s); }
                         XmlNodeList xtro;
                         if (chan.XmltvId.Contains("\""))
                         {
