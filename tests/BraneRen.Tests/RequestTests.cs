@@ -13,8 +13,8 @@ using Xunit;
 namespace BraneRen.Tests
 {
     /// <summary>
-    /// What a site may ask of the requests (headers, POST, url_preload, subpage, compression,
-    /// cookies, credentials, proxy), file: pages, the channel list and the set operation with
+    /// What a site may ask of the requests (headers, POST, post_back, url_preload, subpage, compression,
+    /// cookies, credentials, proxy, ftp), file: pages, the channel list and the set operation with
     /// type=run. The config folders are tests/BraneRen.Tests/requests, channels and local.
     /// </summary>
     public class RequestTests
@@ -38,6 +38,56 @@ namespace BraneRen.Tests
                         Assert.Contains("POST /guide channel=news&day=0&part=pm&user=viewer", site.Served);
                     }
                 }
+            }
+        }
+
+        [Fact]
+        public void Subpages_AnEmptySubpageEndsTheChannelDayAndTheRunGoesOn()
+        {
+            using (StubReq site = new StubReq())
+            using (GrabberRun run = Start(Requests, site))
+            {
+                // the part "off" comes back empty: each channel keeps its morning, the next channel is grabbed
+                Edit(run, "siteini.user/stubreq.ini", "{list|am|pm}", "{list|am|off|pm}");
+                Edit(run, "LorveTro++.config.xml", "</settings>", "<channel update=\"i\" site=\"stubreq\" site_id=\"news\" xmltv_id=\"News2.stubreq\">Stub News 2</channel></settings>");
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Equal(new[] { "Early News", "Morning Desk", "Early News", "Morning Desk" }, Titles(run));
+            }
+        }
+
+        [Fact]
+        public void Subpages_LetterFormat_PostdataGetsTheSubpageOfTheUrl()
+        {
+            using (StubReq site = new StubReq())
+            using (GrabberRun run = Start(Requests, site))
+            {
+                // parts "a" + m, n, ...: the part "an" holds the stop string
+                Edit(run, "siteini.user/stubreq.ini", "{list|am|pm}", "{letter|a|m|No more parts}");
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Equal(new[] { "Early News", "Morning Desk" }, Titles(run));
+                Assert.Contains("POST /guide channel=news&day=0&part=an&user=viewer", site.Served);
+            }
+        }
+
+        [Fact]
+        public void PostBack_WithoutPreload_PostsTheViewStateWithTheIndexHeaders()
+        {
+            using (StubReq site = new StubReq())
+            using (GrabberRun run = Start(Requests, site))
+            {
+                // the guide's address first gives the form, whose day is posted back
+                string ini = "siteini.user/stubreq.ini";
+                Edit(run, ini, "url_preload", "* url_preload");
+                Edit(run, ini, "method=POST|", "method=POST_BACK|");
+                Edit(run, ini, "day='urldate'", "day='index_variable_element'");
+                Edit(run, ini, "urldate.format", "index_variable_element.scrub {single|name=\"day\" value=\"||\"|\"}\nurldate.format");
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Empty(site.Refused);
+                Assert.Equal(new[] { "GET /guide", "POST /guide channel=news&day=0&part=am&user=viewer" }, site.Served.Skip(1).Take(2));
+                Assert.Equal(5, Titles(run).Length);
             }
         }
 
@@ -81,6 +131,39 @@ namespace BraneRen.Tests
                     Assert.Contains("loadcookie failed! ... cannot update this channel", run.Log);
                     Assert.Empty(Titles(run));
                 }
+            }
+        }
+
+        [Fact]
+        public void Cookies_PreloadCookieJoinsTheCookieFile()
+        {
+            using (StubReq site = new StubReq { PreloadCookie = true })
+            using (GrabberRun run = Start(Requests, site).Run())
+            {
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Empty(site.Refused);
+                Assert.Equal(5, Titles(run).Length);
+            }
+        }
+
+        [Fact]
+        public void Ftp_IndexPageWithTheConfigCredentials()
+        {
+            TcpListener ftp = new TcpListener(IPAddress.Loopback, 0);
+            ftp.Start();
+            List<string> commands = new List<string>();
+            new Thread(() => ServeFtp(ftp, commands)) { IsBackground = true }.Start();
+            using (GrabberRun run = new GrabberRun(Requests, "stubreq"))
+            {
+                string ini = Path.Combine(run.Folder, "siteini.user", "stubreq.ini");
+                File.WriteAllLines(ini, File.ReadAllLines(ini).Where(l => !l.StartsWith("url_") && !l.StartsWith("subpage")).Concat(new[] {
+                    "url_index {url|ftp://127.0.0.1:" + ((IPEndPoint)ftp.LocalEndpoint).Port + "/news/day0-am.html}",
+                    "url_index.headers {credentials='config_credentials_user','config_credentials_password'}" }));
+                run.Run();
+                ftp.Stop();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Equal(new[] { "USER viewer", "PASS secret7" }, commands.Take(2));
+                Assert.Equal(new[] { "Early News", "Morning Desk" }, Titles(run));
             }
         }
 
@@ -142,6 +225,49 @@ namespace BraneRen.Tests
             }
         }
 
+        /// <summary>A short ftp server for stubs/stubreq: the commands FtpWebRequest sends, the files only to viewer/secret7.</summary>
+        private static void ServeFtp(TcpListener ftp, List<string> commands)
+        {
+            try
+            {
+                while (true)
+                    using (TcpClient client = ftp.AcceptTcpClient())
+                    using (StreamReader reader = new StreamReader(client.GetStream()))
+                    using (StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
+                    {
+                        writer.WriteLine("220 stub ftp");
+                        string line, user = null;
+                        TcpListener data = null;
+                        while ((line = reader.ReadLine()) != null)
+                        {
+                            commands.Add(line);
+                            string arg = line.Substring(line.IndexOf(' ') + 1);
+                            switch (line.Split(' ')[0])
+                            {
+                                case "USER": user = arg; writer.WriteLine("331 password"); break;
+                                case "PASS": writer.WriteLine(user + ":" + arg == "viewer:secret7" ? "230 logged in" : "530 Not logged in"); break;
+                                case "PWD": writer.WriteLine("257 \"/\""); break;
+                                case "PASV":
+                                    data = new TcpListener(IPAddress.Loopback, 0);
+                                    data.Start();
+                                    int port = ((IPEndPoint)data.LocalEndpoint).Port;
+                                    writer.WriteLine("227 Passive (127,0,0,1," + port / 256 + "," + port % 256 + ")");
+                                    break;
+                                case "RETR":
+                                    writer.WriteLine("150 sending");
+                                    using (TcpClient d = data.AcceptTcpClient())
+                                        d.GetStream().Write(File.ReadAllBytes(Path.Combine(GrabberRun.Root, "stubs", "stubreq", arg)));
+                                    data.Stop();
+                                    writer.WriteLine("226 sent");
+                                    break;
+                                default: writer.WriteLine(line == "QUIT" ? "221 bye" : "200 ok"); break;
+                            }
+                        }
+                    }
+            }
+            catch (SocketException) { } // the test stopped the server
+        }
+
         /// <summary>A run of the config folder against the checking stub site instead of the static one.</summary>
         private static GrabberRun Start(string folder, StubReq site)
         {
@@ -168,8 +294,10 @@ namespace BraneRen.Tests
     /// <summary>
     /// The stub site stubreq on 127.0.0.1, checking each request as the site would: every page
     /// compressed (Accept-Encoding), the start page and the guide only with the session cookie, the
-    /// guide only by a POST after the start page, with its content type, referer, accept, key
-    /// header and account; the guide page is stubs/stubreq/&lt;channel&gt;/day&lt;day&gt;-&lt;part&gt;.html.
+    /// guide only by a POST after the start page (a GET of the guide's address gives it too), with
+    /// its content type, referer, accept, key header and account (and, with PreloadCookie, the
+    /// cookie that the start page sets); the guide page is
+    /// stubs/stubreq/&lt;channel&gt;/day&lt;day&gt;-&lt;part&gt;.html.
     /// With ViaProxy it is also the proxy, which takes only requests for absolute URIs, from its
     /// own account. What it refuses (4xx) is listed in Refused.
     /// </summary>
@@ -177,6 +305,7 @@ namespace BraneRen.Tests
     {
         public int Port { get; }
         public bool ViaProxy;
+        public bool PreloadCookie;
         public string Compression = "gzip";
         public readonly List<string> Refused = new List<string>();
         public readonly List<string> Served = new List<string>();
@@ -246,14 +375,16 @@ namespace BraneRen.Tests
             Cookie session = request.Cookies["session"];
             if (path == "/robots.txt") page = "robots.txt";
             else if (session == null || session.Value != "s-4711") return "no session cookie for " + path;
-            else if (request.HttpMethod == "GET" && path == "/start.html")
+            else if (request.HttpMethod == "GET" && (path == "/start.html" || path == "/guide"))
             {
                 started.Add(session.Value);
+                if (PreloadCookie) response.AppendCookie(new Cookie("opened", "yes", "/"));
                 page = "start.html";
             }
             else if (request.HttpMethod == "POST" && path == "/guide")
             {
                 if (!started.Contains(session.Value)) return "the session did not open the start page";
+                if (PreloadCookie && request.Cookies["opened"] == null) return "no cookie from the start page";
                 if (request.ContentType != "application/x-www-form-urlencoded") return "content type " + request.ContentType;
                 if (request.Headers["Referer"] != "http://127.0.0.1:" + Port + "/start.html") return "referer " + request.Headers["Referer"];
                 if (request.Headers["Accept"] != "text/html") return "accept " + request.Headers["Accept"];

@@ -268,6 +268,9 @@ namespace BraneRen
                     }
                 }
             }
+            // the config's credentials, filled in as for the http pages
+            username = username.Replace("'config_credentials_user'", m_chan.User);
+            pwd = pwd.Replace("'config_credentials_password'", m_chan.Password);
 
 
             int i = 0; // retry loop counter
@@ -404,7 +407,7 @@ namespace BraneRen
 
                 if (url != "")
                 {
-                    if (siteini.Cookies != null) m_cookies = siteini.Cookies;
+                    if (siteini.Cookies != null && k == 0) m_cookies = siteini.Cookies;   // a chain goes on with the cookies of its earlier urls
 
                     // headers to configure
                     string method = "GET";
@@ -814,7 +817,7 @@ namespace BraneRen
                                 requestUri = wr.Address;
 
                                 // save cookies only for redirects or for chains!
-                                if (redirect || urls.Length == 2) m_cookies = cookie.GetCookies(wr.RequestUri);
+                                if (redirect || urls.Length == 2) m_cookies = wr.CookieContainer.GetCookies(wr.RequestUri);
 
                                 // save the 'hot_cookie' if this is the index site and we didn't use saved cookies
                                 if (k == 0 && siteini.LoadCookie == null) SaveCookieFile(cookie.GetCookies(wr.RequestUri));

@@ -597,7 +597,7 @@ namespace BraneRen
 
                                                                         if (headevalue.Contains("'subpage'") && (Chan.ScrubStrings.SubPageList != null))
                                                                         {
-                                                                            headevalue = headevalue.Replace("'subpage'", Chan.ScrubStrings.SubPageList[subpage - 1]);
+                                                                            headevalue = headevalue.Replace("'subpage'", Chan.ScrubStrings.SubPageValue);
                                                                         };
                                                                         headertype[i] = headevalue;
 
@@ -657,7 +657,9 @@ namespace BraneRen
                                                             // A postback site fetches the same URL twice on its
                                                             // first page. The first response supplies the
                                                             // postback state used by the second request.
+                                                            // Both requests take the index headers.
                                                             fetchurls = new string[2] { s, s };
+                                                            headerscoll[1] = headerscoll[0];
                                                         }
                                                         else
                                                         {
@@ -679,9 +681,9 @@ namespace BraneRen
                                                     }
 
                                                     if (oneIndexPage == null) oneIndexPage = "";
-                                                    // An empty page ends the outer page loop by pushing
-                                                    // page to pagefactor, so no later days are
-                                                    // requested.
+                                                    // An empty page ends the subpage loop and the outer
+                                                    // page loop by pushing page to pagefactor, so no
+                                                    // later subpages or days are requested.
                                                     if (oneIndexPage == "") page = pagefactor;   // no data, skip loops
 
                                                     // this passes the first result of a subpagevar through to determine the final subpage list
@@ -739,7 +741,7 @@ namespace BraneRen
                                                     subpage++;
                                                     subsubpage++;
                                                 }
-                                                while (!oneIndexPage.Contains(substop) && (subsubpage < subpages));
+                                                while (!oneIndexPage.Contains(substop) && (subsubpage < subpages) && (page < pagefactor));
                                                 oneIndexPage = "";
                                                 System.GC.Collect();
                                             }

@@ -148,6 +148,7 @@ namespace BraneRen
         private string SubPageFormat;
         private string SubPageNumberFormat;
         public bool SubPageVar = false;
+        public string SubPageValue = "";    // subpage value of the last url built, for the postdata
 
         private string m_siteurl;
         private Zone m_zone;
@@ -2428,6 +2429,7 @@ namespace BraneRen
                             break;
                         }
                 }
+                SubPageValue = pagevalue;
 
                 DateTime dt = DateTime.UtcNow;
                 dt = dt.Add(-chan.ScrubStrings.Offset);
