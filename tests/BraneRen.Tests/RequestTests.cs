@@ -42,32 +42,29 @@ namespace BraneRen.Tests
         }
 
         [Fact]
-        public void Subpages_AnEmptySubpageEndsTheChannelDayAndTheRunGoesOn()
+        public void Subpages_AnEmptyOneEndsTheChannelDay_LetterPartsPostTheirUrlPart()
         {
             using (StubReq site = new StubReq())
-            using (GrabberRun run = Start(Requests, site))
             {
                 // the part "off" comes back empty: each channel keeps its morning, the next channel is grabbed
-                Edit(run, "siteini.user/stubreq.ini", "{list|am|pm}", "{list|am|off|pm}");
-                Edit(run, "LorveTro++.config.xml", "</settings>", "<channel update=\"i\" site=\"stubreq\" site_id=\"news\" xmltv_id=\"News2.stubreq\">Stub News 2</channel></settings>");
-                run.Run();
-                Assert.True(run.ExitCode == 0, run.Output);
-                Assert.Equal(new[] { "Early News", "Morning Desk", "Early News", "Morning Desk" }, Titles(run));
-            }
-        }
+                using (GrabberRun run = Start(Requests, site))
+                {
+                    Edit(run, "siteini.user/stubreq.ini", "{list|am|pm}", "{list|am|off|pm}");
+                    Edit(run, "LorveTro++.config.xml", "</settings>", "<channel update=\"i\" site=\"stubreq\" site_id=\"news\" xmltv_id=\"News2.stubreq\">Stub News 2</channel></settings>");
+                    run.Run();
+                    Assert.True(run.ExitCode == 0, run.Output);
+                    Assert.Equal(new[] { "Early News", "Morning Desk", "Early News", "Morning Desk" }, Titles(run));
+                }
 
-        [Fact]
-        public void Subpages_LetterFormat_PostdataGetsTheSubpageOfTheUrl()
-        {
-            using (StubReq site = new StubReq())
-            using (GrabberRun run = Start(Requests, site))
-            {
-                // parts "a" + m, n, ...: the part "an" holds the stop string
-                Edit(run, "siteini.user/stubreq.ini", "{list|am|pm}", "{letter|a|m|No more parts}");
-                run.Run();
-                Assert.True(run.ExitCode == 0, run.Output);
-                Assert.Equal(new[] { "Early News", "Morning Desk" }, Titles(run));
-                Assert.Contains("POST /guide channel=news&day=0&part=an&user=viewer", site.Served);
+                // parts "a" + m, n, ...: the postdata gets the part of the url; the part "an" holds the stop string
+                using (GrabberRun run = Start(Requests, site))
+                {
+                    Edit(run, "siteini.user/stubreq.ini", "{list|am|pm}", "{letter|a|m|No more parts}");
+                    run.Run();
+                    Assert.True(run.ExitCode == 0, run.Output);
+                    Assert.Equal(new[] { "Early News", "Morning Desk" }, Titles(run));
+                    Assert.Contains("POST /guide channel=news&day=0&part=an&user=viewer", site.Served);
+                }
             }
         }
 
