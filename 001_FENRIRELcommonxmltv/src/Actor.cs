@@ -25,8 +25,7 @@ namespace FENRIREL.common.xmltv
         }
 
 
-        string _role;
-        public string Role { get => _role; set => _role = value; }
+        public string Role { get => GetAttribute("role"); set => SetAttribute("role", value); }
 
         public void Import(XmlElement el)
         {
