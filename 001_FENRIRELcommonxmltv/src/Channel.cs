@@ -157,15 +157,22 @@ namespace FENRIREL.common.xmltv
           }
 
           /// <summary>
-          /// Icons have a null Value, so after the first one every later icon counts as a duplicate
-          /// and is not added.
+          /// Icons have a null Value, so they are compared on their exported XML, and an icon that
+          /// exports the same as one already present is not added.
           /// </summary>
           public void AddIcon(Icon icon)
           {
-               if (!_icons.Any(ic => ic.Value == icon.Value))
+               string xml = IconXml(icon);
+               if (!_icons.Any(ic => IconXml(ic) == xml))
                {
                     _icons.Add(icon);
                }
+          }
+
+          private static string IconXml(Icon icon)
+          {
+               XmlElement e = icon.Export(null);
+               return e == null ? null : e.OuterXml;
           }
 
           /// <summary>
