@@ -222,10 +222,9 @@ namespace FENRIREL.common.xmltv
         public static bool IsValidXmltv_ns(string value) { var episodeNum = new EpisodeNum(); try { episodeNum.Import_value("xmltv_ns", value); return true; } catch (ArgumentException) { } return false; }
 
         /// <summary>
-        /// Failed parsing throws nothing here; the caller gets an instance whose numbers are all
-        /// int.MinValue.
+        /// Failed parsing throws a FormatException.
         /// </summary>
-        public static EpisodeNum Parse(string system, string value, string pattern = null) { EpisodeNum episodeNum = new EpisodeNum(); episodeNum.Import(system, value, pattern); return episodeNum; }
+        public static EpisodeNum Parse(string system, string value, string pattern = null) { EpisodeNum episodeNum = new EpisodeNum(); if (!episodeNum.Import(system, value, pattern)) { throw new FormatException(string.Format("Could not parse episode-num \"{0}\"", value)); } return episodeNum; }
 
         public static bool TryParse(string system, string value, out EpisodeNum result) { return TryParse(system, value, null, out result); }
 
@@ -240,9 +239,7 @@ namespace FENRIREL.common.xmltv
             try
             {
                 result = new EpisodeNum();
-                result.Import(systems, value, pattern);
-
-                returnCode = true;
+                returnCode = result.Import(systems, value, pattern);
             }
             catch (Exception)
             {
