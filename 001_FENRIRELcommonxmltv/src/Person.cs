@@ -32,12 +32,15 @@ namespace FENRIREL.common.xmltv
         }
 
         /// <summary>
-        /// The base is handed the element, but the name child is only read by this class's Import,
-        /// which this constructor does not call.
+        /// The base is handed the element; the name child is read here, as this class's Import does.
         /// </summary>
         public BasePerson(String memberElementName, XmlElement el = null)
             : base(memberElementName, null, el)
-        {}
+        {
+            XmlElement subEl = (el == null) ? null : (XmlElement)el.SelectSingleNode("name");
+            if (subEl != null)
+                this.Name = new Name(subEl);
+        }
 
 		public BasePerson(String memberElementName, Dictionary<String, String> attrList = null)
             : base(memberElementName, null, null, attrList)
@@ -97,7 +100,8 @@ namespace FENRIREL.common.xmltv
     {
         #region data members
         /// <summary>
-        /// Role is kept only in memory: the shown Import and Export never read or write it.
+        /// Role is read from the element's role attribute when built from XML and written back by
+        /// Export.
         /// </summary>
         private string mRole;
         #endregion // data members
@@ -112,7 +116,7 @@ namespace FENRIREL.common.xmltv
         ///
         /// constructors
         ///
-		public Actor(XmlElement el)                 : base("actor", el)             { Init(); }
+		public Actor(XmlElement el)                 : base("actor", el)             { Init(); if (el != null && el.HasAttribute("role")) Role = el.GetAttribute("role"); }
 		/// <summary>
 		/// Init clears Role first, then the role argument is assigned.
 		/// </summary>
@@ -127,6 +131,14 @@ namespace FENRIREL.common.xmltv
         private void Init()
         {
             this.Role = null;
+        }
+
+        public new XmlElement Export(XmlDocument iDoc)
+        {
+            XmlElement el = base.Export(iDoc);
+            if (!String.IsNullOrEmpty(this.Role))
+                el.SetAttribute("role", this.Role);
+            return el;
         }
 
         #endregion // methods
