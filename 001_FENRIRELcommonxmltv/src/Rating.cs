@@ -27,7 +27,7 @@ namespace FENRIREL.common.xmltv
             {
                 if (null == b)
                     return false;
-                if (!base.Equals(b))
+                if (!a.Equals(b))
                     return false;
                 if (!a.Value.Equals(b.Value))
                     return false;
