@@ -227,8 +227,8 @@ namespace FENRIREL.common.xmltv
                     }
                     else if ("U" == format)
                     {
-                         // The cast to int overflows for dates after 2038.
-                         s = ((int)(timezone.ConvertToLocal(Value) - new DateTime(1970, 1, 1)).TotalSeconds).ToString();
+                         // Unix seconds are counted from the UTC instant, whatever the zone.
+                         s = ((long)(Value - new DateTime(1970, 1, 1)).TotalSeconds).ToString();
                     }
                     else
                     {
