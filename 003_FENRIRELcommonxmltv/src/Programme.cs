@@ -48,6 +48,7 @@ namespace FENRIREL.common.xmltv
                 // init
                 this.descs = new List<desc>();
                 this.episodenums = new List<episodenum>();
+                this.credits = null;
                 if (source == null)
                     return;
                 // Import now
