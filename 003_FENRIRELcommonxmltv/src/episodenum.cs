@@ -247,7 +247,9 @@ namespace FENRIREL.common.xmltv {
 		/// <returns>current object</returns>
 		public static episodenum Parse(string system, string value, string pattern = null) {
 			episodenum res = new episodenum();
-			res.Import(system, value, pattern);
+			if (!res.Import(system, value, pattern)) {
+				throw new FormatException(string.Format("Could not parse episode-num \"{0}\"", value));
+			}
 			return res;
 		}
 
