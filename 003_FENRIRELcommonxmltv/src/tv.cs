@@ -97,11 +97,11 @@ namespace FENRIREL.common.xmltv
             doc.AppendChild(topel);
  
             if (!String.IsNullOrEmpty(date)) topel.SetAttribute("date", this.date);
-            if (!String.IsNullOrEmpty(source_info_url)) topel.SetAttribute("source_info_url",this.source_info_url);
-            if (!String.IsNullOrEmpty(source_info_name)) topel.SetAttribute("source_info_name", this.source_info_name);
-            if (!String.IsNullOrEmpty(source_data_url)) topel.SetAttribute("source_data_url", this.source_data_url);
-            if (!String.IsNullOrEmpty(generator_info_name)) topel.SetAttribute("generator_info_name", this.generator_info_name);
-            if (!String.IsNullOrEmpty(generator_info_url)) topel.SetAttribute("generator_info_url", this.generator_info_url);
+            if (!String.IsNullOrEmpty(source_info_url)) topel.SetAttribute("source-info-url",this.source_info_url);
+            if (!String.IsNullOrEmpty(source_info_name)) topel.SetAttribute("source-info-name", this.source_info_name);
+            if (!String.IsNullOrEmpty(source_data_url)) topel.SetAttribute("source-data-url", this.source_data_url);
+            if (!String.IsNullOrEmpty(generator_info_name)) topel.SetAttribute("generator-info-name", this.generator_info_name);
+            if (!String.IsNullOrEmpty(generator_info_url)) topel.SetAttribute("generator-info-url", this.generator_info_url);
 
             foreach(programme iprog in this._LstProgrammes){
                 // The exported element already belongs to doc, so ImportNode makes a deep copy and
