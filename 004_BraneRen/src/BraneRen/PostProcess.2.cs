@@ -281,6 +281,14 @@ namespace BraneRen
 								serieselected++;
 								iscandidate = true;
 							}
+							else
+							{
+								iseligible = false;
+							}
+						}
+						else
+						{
+							iseligible = false;
 						}
 						#endregion
 
@@ -302,6 +310,7 @@ namespace BraneRen
 						}
 						m_notselected.Add(nonselected, prg);
 						nonselected++;
+						continue;
 					}
 					// A programme goes to NotSelected only when it passed neither the movie check
 					// nor the series check.
