@@ -227,8 +227,8 @@ namespace BraneRen
                     // and kept with a leading space. It is added back to the end of the first
                     // generated description, so it stays last even when the description text is
                     // rebuilt from other sources.
-                    epginfo = " " + epgdescription.TrimEnd().Substring(epgdescription.Length - 3);
-                    epgdescription = epgdescription.TrimEnd().Substring(0, epgdescription.Length - 3);
+                    epginfo = " " + epgdescription.TrimEnd().Substring(epgdescription.TrimEnd().Length - 3);
+                    epgdescription = epgdescription.TrimEnd().Substring(0, epgdescription.TrimEnd().Length - 3);
                 }
                 #endregion
                 #region ExpandRex
@@ -450,7 +450,10 @@ namespace BraneRen
                         {
                             xDescription[kvp.Key] = xDescription[kvp.Key].Replace("sreal", "'").Replace("lreal", "{").Replace("rreal", "}");
                         }
-                        // add EpisodeInfo to first description
+                    }
+                    // add EpisodeInfo to first description
+                    if (xDescription.Length != 1 || xDescription[0] != "")
+                    {
                         xDescription[0] += epginfo;
                     }
                 }
