@@ -598,7 +598,7 @@ namespace BraneRen
                                 // existing movie. In that case newitem is set and the add is
                                 // refused. Despite its name, newitem means that a conflict was
                                 // found.
-                                if (xqq.InnerText == ms.ShowIds[ms.MdbRun].Split('/')[0] && xqq2 == null)
+                                if (xqq != null && xqq.InnerText == ms.ShowIds[ms.MdbRun].Split('/')[0] && xqq2 == null)
                                 {
                                     newitem = true;
                                 }
@@ -607,9 +607,8 @@ namespace BraneRen
                         break;
                     case "series":
                         // A series entry conflicts only when both the show id and the sub-title
-                        // already occur. The two lookups are independent, so they may match
-                        // different show elements.
-                        if (xlmdb.SelectSingleNode(xpathbase) != null && xlmdb.SelectSingleNode(xpathmovie) != null)
+                        // already occur. Both must match within the same show element.
+                        if (xlmdb.SelectSingleNode(string.Format("/shows/show[showid={0} and sub-title={1}]", Utils.XPathEscapeDoubleQuotes(ms.ShowIds[ms.MdbRun].Split('/')[0]), Utils.XPathEscapeDoubleQuotes(ms.mdb.subtitle))) != null)
                         {
                             newitem = true;
                         }
