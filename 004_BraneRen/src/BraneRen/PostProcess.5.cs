@@ -216,8 +216,8 @@ namespace BraneRen
                         }
                     }
                     m_xnlmdb = xntry[j];
-                    // scores holds the result for the last show examined, which is not always show
-                    // j; quality comes from that array.
+                    // scores is taken again for show j, so quality comes from the chosen show.
+                    scores = BestSerieInLdb(m_xnlmdb, musthavesubtitle, musthaveepisodenum, musthavetitle);
                     quality = (int) scores[1];
                     int mussize = PostProcess.mdbconfig.SerieMatchMust.Length;
                     // When the episode number is also required, one missing element is tolerated
@@ -768,8 +768,8 @@ namespace BraneRen
                     if (xn.Name == "episode-num")
                     {
                         m_episodenum = xn.InnerText;
-                        // Throws if an episode-num element has no system attribute.
-                        m_episodesystem = xn.Attributes["system"].InnerText;
+                        // Without a system attribute the XMLTV default "onscreen" is used.
+                        m_episodesystem = xn.Attributes["system"] != null ? xn.Attributes["system"].InnerText : "onscreen";
                     }
                     // remove possible year component from title if production date is already good
                     if (m_productiondate != "" && m_title.Contains("(" + m_productiondate + ")"))
