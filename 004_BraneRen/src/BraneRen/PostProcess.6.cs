@@ -111,7 +111,7 @@ namespace BraneRen
 
                 // titleAliases is still null here when mi.Mdb.title is null and no local database
                 // update is configured.
-                foreach (string titleAlias in titleAliases) {
+                foreach (string titleAlias in titleAliases ?? new string[0]) {
                   m_mdb.title = titleAlias;
                   if (m_mdb.title != "" && m_mdb.title != null) {
                     // Collects every alias tried, joined by '|'. The list gets deduplicated after
@@ -231,6 +231,8 @@ namespace BraneRen
                             bNoOptSubtitle = true;
                             istrcount--;
                           }
+                          // The first matching scrub string gives the one sub-title point.
+                          break;
                         }
                         else {
                           // An empty result here makes the episode-title list below the fallback.
@@ -387,8 +389,8 @@ namespace BraneRen
 
                     for (int i = 0; i < xmltvEpNumNodeList.Count; i++) {  // for each episode num node that exist in the xmltv epg
                       xmltvEpisodeNums[i] = (xmltvEpNumNodeList[i]).InnerText;
-                      // Throws if an episode-num node has no system attribute.
-                      system = ((xmltvEpNumNodeList[i]).Attributes["system"]).InnerText;
+                      // Without a system attribute the XMLTV default "onscreen" is used.
+                      system = (xmltvEpNumNodeList[i]).Attributes["system"] != null ? ((xmltvEpNumNodeList[i]).Attributes["system"]).InnerText : "onscreen";
                       episodenum bestepnum = null;
                       float bestscore = 0f;
                       // Score is 6 times the share of sub-parts parsed. Example: a ratio of 0.5
