@@ -287,7 +287,7 @@ namespace BraneRen
                     xnodecoll = Settings.SelectNodes("star-rating");
                     m_xstarrating = ElementContent(xnodecoll, "system");
                     xnodecoll = Settings.SelectNodes("episode-num");
-                    m_xepisode = ElementContent(xnodecoll, "");
+                    m_xepisode = ElementContent(xnodecoll, "system");
                     xnodecoll = Settings.SelectNodes("icon");
                     m_xshowicon = ElementContent(xnodecoll, "src");
                     xnodecoll = Settings.SelectNodes("review");
