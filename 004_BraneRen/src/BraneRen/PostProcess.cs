@@ -184,15 +184,15 @@ namespace BraneRen
                 {
                     if (type == "movies")
                     {
-                        // The break leaves the whole type loop, not just this type. Any type
-                        // listed after this one is also skipped.
-                        if (mdbconfig.Movies2Select == false) break;
-                        if (mdbconfig.Movies2Match == false) break;
+                        // The continue skips only this type. Any type listed after this one is
+                        // still processed.
+                        if (mdbconfig.Movies2Select == false) continue;
+                        if (mdbconfig.Movies2Match == false) continue;
                     }
                     if (type == "series")
                     {
-                        if (mdbconfig.Series2Select == false) break;
-                        if (mdbconfig.Series2Match == false) break;
+                        if (mdbconfig.Series2Select == false) continue;
+                        if (mdbconfig.Series2Match == false) continue;
                     }
 
                     // These flags and the ini list are created again for each type. Movie inis
