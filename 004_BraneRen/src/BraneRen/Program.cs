@@ -1622,7 +1622,7 @@ namespace BraneRen
                         {
                             float f = 0.0F;
                             string FoundTitle = "";
-                            string Lang = Chan.ScrubStrings.SiteIniCultureInfo.TwoLetterISOLanguageName;
+                            string Lang = thisShow.Lang;
                             if (nFoundShows.Count > 1)
                             {
                                 Log.LogLine(Log.Lvl.Debug, "multiple entry of a show at " + start, true, Log.OutputType.All);
@@ -2015,7 +2015,7 @@ namespace BraneRen
                                         };
                                         headerssubdetail[i] = headevalue;
                                     }
-                                    headerscollsub.Add(0, headerssubdetail);
+                                    headerscollsub[0] = headerssubdetail;
                                 }
                                 // Without subdetail headers, slot 0 is still present, set to null.
                                 if (headerscollsub.Count == 0) headerscollsub[0] = null;
@@ -2068,10 +2068,10 @@ namespace BraneRen
                                 }
                                 else
                                 {
-                                    // A failed detail fetch gives an empty Scrub, so the fields
-                                    // below come out empty. The title then ends up as the index
+                                    // A failed detail fetch clears the detail fields, so they
+                                    // come out empty. The title then ends up as the index
                                     // title plus "(?)".
-                                    sc = new Scrub();
+                                    sc.ClearDetails();
                                 }
                             }
                             else
