@@ -49,12 +49,13 @@ namespace BraneRen
 				}
 				else if (ShowsPerIndexPageArray.Keys.Count == 1)
 				{
-					// With one section this always reads key 0, so a lone section is expected to
-					// be numbered 0.
-					IndexShows = ShowsPerIndexPageArray[0];
-					if (ScrubStrings.IndexShowSplit[0][0].Contains("sort"))
+					// With one section this reads the key of that section, whatever number it
+					// has.
+					int onekey = ShowsPerIndexPageArray.Keys.First();
+					IndexShows = ShowsPerIndexPageArray[onekey];
+					if (ScrubStrings.IndexShowSplit[onekey][0].Contains("sort"))
 					{
-						IndexShows = SortIndex(IndexShows, ScrubStrings.IndexShowSplit[0][0], ScrubStrings.IndexStart, debug);
+						IndexShows = SortIndex(IndexShows, ScrubStrings.IndexShowSplit[onekey][0], ScrubStrings.IndexStart, debug);
 					}
 				}
 			}
@@ -442,7 +443,7 @@ namespace BraneRen
 							// The value after "separator=" marks where a section hands over to the
 							// next one. The "debug", "timespan=", " " and ")" split tokens make
 							// sure only that value is taken.
-							seperator[indxpgsplitnr] = ScrubStrings.IndexShowSplit[indxpgsplitnr][0].Split(splitvars, StringSplitOptions.None)[1].Replace("\"", "");
+							seperator[indxpgsplitnr] = ScrubStrings.IndexShowSplit[indxpgsplitnr][0].Substring(ScrubStrings.IndexShowSplit[indxpgsplitnr][0].IndexOf("separator=")).Split(splitvars, StringSplitOptions.None)[1].Replace("\"", "");
 						}
 						if (noAutoTimespan)
 						{
@@ -491,11 +492,11 @@ namespace BraneRen
 					{
 						while (indxpg < ShowsPerIndexpage.Keys.Count)
 						{
-							if (ShowsPerIndexpage[indxpg].Length > 1)
+							if (ShowsPerIndexpage[indxpg].Length > 0)
 							{
 								// This skips shows already placed, which are marked null, to find
 								// the next unplaced show in the section.
-								while (ShowsPerIndexpage[indxpg][indxpgsplt] == null && indxpgsplt < ShowsPerIndexpage[indxpg].Length)
+								while (indxpgsplt < ShowsPerIndexpage[indxpg].Length && ShowsPerIndexpage[indxpg][indxpgsplt] == null)
 								{
 									indxpgsplt++;
 									if (indxpgsplt >= ShowsPerIndexpage[indxpg].Length)
@@ -704,7 +705,7 @@ namespace BraneRen
 						{
 							// The next target is the next whole hour above previous. In "halfhour"
 							// mode it becomes the next half hour when that is nearer.
-							sortoffset = (Double.Parse(previous.ToString("F0"))) + 1;
+							sortoffset = Math.Floor(previous) + 1;
 							if ((!ShowAfterFullHour) && ((sortoffset - previous) > 0.5))
 							{
 								sortoffset = sortoffset - 0.5;
