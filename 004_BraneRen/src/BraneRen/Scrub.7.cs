@@ -191,7 +191,7 @@ namespace BraneRen
                 {
                     Log.LogLine(Log.Lvl.Warning, "Unknown episode-num pattern matching error", true, Log.OutputType.All);
                     Log.LogLine(Log.Lvl.Warning, "Episode remains unchanged " + episode, true, Log.OutputType.All);
-                    returnstring = episode;
+                    if (bestepnum == 0) returnstring = episode;
                 }
 
             }
