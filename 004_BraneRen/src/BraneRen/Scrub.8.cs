@@ -433,15 +433,14 @@ namespace BraneRen
                         string[] items_separated_temp = new string[items_separated.Length - start_from];
                         if (es_str != "")
                         {
-                            // This loop always starts at 1 and writes to index i-1, so it assumes
-                            // start_from is 1; with start_from 0 the last block is left out and
-                            // the last slot stays null.
-                            for (int i = 1; i < items_separated.Length; i++)  //index = 0 always empty
+                            // Slot i-1 is filled from block i-1+start_from, so every block from
+                            // start_from on is split, whether start_from is 0 or 1.
+                            for (int i = 1; i < items_separated.Length + 1 - start_from; i++)  //index below start_from always empty
                             {
                                 string[] items_separated_ = null;
                                 try
                                 {
-                                    items_separated_ = items_separated[i].Split(new string[] { es_str }, sso);
+                                    items_separated_ = items_separated[i - 1 + start_from].Split(new string[] { es_str }, sso);
                                     // Each piece after an element start that contains the element
                                     // end becomes a new '|'-separated element; a piece without it
                                     // is glued back together with the es marker, so an element
