@@ -534,7 +534,8 @@ namespace BraneRen {
                 // substitution, at the match index counted down from the end.
                 result = hour24.Replace(dts, "00", 1, matches[count - 1].Index);
                 count--;
-              }
+              } else
+                return result;
             } else
               return result;
           }
