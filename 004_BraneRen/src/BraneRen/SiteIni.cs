@@ -2143,7 +2143,7 @@ namespace BraneRen
                                     }
                                     else if (d.Length == 2 && value != "")
                                     {
-                                        if (url.Replace(urlshort, "").StartsWith(d[0]) && url.Replace(urlshort, "").Contains(d[1]))
+                                        if (url.Replace("$$", "//").Replace(urlshort, "").StartsWith(d[0]) && url.Replace("$$", "//").Replace(urlshort, "").Contains(d[1]))
                                         {
                                             fetch = false;
                                         }
