@@ -280,7 +280,7 @@ namespace BraneRen
 
 				// operation regex requires a fixed! amount of ||
 				if (op == "regex") {
-					if (line[0] != '|') {
+					if (line.Length == 0 || line[0] != '|') {
 						m_errTxt.Append(string.Format(" Expected a |\n"));
 						return false;
 					}
@@ -303,7 +303,7 @@ namespace BraneRen
 					line = line.Substring(1);
 					m_index++;
 
-					if (line[0] != '|') {
+					if (line.Length == 0 || line[0] != '|') {
 						m_errTxt.Append(string.Format(" Expected a |\n"));
 						return false;
 					}
