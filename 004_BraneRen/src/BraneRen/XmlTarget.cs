@@ -185,7 +185,7 @@ namespace BraneRen
 		/// </summary>
 		public void InsertChannelLogo(string channelId, string channelLogo)
 		{
-			XmlNode xnChannel = m_xtarget.SelectSingleNode("/tv/channel[@id = '" + channelId + "']");
+			XmlNode xnChannel = m_xtarget.SelectSingleNode(channelId.Contains("'") ? "/tv/channel[@id = \"" + channelId + "\"]" : "/tv/channel[@id = '" + channelId + "']");
 			XmlElement xeIcon = m_xtarget.CreateElement("icon");
 			xeIcon.SetAttribute("src", channelLogo);
 			xnChannel.InsertAfter(xeIcon, xnChannel.FirstChild);
@@ -193,7 +193,7 @@ namespace BraneRen
 
 		public void InsertChannelLogo(string channelId, XmlNode xnIcon)
 		{
-			XmlNode xnChannel = m_xtarget.SelectSingleNode("/tv/channel[@id = '" + channelId + "']");
+			XmlNode xnChannel = m_xtarget.SelectSingleNode(channelId.Contains("'") ? "/tv/channel[@id = \"" + channelId + "\"]" : "/tv/channel[@id = '" + channelId + "']");
 			xnChannel.InsertAfter(xnIcon, xnChannel.FirstChild);
 		}
 
@@ -261,6 +261,25 @@ namespace BraneRen
 								InsertMode = eInsertMode.after;
 								return;
 							}
+							// No earlier channel has programmes, so it walks forward to the next
+							// channel that has programmes and inserts before that channel's first
+							// programme.
+							for (i = pos + 1; i < channels.Count; i++)
+							{
+								string chan = channels[i].Attributes["id"].Value;
+								if (chan.Contains("\""))
+									probfound = m_xtarget.SelectNodes("/tv/programme[@channel = '" + chan + "']");
+								else
+									probfound = m_xtarget.SelectNodes("/tv/programme[@channel = \"" + chan + "\"]");
+								if (probfound.Count > 0)
+								{
+									InsertAt = probfound[0];
+									InsertMode = eInsertMode.before;
+									return;
+								}
+							}
+							InsertMode = eInsertMode.append;
+							return;
 						}
 						else
 						{
@@ -285,6 +304,7 @@ namespace BraneRen
 									InsertMode = eInsertMode.before;
 									return;
 								}
+								InsertMode = eInsertMode.append;
 							}
 							else
 							{
@@ -629,8 +649,8 @@ namespace BraneRen
 
 		/// <summary>
 		/// The programme is matched by channel and by start and stop cut to the minute. The matched
-		/// node must have title and desc children. The warning is put in front of the existing
-		/// description.
+		/// node must have a title child. The warning is put in front of the description, which is
+		/// added after the title and sub-title when missing.
 		/// </summary>
 		public void CorrectShowTime(XmlNode show, string which, string timestring, Config config)
 		{
@@ -644,6 +664,8 @@ namespace BraneRen
 			XmlNode xn = m_xtarget.SelectSingleNode("/tv/programme[substring(@start,1,12) = " + showstart + " and substring(@stop,1,12) = " + showstop + " and @channel = \"" + showchannel + "\"]");
 			if (xn != null)
 			{
+				if (xn["desc"] == null)
+					xn.InsertAfter(m_xtarget.CreateElement("desc"), xn.SelectSingleNode("(title | sub-title)[last()]"));
 				switch (which)
 				{
 					case "start":
