@@ -191,7 +191,7 @@ namespace BraneRen
             }
             // The operand after the element is rewritten as a span text in the unit's format, such
             // as "d:h:m" for days. This lets the operation loop read it like any other span.
-            if (!condition.Contains(".") & !element.Contains(","))
+            if (!condition.Contains(".") & !condition.Contains(","))
             {
               format = format + "/minutes";
               string formatstring = "";
