@@ -1511,9 +1511,9 @@ namespace FENRIREL.Common
                         }
 
                         bool dtUsable = false;
-                        // Last year's change is only considered when dt's year is at least the
-                        // current clock year. For earlier years, only same-year changes are
-                        // searched.
+                        // Last year's change is looked up here, with its local time, only when
+                        // dt's year is at least the current clock year; that local time looks up
+                        // the offsets of last year, and this bound stops it going back further.
                         if (dt.Year - 1 >= DateTime.Now.Year - 1)
                         {
                             dtUsable = true;
@@ -1564,6 +1564,22 @@ namespace FENRIREL.Common
                                 cutoverDt = DateTime.SpecifyKind(cutoverDt, DateTimeKind.Local);
                                 ret = rule;
                             }
+                        }
+                    }
+                }
+
+                // A date of an earlier year before that year's first change takes last year's
+                // final change. That change lies months before dt, so its raw time serves.
+                if (ret == null)
+                {
+                    foreach (Rule rule in TimeZones.Database.Rules[zone.RuleName])
+                    {
+                        DateTime tempCutover = DateTime.MinValue;
+                        if (rule.TryGetCutoverDateTime(dt.Year - 1, out tempCutover) && tempCutover > cutover)
+                        {
+                            cutover = tempCutover;
+                            cutoverDt = DateTime.SpecifyKind(tempCutover, DateTimeKind.Local);
+                            ret = rule;
                         }
                     }
                 }
