@@ -546,8 +546,9 @@ namespace LorveTro // WG++ reads from the config.xml file the needful
                                         {
                                             wu.Log(ex.Message);
                                             // If listing ini files fails, the constructor returns
-                                            // early with Pass still true and the channel setup
+                                            // early with Pass set to false and the channel setup
                                             // left unfinished.
+                                            m_pass = false;
                                             return;
                                         }
                                     }
@@ -634,7 +635,7 @@ namespace LorveTro // WG++ reads from the config.xml file the needful
                         else
                         {
                             //same_as
-                            if (!DBNull.Value.Equals(dr["same_as"]))
+                            if (m_channels.Columns.Contains("same_as") && !DBNull.Value.Equals(dr["same_as"]))
                             {
                                 try
                                 {
@@ -660,7 +661,7 @@ namespace LorveTro // WG++ reads from the config.xml file the needful
                                         {
                                             // When no earlier match is found, same_as is cleared
                                             // and the row keeps no update or site value.
-                                            dr["same_as"] = null;
+                                            dr["same_as"] = DBNull.Value;
                                         }
                                         m_channels.AcceptChanges();
                                     }
