@@ -441,6 +441,7 @@ namespace LorveTro
                     do
                     {
                         z++;
+                        redirected = false;
                         try
                         {
                             ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(Validator);
@@ -592,6 +593,7 @@ namespace LorveTro
                                     CookieContainer cookieContainer2 = new CookieContainer();
                                     cookieContainer2.Add(m_cookies);
                                     httpWReq.CookieContainer = cookieContainer2;
+                                    cookieContainer = cookieContainer2;
                                  }
                             }
 
