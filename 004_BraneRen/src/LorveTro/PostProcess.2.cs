@@ -559,6 +559,14 @@ namespace LorveTro
 
         private partial class LocalMdb
         {
+            private static string SubTitleXPathLiteral(string s)
+            {
+                s = s ?? "";
+                if (!s.Contains("\"")) return "\"" + s + "\"";
+                if (!s.Contains("'")) return "'" + s + "'";
+                return "concat(\"" + s.Replace("\"", "\", '\"', \"") + "\")";
+            }
+
             /// <summary>
             /// Writes one show element built from the values in ms, unless the cache already holds
             /// it.
@@ -569,12 +577,12 @@ namespace LorveTro
 
                 // The showid part before '/' is placed unquoted and compared numerically.
                 XmlNode xmdbnode = xlmdb.SelectSingleNode("//showid[. = " + ms.ShowIds[ms.MdbRun].Split('/')[0] + "]");
-                // MdbSubTitle sits in a double-quoted XPath literal, so a subtitle containing a
-                // double quote makes the expression invalid and SelectSingleNode throws.
-                XmlNode mdbsubxnode = xlmdb.SelectSingleNode("//sub-title[. = " + "\"" + ms.MdbSubTitle + "\"" + "]");
+                // MdbSubTitle is written as an XPath literal whose quoting suits the quotes it
+                // contains. Only a sub-title of a show with the same showid is looked up.
+                XmlNode mdbsubxnode = xlmdb.SelectSingleNode("//show[showid = " + ms.ShowIds[ms.MdbRun].Split('/')[0] + "]/sub-title[. = " + SubTitleXPathLiteral(ms.MdbSubTitle) + "]");
 
-                // A movie counts as cached when its showid is found. A series also needs the
-                // subtitle to exist somewhere in the cache. Any other type leaves addLocalDb
+                // A movie counts as cached when its showid is found. A series also needs that
+                // show to hold the subtitle. Any other type leaves addLocalDb
                 // false, so the show is always added.
                 switch (type)
                 {
