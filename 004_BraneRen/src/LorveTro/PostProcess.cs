@@ -137,11 +137,11 @@ namespace LorveTro
                             Program.utils.recordTimePerUpdate("Reset");
                             foreach (string key1 in sel.Selections.Keys)
                             {
-                                // This break leaves the whole loop over selection groups, so no
-                                // later group is processed once a disabled group is reached.
+                                // A disabled group is skipped, and the loop moves on to the
+                                // next selection group.
                                 if ((key1 == "movies" && (mdbconfig.Movies2Select == false || mdbconfig.Movies2Match == false))
                                   ||
-                                   (key1 == "series" && (mdbconfig.Series2Select == false || mdbconfig.Series2Match == false))) break;
+                                   (key1 == "series" && (mdbconfig.Series2Select == false || mdbconfig.Series2Match == false))) continue;
                                 bool series = false;
                                 bool movies = false;
                                 MdbIni[] mdbinis = null;
@@ -334,6 +334,7 @@ namespace LorveTro
                                                     else
                                                       {
                                                         i = 0;
+                                                        nomatch = false;
                                                         do
                                                           {
                                                             matchnummer = 0;
@@ -437,9 +438,9 @@ namespace LorveTro
                                         // without mdb data.
                                         sel.NotSelected.Add(sel.NotSelected.Count, xn);
                                         sum.AddNoMatch(key1, searchstring);
-                                        // No-match records are written only when local updating is
-                                        // enabled.
-                                        if (mdbconfig.LdbUpdate != "")
+                                        // No-match records are written only when a local database
+                                        // is configured and local updating is enabled.
+                                        if ((mdbconfig.LdbFile != "") && (mdbconfig.LdbUpdate != ""))
                                         {
                                             lmdb.AddNoMatch2LocalMdb(xlmdb, xn, searchstring);
                                             if (xt.Write(mdbconfig.LdbFile, xlmdb, false))
