@@ -437,7 +437,11 @@ namespace LorveTro {
 									seriesFoundCounter++;
 									m_serieSelect = true;
 								}
+							} else {
+								serieSelect = false;
 							}
+						} else {
+							serieSelect = false;
 						}
 						#endregion
 
@@ -463,7 +467,7 @@ namespace LorveTro {
 
 					// A show rejected by both rule sets is printed as '.' and stored under the
 					// next not-selected key.
-					if (!movieSelect && !serieSelect) { 
+					if (!movieSelect && !serieSelect && !PostProcess.mdbconfig.ExcludedChannels.ContainsValue(currentchannel)) { 
 						m_notselected.Add(unselectCounter, showNode);
 						unselectCounter++;
 						Console.Write("."); 
@@ -573,12 +577,12 @@ namespace LorveTro {
 								}
 								break;
 							case "episode":
-								if (credits != null && credits.SelectSingleNode("episode-num") != null) {
+								if (show.SelectSingleNode("episode-num") != null) {
 									m++;
 								}
 								break;
 							case "episode-num":
-								if (credits != null && credits.SelectSingleNode("episode-num") != null) {
+								if (show.SelectSingleNode("episode-num") != null) {
 									m++;
 								}
 								break;
