@@ -1033,7 +1033,7 @@ namespace LorveTro
 
                     // refresh scrub previous values for next index processing
                     SavePrevious(cIndex, cIndex);
-                    show.Lang = Chan.ScrubStrings.SiteIniCultureInfo.TwoLetterISOLanguageName;
+                    show.Lang = (Chan.ScrubStrings.SiteIniCultureInfo != null) ? Chan.ScrubStrings.SiteIniCultureInfo.TwoLetterISOLanguageName : "en";
                     show.RatingSystem = Chan.ScrubStrings.RatingSystem;
                     show.EpisodeNumSystem = Chan.ScrubStrings.EpisodeNumSystem;
                     show.SubtitlesType = Chan.ScrubStrings.SubtitlesType;
@@ -1333,7 +1333,7 @@ namespace LorveTro
                                 SavePrevious(cPrevIndex, cPrevIndex);
                                 cPrevIndex.ScrubIndexShowDetails(indexblock[iLine + 1], Chan.ScrubStrings, true);
                                 tnstart = tnstart2;
-                                tnstart2 = DateTime.Parse(nextday.ToShortDateString() + " " + cPrevIndex.Start, CultureInside);
+                                tnstart2 = DateTime.Parse(nextday.ToString("dd/MM/yyyy", CultureInside) + " " + cPrevIndex.Start, CultureInside);
 
                                 if ((tnstart - tnstart2) > TimeSpan.FromHours(4))
                                 {
@@ -1696,7 +1696,7 @@ namespace LorveTro
                             // check if multiple entries of this show
                             float match = 0;
                             string strch = "";
-                            string lang = Chan.ScrubStrings.SiteIniCultureInfo.TwoLetterISOLanguageName;
+                            string lang = show.Lang;
                             // Of several stored shows at the same start, only the best title match
                             // is kept and the others are removed.
                             if (schannel.Count > 1)
@@ -1963,6 +1963,8 @@ namespace LorveTro
 
 
 
+                                string[] showurlheaders = urlheaders;
+
                                 // create optional index-detail url headers
                                 if ((Chan.ScrubStrings.IndexSubdetailUrlHeaders) != null)
                                 {
@@ -2067,7 +2069,7 @@ namespace LorveTro
 
                                 if (!config.Mode.Contains(@"w") && (Chan.ScrubStrings.GrabEngine != "wget"))
                                 {
-                                    detailblock1 = grab.FetchHtmlPage(new string[] { detailsshowurl }, "detail", Chan.ScrubStrings, urlheaders, show.Type, config, utils, Chan.Allowed);
+                                    detailblock1 = grab.FetchHtmlPage(new string[] { detailsshowurl }, "detail", Chan.ScrubStrings, showurlheaders, show.Type, config, utils, Chan.Allowed);
                                     if (detailblock1 != null)
                                     {
                                         foreach (string suburl in subindex.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
@@ -2125,9 +2127,9 @@ namespace LorveTro
                                 }
                                 else
                                 {
-                                    // When the detail page fails, an empty scrub is used for the
-                                    // rest of this show.
-                                    cIndex = new Scrub();
+                                    // When the detail page fails, only the index data is used for
+                                    // the rest of this show.
+                                    cIndex.ClearDetails();
                                 }
                             }
                             else
@@ -2185,9 +2187,8 @@ namespace LorveTro
                                         {
                                             stoppass = utils.ConvertToTime(stop.ToString("yyyyMMddHHmmss") + Chan.ScrubStrings.TimeOffsetStd, false, Chan.ScrubStrings.Zone);
                                         }
-                                        // The DST choice here uses the machine's time zone, not
-                                        // the site zone used elsewhere.
-                                        bool ddst = System.TimeZone.CurrentTimeZone.IsDaylightSavingTime(stoppass);
+                                        // The DST choice here uses the site zone, as elsewhere.
+                                        bool ddst = Chan.ScrubStrings.Zone.IsDst(stop);
                                         if (ddst)
                                         { stopstring = stop.ToString("yyyyMMddHHmmss") + Chan.ScrubStrings.TimeOffsetDst; }
                                         else
