@@ -344,7 +344,7 @@ namespace LorveTro
                                     // and the trailing space added above counts toward the length.
                                     // For example "van " becomes lower-case while "smith" is
                                     // capitalised.
-                                    if (j != 0 && j != tmpArr.Length && tmpWord.Length < 4)
+                                    if (j != 0 && j < tmpArr.Length - 1 && tmpWord.Length < 4)
                                         tmpWord = tmpWord.ToLower(cultinfo);
                                     else if (j != 0)
                                     {
@@ -403,9 +403,9 @@ namespace LorveTro
                         {
                             string strjson = e;
                             strjson = Utils.Unidecode(e);
-                            // JSON escapes are undone after Unidecode. The escaped quote and
-                            // backslash are handled first.
-                            strjson = strjson.Replace(@"\""", @"""").Replace(@"\\", @"\").Replace(@"\/", "/").Replace(@"\" + "\b", "\b").Replace(@"\" + "\f", "\f").Replace(@"\" + "\n", "\n").Replace(@"\" + "\r", "\r").Replace(@"\" + "\t", "\t");
+                            // JSON escapes are undone after Unidecode. An escaped backslash is
+                            // held as a token until the other escapes are decoded.
+                            strjson = strjson.Replace(@"\\", "!?esc!?").Replace(@"\""", @"""").Replace(@"\/", "/").Replace(@"\b", "\b").Replace(@"\f", "\f").Replace(@"\n", "\n").Replace(@"\r", "\r").Replace(@"\t", "\t").Replace("!?esc!?", @"\");
                             e = strjson;
                         }
                         break;
