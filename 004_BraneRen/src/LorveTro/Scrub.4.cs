@@ -464,7 +464,7 @@ namespace LorveTro {
                     }
                 }
                 // Drops the '|' added after the last kept part.
-                multielement = multielement.Substring(0, multielement.Length - 1);
+                if (multielement.Length > 0) multielement = multielement.Substring(0, multielement.Length - 1);
             }
             if (debug) {
                 utile.Log("     Element after the operation:");
@@ -614,7 +614,7 @@ namespace LorveTro {
             bool doany = false;
             // Nothing is searched, and "" is returned, when the array is null, holds only one
             // empty string, or holds only empty or null strings.
-            if (from != null && !(from.Length==1 & from[0]=="")) {
+            if (from != null && !(from.Length==1 && from[0]=="")) {
                 foreach (string f in from) {
                     if ( f != "" && f!=null) {
                         doany = true;
