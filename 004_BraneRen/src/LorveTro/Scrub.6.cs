@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace LorveTro
 {
@@ -196,8 +197,8 @@ namespace LorveTro
     #region index scrubbing
     /// <summary>
     /// Cuts the index page into shows, once per index_showsplit entry. With several sections, they
-    /// are merged into time order. A single section is read under key 0 and is sorted only when its
-    /// command asks for it.
+    /// are merged into time order. A single section is read under its own key and is sorted only
+    /// when its command asks for it.
     /// </summary>
     public string[] SplitIndex(string index, SiteIni ScrubStrings)
     {
@@ -227,10 +228,11 @@ namespace LorveTro
       if (ShowsPerIndexPage.Keys.Count > 1) { indexshows = MergeIndex(ShowsPerIndexPage, ScrubStrings); }
       else if (ShowsPerIndexPage.Keys.Count == 1)
       {
-        indexshows = ShowsPerIndexPage[0];
+        int onlykey = ShowsPerIndexPage.Keys.First();
+        indexshows = ShowsPerIndexPage[onlykey];
         //sort index
-        if (ScrubStrings.IndexShowSplit[0][0].Contains("sort"))
-          indexshows = SortIndex(indexshows, ScrubStrings.IndexShowSplit[0][0], ScrubStrings.IndexStart, debug);
+        if (ScrubStrings.IndexShowSplit[onlykey][0].Contains("sort"))
+          indexshows = SortIndex(indexshows, ScrubStrings.IndexShowSplit[onlykey][0], ScrubStrings.IndexStart, debug);
       }
 
       bool isop = false;
@@ -544,14 +546,14 @@ namespace LorveTro
             string[] splitter = new string[] { "debug", "separator=", "timespan=", " ", ")" };
             if (ScrubStrings.IndexShowSplit[INis][0].Contains("debug")) { debugshow = true; }
             if (ScrubStrings.IndexShowSplit[INis][0].Contains("separator=")) {
-              // The value is the token after the first keyword that matches. Quotes are removed.
-              separatorShow[INis] = ScrubStrings.IndexShowSplit[INis][0].Split(splitter, StringSplitOptions.None)[1].Replace("\"", "");
+              // The value is the token after "separator=". Quotes are removed.
+              separatorShow[INis] = ScrubStrings.IndexShowSplit[INis][0].Substring(ScrubStrings.IndexShowSplit[INis][0].IndexOf("separator=")).Split(splitter, StringSplitOptions.None)[1].Replace("\"", "");
             }
             //if no length available, then first try the shows length defined in timespan param
             if (nolength)
             {
-              // The first token after a keyword is read as the show length in hours.
-              requiredlengthTs[INis] = TimeSpan.FromHours(ConvertToDouble(ScrubStrings.IndexShowSplit[INis][0].Split(splitter, StringSplitOptions.None)[1].Replace("\"", "")));
+              // The token after "timespan=" is read as the show length in hours.
+              requiredlengthTs[INis] = TimeSpan.FromHours(ConvertToDouble(ScrubStrings.IndexShowSplit[INis][0].Substring(ScrubStrings.IndexShowSplit[INis][0].IndexOf("timespan=")).Split(splitter, StringSplitOptions.None)[1].Replace("\"", "")));
               //gotthe show with max length
               if (requiredlengthTs[INis] > maxlength) maxlength = requiredlengthTs[INis];
             }
@@ -593,7 +595,7 @@ namespace LorveTro
           {
             while (loop < ShowsPerIndexpage.Keys.Count)
             {
-              if (ShowsPerIndexpage[loop].Length > 1)
+              if (ShowsPerIndexpage[loop].Length > NegativeResult)
               {
                 while (ShowsPerIndexpage[loop][NegativeResult] == null)
                 {
@@ -667,10 +669,10 @@ namespace LorveTro
             {
               stringout += StartTimes[St][j].ToShortTimeString() + " ";
               double temptemp = ConvertToDouble(j.ToString()) / 20;
-              string detempstr = temptemp.ToString("F2").Split('.')[1];
+              string detempstr = temptemp.ToString("F2", CultureInfo.InvariantCulture).Split('.')[1];
               // j/20 ends in .00 only when j is a multiple of 20, so the log is written as lines
               // of 20 times.
-              if (j != 0) { if (temptemp.ToString("F2").Split('.')[1] == "00") { lut.Log(stringout); stringout = "";}}
+              if (j != 0) { if (temptemp.ToString("F2", CultureInfo.InvariantCulture).Split('.')[1] == "00") { lut.Log(stringout); stringout = "";}}
             }
           }
           if (!tooslow)
@@ -681,8 +683,8 @@ namespace LorveTro
             {
               stringout += SortTimes[j].ToShortTimeString() + " ";
               double temptemp = ConvertToDouble(j.ToString()) / 20;
-              string detempstr = temptemp.ToString("F2").Split('.')[1];
-              if (j != 0) { if (temptemp.ToString("F2").Split('.')[1] == "00") { lut.Log(stringout); stringout = ""; } }
+              string detempstr = temptemp.ToString("F2", CultureInfo.InvariantCulture).Split('.')[1];
+              if (j != 0) { if (temptemp.ToString("F2", CultureInfo.InvariantCulture).Split('.')[1] == "00") { lut.Log(stringout); stringout = ""; } }
             }
           }
           lut.Log("\n");
@@ -759,7 +761,7 @@ namespace LorveTro
             if (inhours == null) {
               // Otherwise, the next full hour after the current start is sought, or the next half
               // hour when halfhour is set.
-              seekdt = double.Parse(startdt.ToString("F0"))+1;
+              seekdt = Math.Floor(startdt)+1;
               if (!fullhour && seekdt - startdt > 0.5) { seekdt -= 0.5; }
             } else {
               if (whenhourchange < inhours.Length) { seekdt = ConvertToDouble(inhours[whenhourchange]); }
@@ -798,16 +800,16 @@ namespace LorveTro
         for (int o = 0; o < unsortedtimes.Length; o++) {
           stringout += unsortedtimes[o] + " ";
           double temptemp = ConvertToDouble(o.ToString()) / 20;
-          string detempstr = temptemp.ToString("F2").Split('.')[1];
-          if (o != 0) { if (temptemp.ToString("F2").Split('.')[1] == "00") { lut.Log(stringout); stringout = ""; } }
+          string detempstr = temptemp.ToString("F2", CultureInfo.InvariantCulture).Split('.')[1];
+          if (o != 0) { if (temptemp.ToString("F2", CultureInfo.InvariantCulture).Split('.')[1] == "00") { lut.Log(stringout); stringout = ""; } }
         }
         lut.Log("\nsorted startimes:");
         stringout = "";
         for (int o = 0; o < sortedtimes.Length; o++) {
           stringout += sortedtimes[o] + " ";
           double temptemp = ConvertToDouble(o.ToString()) / 20;
-          string detempstr = temptemp.ToString("F2").Split('.')[1];
-          if (o != 0) { if (temptemp.ToString("F2").Split('.')[1] == "00") { lut.Log(stringout); stringout = ""; } }
+          string detempstr = temptemp.ToString("F2", CultureInfo.InvariantCulture).Split('.')[1];
+          if (o != 0) { if (temptemp.ToString("F2", CultureInfo.InvariantCulture).Split('.')[1] == "00") { lut.Log(stringout); stringout = ""; } }
         }
         lut.Log("\n");
       }
