@@ -255,27 +255,27 @@ namespace LorveTro
 				// When no block is found, els holds only the leading text and el stays "".
 				if (els.Length > i2)
 				{
-					// Block i goes to slot i - 1 in es.
+					// Block i - 1 + i2 goes to slot i - 1 in es.
 					es = new string[els.Length - i2];
 
-					if (eStart2 != "")
+					if (eStart2 != null && eStart2 != "")
 					{
 						aSplitter2[0] = eStart2;
-						for (int i = 1; i < els.Length; i++)
+						for (int i = 1; i < els.Length + 1 - i2; i++)
 						{
 							string[] tmpEls = null;
 
 							// An exception here leaves that block's slot as filled so far.
 							try
 							{
-								tmpEls = els[i].Split(aSplitter2, Sso);
+								tmpEls = els[i - 1 + i2].Split(aSplitter2, Sso);
 								for (int i2a = 1; i2a < tmpEls.Length; i2a++)
 								{
 									// A piece holding the element end starts a new "|"-separated
 									// element. A piece without it is appended to the current text
 									// with its elementstart restored, so it never forms an element
 									// of its own.
-									if (tmpEls[i2a].Contains(eEnd))
+									if (eEnd == null || tmpEls[i2a].Contains(eEnd))
 									{
 										es[i - 1] = es[i - 1] + "|" + tmpEls[i2a];
 									}
