@@ -127,6 +127,7 @@ namespace LorveTro {
         // rule itself is run again each round.
         if (scrub.StartsWith("loop")) {
             looping = true;
+            maxloop = 100;
             string[] mxarr = new string[] { "max=" };
             string[] cmd = null;
             // A loop rule must contain '{' and at least two '|'-separated arguments; otherwise cmd
