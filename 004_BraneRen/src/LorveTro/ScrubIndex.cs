@@ -304,6 +304,7 @@ namespace LorveTro
                     // The loop stops at the first number that is not below x.Length. Without a
                     // recurrence, g is pushed past abbrac.Length after the last entry so that the
                     // loop condition ends it.
+                    if (abbrac.Length > 0)
                     do
                     {
                         u = int.Parse(abbrac[g]) + k * recurrence;
@@ -330,23 +331,16 @@ namespace LorveTro
                     int[] temp = new int[aantal];
                     for (int i = 0; i < temp.Length; i++)
                         temp[i] = arraytstring[i];
-                    // Exclusion is turned into inclusion of the complementary numbers, skipping
-                    // each excluded value as u walks upward. The walk skips at most one value per
-                    // step, so it assumes the excluded numbers are listed in ascending order.
+                    // Exclusion is turned into inclusion of the complementary numbers, starting
+                    // at 1 and skipping every excluded value as u walks upward.
                     if (excludeblock)
                     {
-                        arraytstring = new int[x.Length - aantal];
-                        u = 0;
+                        arraytstring = new int[x.Length - firstblock - aantal];
+                        u = 1;
                         for (int i = 0; i < arraytstring.Length; i++)
                         {
-                            foreach (int aTemp in temp)
-                            {
-                                if (aTemp == u)
-                                {
-                                    u++;
-                                    break;
-                                }
-                            }
+                            while (Array.IndexOf(temp, u) >= 0)
+                                u++;
                             arraytstring[i] = u;
                             u++;
                         }
