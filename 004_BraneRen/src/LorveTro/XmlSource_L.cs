@@ -161,10 +161,10 @@ namespace LorveTro
                             issame = false;
                         }
                     }
+                    if (idx < config.Channels.Rows.Count)
+                        idx++;
                     if (!issame)
                     {
-                        if (idx < config.Channels.Rows.Count)
-                            idx++;
                         string siteid = "empty";
                         try { siteid = (string)row["site"]; }
                         catch { /* enjoy exception here without comment :) */ }
@@ -229,6 +229,8 @@ namespace LorveTro
                             // not seen before.
                             if (System.Array.IndexOf(ilst, sitenew) == -1)
                             {
+                                if (k >= ilst.Length)
+                                    System.Array.Resize(ref ilst, k + 1);
                                 ilst[k] = sitenew;
                                 k++;
                             }
@@ -345,7 +347,8 @@ namespace LorveTro
                                         ovrlapstop = xprglista[showA + ovrcnt].Attributes["start"].Value.Substring(0, 12);
                                         ovrcnt++;
                                     } while ((ovrlastsrt < System.Convert.ToInt64(stp)) && ovrlastsrt >= System.Convert.ToInt64(srt) && (showA + ovrcnt) < xprglista.Count);
-                                    ovrcnt--;
+                                    if (!((ovrlastsrt < System.Convert.ToInt64(stp)) && ovrlastsrt >= System.Convert.ToInt64(srt)))
+                                        ovrcnt--;
                                 }
                                 if (ovrcnt > 0)
                                 {
@@ -383,7 +386,8 @@ namespace LorveTro
                     string ndesc = node["desc"].InnerText;
                     // This drops the last three characters, which are the marker when it ends the
                     // description, and then trims the space left before it.
-                    ndesc = ndesc.Remove(ndesc.Length-3).Trim();
+                    if (System.Text.RegularExpressions.Regex.IsMatch(ndesc, @"\([ngcrf]\)$"))
+                        ndesc = ndesc.Remove(ndesc.Length-3).Trim();
                     node["desc"].InnerText = ndesc;
                 }
 
