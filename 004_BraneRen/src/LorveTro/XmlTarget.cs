@@ -179,9 +179,9 @@ namespace LorveTro
         {
             string channel = chan.Name;
 
-            // The channel name is put in single quotes, so a name containing an apostrophe breaks
-            // the query. A channel that is missing gives null and throws on the insert.
-            XmlNode oldc = m_xtarget.SelectSingleNode("//channel[@id = '" + channel + "']");
+            // The channel name is put in double quotes when it contains an apostrophe, otherwise in
+            // single quotes. A channel that is missing gives null and throws on the insert.
+            XmlNode oldc = m_xtarget.SelectSingleNode(channel.Contains("'") ? "//channel[@id = \"" + channel + "\"]" : "//channel[@id = '" + channel + "']");
             XmlElement logo = m_xtarget.CreateElement("icon");
             logo.SetAttribute("src", chan.Logo);
             // The icon goes right after the first child, normally the display-name. On an empty
@@ -250,15 +250,15 @@ namespace LorveTro
                                     count = list.Count;
                                     i++;
                                 } while (count == 0 && i != chans.Count);
-                                // If no later channel has programmes, no anchor is set and
-                                // InsertMode keeps its previous value. Insert then acts on
-                                // whatever anchor the previous call left behind.
+                                // If no later channel has programmes, the show is appended after
+                                // all programmes.
                                 if (count > 0)
                                 {
                                     InsertAt = list[0];
                                     InsertMode = "before";
                                     return;
                                 }
+                                InsertMode = "append";
                             }
                             else
                             {
@@ -285,14 +285,16 @@ namespace LorveTro
                                     list = m_xtarget.SelectNodes("/tv/programme[@channel = \"" + id + "\"]");
                                 count = list.Count;
                             } while (count == 0 && i != 0);
-                            // Same as above: with no earlier programmes, InsertMode and InsertAt
-                            // keep the values from the previous call.
+                            // With no earlier programmes, the show goes before the first
+                            // programme, which belongs to this channel or a later one.
                             if (count > 0)
                             {
                                 InsertAt = list[count - 1];
                                 InsertMode = "after";
                                 return;
                             }
+                            InsertAt = ts[0];
+                            InsertMode = "before";
                         }
                     }
                 }
@@ -654,8 +656,9 @@ namespace LorveTro
                         prog.Attributes["start"].Value = timestring;
                         msg = "WARNING : show starts before " + u.ConvertToTime(timestring,true,null).ToString("t") + "!! ";
                         u.Log("      show time truncated of show " + prog["title"].InnerText);
-                        // The warning is put in front of the description. The programme must have
-                        // both a title and a desc child, or these indexers return null and throw.
+                        // The warning is put in front of the description, which is added if
+                        // missing. The programme must have a title child, or that indexer throws.
+                        AddDescIfMissing(prog);
                         prog["desc"].InnerText = msg + prog["desc"].InnerText;                       
                         string s = prog["desc"].InnerText;
                         break;
@@ -663,11 +666,21 @@ namespace LorveTro
                         prog.Attributes["stop"].Value = timestring;
                         msg = "WARNING : show ends after " + u.ConvertToTime(timestring, true, null).ToString("t") + "!! ";
                         u.Log("      show time truncated of show " + prog["title"].InnerText);
+                        AddDescIfMissing(prog);
                         prog["desc"].InnerText = msg + prog["desc"].InnerText;
                         string s2 = prog["desc"].InnerText;
                         break;
                 } 
             } 
+        }
+
+        private void AddDescIfMissing(XmlNode prog)
+        {
+            if (prog["desc"] == null)
+            {
+                XmlElement desc = m_xtarget.CreateElement("desc");
+                prog.InsertAfter(desc, prog.SelectSingleNode("(title | sub-title)[last()]"));
+            }
         }
 
         /// <summary>
@@ -714,7 +727,7 @@ namespace LorveTro
                     string directorypath = System.IO.Path.GetDirectoryName(m_xfile);                
                     // Creates a missing directory first, so a failure here is usually a locked
                     // file rather than a missing path.
-                    if (!Directory.Exists(directorypath)) Directory.CreateDirectory(directorypath); 
+                    if (!string.IsNullOrEmpty(directorypath) && !Directory.Exists(directorypath)) Directory.CreateDirectory(directorypath); 
 
                     XmlTextWriter xt = new XmlTextWriter(m_xfile, Encoding.UTF8);
                     xt.Formatting = Formatting.Indented;
@@ -779,7 +792,7 @@ namespace LorveTro
                 {
                     // version 1.2 added next two lines
                     string directorypath = System.IO.Path.GetDirectoryName(file);
-                    if (!Directory.Exists(directorypath)) Directory.CreateDirectory(directorypath);
+                    if (!string.IsNullOrEmpty(directorypath) && !Directory.Exists(directorypath)) Directory.CreateDirectory(directorypath);
 
                     XmlTextWriter xt = new XmlTextWriter(file, Encoding.UTF8);
                     xt.Formatting = Formatting.Indented;
