@@ -466,14 +466,14 @@ namespace LorveTro
                           }
                         }
                       }
-                      // There is no break here, so each sub-title scrub string that matches adds a
-                      // point, and points can exceed musttot. m_mdbsubtitle is overwritten on each
-                      // pass, so the last string's outcome is what remains, either the best name
-                      // or empty.
+                      // Stop at the first matching scrub string, so the sub-title item scores at
+                      // most one point. m_mdbsubtitle then keeps that string's best name; when no
+                      // string matches, it is left empty.
                       if (fl_max >= mdbini.StringMatch)
                       {
                         points++;
                         m_mdbsubtitle = bestname;
+                        break;
                       } else
                       {
                         m_mdbsubtitle = "";
