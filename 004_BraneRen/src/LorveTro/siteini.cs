@@ -2478,7 +2478,7 @@ namespace LorveTro
 		public void CalcLoopEnd(Dictionary<int, string> ops, string ini_file, Utils u)
 		{
 			int loopcnt = 0;
-			int looppos = 0;
+			int looppos = -1;
 			for (int i = 0; i < ops.Keys.Count; i++)
 			{
 				string command = ops[i];
@@ -2518,13 +2518,13 @@ namespace LorveTro
 					}
 				}
 				// looppos is only set for a non-numeric range, so numeric loops stay untouched.
-				// Position 0 is never rewritten, because 0 doubles as "none".
-				if (looppos > 0)					// set the count to the end of the loop
+				// A value of -1 means "none".
+				if (looppos >= 0)					// set the count to the end of the loop
 				{
 					// Only the literal "|end" is replaced. Any other non-numeric range is replaced
 					// with loopcnt as TryParse left it.
 					ops[looppos] = ops[looppos].Replace("|end", "|" + loopcnt.ToString());		// replace loop commands with actual numbers
-					looppos = 0;												// reset for next occurance
+					looppos = -1;												// reset for next occurance
 				}
 			}
 		}
@@ -2826,7 +2826,7 @@ namespace LorveTro
 									}
 									else if (esci.Length == 2 && disallow != "")
 									{
-										if (url.Replace(robot_domain, "").StartsWith(esci[0]) && url.Replace(robot_domain, "").Contains(esci[1]))
+										if (url.Replace("$$", "//").Replace(robot_domain, "").StartsWith(esci[0]) && url.Replace("$$", "//").Replace(robot_domain, "").Contains(esci[1]))
 										{
 											allow = false;
 										}
