@@ -107,10 +107,11 @@ namespace SerializableDictionary
         }
         void IXmlSerializable.ReadXml(XmlReader reader)
         {
-            // A self-closing element has no end tag to consume, so this returns before reading
-            // anything.
+            // A self-closing element has no end tag to consume, so this steps past it and returns
+            // without reading any items.
             if (reader.IsEmptyElement)
             {
+                reader.Read();
                 return;
             }
             // Steps past the wrapper's start tag to the first Item.
