@@ -1353,9 +1353,9 @@ namespace FENRIREL.timezone
 						//GetCutOverDateTime will generate exception for dates greater than DateTime.MaxYear
 						//Go to previous year only if it is greater than equal to Current Year
 						bool flag = false;
-						// The previous year is checked only when dt is in the current year or
-						// later; for earlier years the loop in the current year alone picks the
-						// cutover.
+						// The previous year is checked here, with its local time, only when dt is
+						// in the current year or later; that local time looks up the offsets of the
+						// previous year, and this bound stops it going back further.
 						if((dt.Year - 1) >= (System.DateTime.Now.Year - 1))
 						{
 							flag = true;
@@ -1419,6 +1419,22 @@ namespace FENRIREL.timezone
 								bestActualCutoverDate = DateTime.SpecifyKind(bestActualCutoverDate, DateTimeKind.Local);
 								bestRule = r;
 							}
+						}
+					}
+				}
+
+				// A date of an earlier year before that year's first cutover takes the previous
+				// year's last cutover. That cutover lies months before dt, so its raw time serves.
+				if(bestRule == null)
+				{
+					foreach(TimeZones.Rule r in TimeZones.Database.Rules[zoneRule.RuleName])
+					{
+						DateTime pyear = DateTime.MinValue;
+						if(r.TryGetCutoverDateTime(dt.Year - 1, out pyear) && pyear > bestCutoverDate)
+						{
+							bestCutoverDate = pyear;
+							bestActualCutoverDate = DateTime.SpecifyKind(pyear, DateTimeKind.Local);
+							bestRule = r;
 						}
 					}
 				}
@@ -1716,6 +1732,7 @@ namespace FENRIREL.timezone
 			{"-1100", "Pacific/Samoa"},
 			{"-1000", "US/Hawaii"},
 			{"-0900", "US/Alaska"},
+			{"-0800", "US/Pacific"},
 			{"-0700", "US/Mountain"},
 			{"-0600", "US/Central"},
 			{"-0500", "US/Eastern"},
