@@ -27,7 +27,7 @@ public class UpdateTz
     {
         string projectPath = args != null &&
                        args.Length > 0 &&
-                       !String.IsNullOrWhiteSpace(args[0]) ? args[0] : GetSourceFileDirectory() ;
+                       !String.IsNullOrWhiteSpace(args[0]) ? Path.GetFullPath(args[0]) : GetSourceFileDirectory() ;
         
         string tzsSourceFilePath = Path.Combine(projectPath , StringTable.GetString0());
         string iana2WindowsDownloadDirPath = Path.Combine(Path.GetTempPath() , StringTable.GetString77());
