@@ -102,9 +102,11 @@ namespace FENRIREL.xmltv
         // Icons
         public void AddIcon(Icon icon)
         {
-            // Icon values are always null, so after the first icon every later one counts as a
-            // duplicate and is dropped; icon must not be null.
-            if (!_Icons.Any(x => x.Value == icon.Value))
+            // Icons are matched by their exported markup, so icons with different sources are
+            // all kept; icon must not be null.
+            XmlDocument xDoc = new XmlDocument();
+            String key = _IconKey(icon, xDoc);
+            if (!_Icons.Any(x => _IconKey(x, xDoc) == key))
                 _Icons.Add(icon);
         }
 
@@ -117,6 +119,12 @@ namespace FENRIREL.xmltv
         }
 
         // Utility
+        private static String _IconKey(Icon icon, XmlDocument xDoc)
+        {
+            XmlElement xTmp = icon.Export(xDoc);
+            return xTmp == null ? null : xTmp.OuterXml;
+        }
+
         private void _Init(displayname displayname = null)
         {
             _Displaynames = new List<displayname>();
