@@ -240,13 +240,13 @@ namespace FENRIREL.xmltv {
 
 
         /// <summary>
-        /// Never throws for bad input, because Import swallows parse errors. An unparsable value
-        /// yields an instance whose fields are all unset.
+        /// Throws a FormatException when Import cannot parse the value.
         /// </summary>
         public static EpisodeNum Parse(string system, string value, string pattern = null) {
             var returner = new EpisodeNum();
             
-            returner.Import(system, value, pattern);
+            if (!returner.Import(system, value, pattern))
+                throw new FormatException();
 
             return returner;
         }
@@ -265,8 +265,7 @@ namespace FENRIREL.xmltv {
             var success = false;
             try {
                 result = new EpisodeNum();
-                result.Import(systems, value, pattern);
-                success = true;
+                success = result.Import(systems, value, pattern);
             }
             catch (Exception) {
                 result = null;
