@@ -47,7 +47,7 @@ namespace FENRIREL.xmltv
                 // Two nulls compare unequal here, and a null first argument with a non-null second
                 // goes on to the checks below.
                 if (b == null) return false;
-                if (!base.Equals(b)) return false;
+                if (!a.Equals(b)) return false;
                 if (!a.Value.Equals(b.Value)) return false;
                 // When both have icons, the counts must match and every icon of the first must be
                 // found in the second, so icon order does not matter.
