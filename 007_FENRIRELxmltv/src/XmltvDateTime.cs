@@ -217,7 +217,7 @@ namespace FENRIREL.xmltv
                         }
                     }
                     else if ("unix" == format)
-                        str = ((int)(timezone.ConvertToLocal(Value) - new DateTime(1970, 1, 1)).TotalSeconds).ToString();
+                        str = ((long)(Value - new DateTime(1970, 1, 1)).TotalSeconds).ToString();
                     else
                         str = timezone.ConvertToLocal(Value).ToString(format);
                 }
