@@ -303,6 +303,7 @@ namespace BraneRen
                     int count = 0;
                     int itemcount = 0;
                     int idx = 0;
+                    if (r.Length > 0)
                     do
                     {
                         // Block numbers are 1-based and counted from firstblock. See the copy
@@ -336,20 +337,14 @@ namespace BraneRen
 
                     if (exclude)
                     {
-                        // The exclude result is the complement of the selected numbers, so it
-                        // holds blo.Length minus itemcount entries.
-                        next = new int[blo.Length - itemcount];
-                        idx = 0;
+                        // The exclude result is the complement of the selected numbers, counted
+                        // from 1, so it holds blo.Length minus firstblock minus itemcount entries.
+                        next = new int[blo.Length - firstblock - itemcount];
+                        idx = 1;
                         for (int c = 0; c < next.Length; c++)
                         {
-                            foreach (int x in tempnext)
-                            {
-                                if (x == idx)
-                                {
-                                    idx++;
-                                    break;
-                                }
-                            }
+                            while (Array.IndexOf(tempnext, idx) >= 0)
+                                idx++;
                             next[c] = idx;
                             idx++;
                         }
