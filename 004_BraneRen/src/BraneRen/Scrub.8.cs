@@ -431,7 +431,7 @@ namespace BraneRen
                     {
                         /* at least one subblock should contain es_str */
                         string[] items_separated_temp = new string[items_separated.Length - start_from];
-                        if (es_str != "")
+                        if (es_str != null && es_str != "")
                         {
                             // Slot i-1 is filled from block i-1+start_from, so every block from
                             // start_from on is split, whether start_from is 0 or 1.
@@ -447,7 +447,7 @@ namespace BraneRen
                                     // start nested inside one element does not split it.
                                     for (int j = 1; j < items_separated_.Length; j++)
                                     {
-                                        if (items_separated_[j].Contains(ee_str))
+                                        if (ee_str == null || items_separated_[j].Contains(ee_str))
                                         {
                                             items_separated_temp[i - 1] = items_separated_temp[i - 1] + "|" + items_separated_[j];
                                         }
