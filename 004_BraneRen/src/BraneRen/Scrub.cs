@@ -693,6 +693,7 @@ namespace BraneRen
                     if (Loopindex == 0)
                     {
                         IsLoop = true;
+                        MaxRepeat = 100;
                         string[] trimchar = new string[] { @"max=" };
                         string[] moditems = null;
                         if (cmd.Contains("{"))
