@@ -447,10 +447,9 @@ namespace BraneRen
 						}
 						if (noAutoTimespan)
 						{
-							// The timespan is given in hours and is read from the second piece, so
-							// "timespan=" is expected to come before any "separator=" in the same
-							// section.
-							timespanlimits[indxpgsplitnr] = TimeSpan.FromHours(Utils.ConvertToDouble(ScrubStrings.IndexShowSplit[indxpgsplitnr][0].Split(splitvars, StringSplitOptions.None)[1].Replace("\"","")));
+							// The timespan is given in hours and is read from the piece after
+							// "timespan=".
+							timespanlimits[indxpgsplitnr] = TimeSpan.FromHours(Utils.ConvertToDouble(ScrubStrings.IndexShowSplit[indxpgsplitnr][0].Substring(ScrubStrings.IndexShowSplit[indxpgsplitnr][0].IndexOf("timespan=")).Split(splitvars, StringSplitOptions.None)[1].Replace("\"","")));
 							if (timespanlimits[indxpgsplitnr] > maxspanlimit)
 							{
 								maxspanlimit = timespanlimits[indxpgsplitnr];
