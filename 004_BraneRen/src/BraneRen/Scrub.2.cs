@@ -383,12 +383,13 @@ namespace BraneRen
                             break;
 
                         case "jsondecode":
-                            // After Unidecode, common JSON escapes are resolved: quote, backslash
-                            // and slash first, then backslash followed by a control character.
+                            // After Unidecode, common JSON escapes are resolved. An escaped
+                            // backslash is held as a token while quote, slash and the letter
+                            // escapes \b, \f, \n, \r and \t are decoded, then becomes a backslash.
                             string jsonstore = fragment;
                             jsonstore = FENRIREL.Common.Utils.Unidecode(fragment, System.Globalization.CultureInfo.CurrentCulture);
-                            jsonstore = jsonstore.Replace("\\\"", "\"").Replace("\\\\", "\\").Replace("\\/", "/").Replace("\\\b", "\b").Replace("\\\f", "\f").Replace("\\\n", "\n")
-                                           .Replace("\\\r", "\r").Replace("\\\t", "\t");
+                            jsonstore = jsonstore.Replace("\\\\", "!?esc!?").Replace("\\\"", "\"").Replace("\\/", "/").Replace("\\b", "\b").Replace("\\f", "\f").Replace("\\n", "\n")
+                                           .Replace("\\r", "\r").Replace("\\t", "\t").Replace("!?esc!?", "\\");
                             fragment = jsonstore;
                             break;
 
