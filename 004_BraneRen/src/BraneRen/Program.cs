@@ -2107,9 +2107,8 @@ namespace BraneRen
                                         tmpTime = Utils.ConvertToTime(times.Start.ToString("yyyyMMddHHmmss") + Chan.ScrubStrings.TimeOffsetStd, false, Chan.ScrubStrings.Zone);
                                     }
 
-                                    // This tests the machine's time zone, not the site's zone used
-                                    // elsewhere.
-                                    if (TimeZone.CurrentTimeZone.IsDaylightSavingTime(tmpTime))
+                                    // This tests the site's zone, as elsewhere.
+                                    if (Chan.ScrubStrings.Zone.IsDst(times.Start))
                                     {
                                         start = times.Start.ToString("yyyyMMddHHmmss") + Chan.ScrubStrings.TimeOffsetDst;
                                     }
@@ -2131,7 +2130,7 @@ namespace BraneRen
                                         tmpTime = Utils.ConvertToTime(times.Stop.ToString("yyyyMMddHHmmss") + Chan.ScrubStrings.TimeOffsetStd, false, Chan.ScrubStrings.Zone);
                                     }
 
-                                    if (TimeZone.CurrentTimeZone.IsDaylightSavingTime(tmpTime))
+                                    if (Chan.ScrubStrings.Zone.IsDst(times.Stop))
                                     {
                                         stop = times.Stop.ToString("yyyyMMddHHmmss") + Chan.ScrubStrings.TimeOffsetDst;
                                     }
