@@ -1785,7 +1785,7 @@ namespace BraneRen
         public void CalcLoopEnd(Dictionary<int, string> ops, string ini_file)
         {
             int loopcounter = 0;
-            int loopline = 0;
+            int loopline = -1;
             for (int i = 0; i < ops.Keys.Count; i++)
             {
                 string line = ops[i];
@@ -1811,10 +1811,10 @@ namespace BraneRen
                         }
                     }
                 }
-                if (loopline > 0)
+                if (loopline >= 0)
                 {
                     ops[loopline] = ops[loopline].Replace("|end", "|" + loopcounter);
-                    loopline=0;
+                    loopline=-1;
                 }
             }
         }
