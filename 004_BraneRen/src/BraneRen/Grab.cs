@@ -820,7 +820,7 @@ namespace BraneRen
                                 if (redirect || urls.Length == 2) m_cookies = wr.CookieContainer.GetCookies(wr.RequestUri);
 
                                 // save the 'hot_cookie' if this is the index site and we didn't use saved cookies
-                                if (k == 0 && siteini.LoadCookie == null) SaveCookieFile(cookie.GetCookies(wr.RequestUri));
+                                if (k == 0 && siteini.LoadCookie == null) SaveCookieFile(wr.CookieContainer.GetCookies(wr.RequestUri));
 
 
                                 // we are only interested in the final url content; not the content of redirects
