@@ -725,7 +725,7 @@ namespace BraneRen
                 {
                     string lastChannelSite;
 
-                    lastChannelSite = config.Sites[chan.Site].SiteIniCultureInfo.TwoLetterISOLanguageName;
+                    lastChannelSite = (config.Sites[chan.Site].SiteIniCultureInfo != null) ? config.Sites[chan.Site].SiteIniCultureInfo.TwoLetterISOLanguageName : "en";
 
                     // get the xmlChannel element that has to be added
                     XmlElement xmlc = m_xsource.CreateElement("channel");
