@@ -415,12 +415,13 @@ namespace FENRIREL.xmltv
         }
 
         /// <summary>
-        /// This overload hands the role to the base class only inside the attribute dictionary and
-        /// does not set the Role property itself.
+        /// This overload hands the role to the base class inside the attribute dictionary and sets
+        /// the Role property too.
         /// </summary>
         public Actor(string value, string role)
             : base(c.q.gy(), new List<string> { c.q.hh() }, value, new Dictionary<string, string> { { c.q.hh(), role } })
         {
+            Role = role;
         }
 
         public new void Import(XmlElement el)
