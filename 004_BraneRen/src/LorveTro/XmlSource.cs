@@ -300,13 +300,13 @@ namespace BraneRen
                             }
                         }
 
+                        // cIndex follows the position of this row in configChannels, and is used
+                        // to look ahead at the next row's xmltv_id.
+                        if (cIndex < configChannels.Count)
+                        { cIndex++; }
+
                         if (!hasSameAs)
                         { 
-
-                            // cIndex follows the position of this row among the rows that have no
-                            // same_as value, and is used to look ahead at the next row's xmltv_id.
-                            if (cIndex < configChannels.Count)
-                            { cIndex++; }
 
                             string strsite = "empty";
                             try
@@ -403,10 +403,12 @@ namespace BraneRen
                                 offsetChangeFound = true;
                                 string wchannel = strsite + "," + toffset + "," + xname;
                                 // Each site, old and new offset triple is logged once; the log
-                                // array is sized by site count, so distinct entries beyond that
-                                // number would overflow it.
+                                // array starts with one slot per site and grows when a site has
+                                // more distinct entries.
                                 if (Array.IndexOf(SitesChangeLog, wchannel) == -1)
                                 {
+                                    if (SitesChanged >= SitesChangeLog.Length)
+                                        Array.Resize(ref SitesChangeLog, SitesChanged + 1);
                                     SitesChangeLog[SitesChanged] = wchannel;
                                     SitesChanged++;
                                 }
@@ -538,10 +540,12 @@ namespace BraneRen
                                         k++;
                                     }
                                     while (startn < Int64.Parse(etime) && startn >= Int64.Parse(stime) && (j + k) < xnp.Count);
-                                    // The loop always advances k once past the last match, so one
-                                    // step is taken back; k ends at zero when the next show does
-                                    // not overlap.
-                                    k--;
+                                    // When the loop stopped on a show that does not overlap, k is
+                                    // one past the last match, so one step is taken back; k ends
+                                    // at zero when the next show does not overlap. When it stopped
+                                    // at the end of the list on an overlapping show, that show counts.
+                                    if (!(startn < Int64.Parse(etime) && startn >= Int64.Parse(stime)))
+                                        k--;
                                 }
 
                                 if (k > 0)
@@ -596,10 +600,10 @@ namespace BraneRen
                     foreach (XmlNode xmlnode in xnonew)
                     {
                         string tText = xmlnode["desc"].InnerText;
-                        // The matched marker is assumed to be the last three characters of the
-                        // description, which are cut off; a marker elsewhere in the text still
-                        // causes the last three characters to be removed.
-                        tText = tText.Remove(tText.Length - 3).Trim();
+                        // The marker is cut off only when it is the last three characters of the
+                        // description; a marker elsewhere in the text is left as it is.
+                        if (System.Text.RegularExpressions.Regex.IsMatch(tText, @"\([ngcrf]\)$"))
+                            tText = tText.Remove(tText.Length - 3).Trim();
                         xmlnode["desc"].InnerText = tText;
                     }
 
