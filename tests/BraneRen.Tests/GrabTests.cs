@@ -11,8 +11,9 @@ namespace BraneRen.Tests
 {
     /// <summary>
     /// The grab job: a missing channel, a missing siteini and robots.txt, summer time starting
-    /// during the grab, the merge of a second run into the guide, the mode letters, and the
-    /// siteini checks (debug dump, exit 4000 on a bad line).
+    /// during the grab, the merge of a second run into the guide, the mode letters, siteini forms
+    /// (no cultureinfo, an empty split, no block start, a loop first) and the siteini checks
+    /// (debug dump, exit 4000 on a bad line).
     /// </summary>
     public class GrabTests
     {
@@ -129,6 +130,30 @@ namespace BraneRen.Tests
         }
 
         [Fact]
+        public void SiteIni_WithoutCultureInfoAnEmptyFirstSplitAnEmptyBlockStartAndALoopFirst()
+        {
+            using (GrabberRun run = new GrabberRun().Mode(""))
+            {
+                // no cultureinfo (the shows' language "en"), a showsplit that finds nothing before
+                // the one that does, a title scrub without block start, a loop as the first operation
+                Edit(run, Ini, "|cultureinfo=en-GB", "");
+                Edit(run, Ini, "index_showsplit.scrub {multi|<li class=\"show\">", "index_showsplit.scrub {multi|<li class=\"nomatch\">|||</li>}\nindex_showsplit.scrub {multi|<li class=\"show\">");
+                Edit(run, Ini, "index_title.scrub {single|<span class=\"title\">||</span>|</span>}", "index_title.scrub {single||<span class=\"title\">|</span>|}");
+                Edit(run, Ini, "*\n* show detail", "loop {(max=1)|end}\nindex_category.modify {addend|\"\"}\nend_loop\n*\n* show detail");
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                XmlDocument guide = run.Xml("guide.xml");
+                Assert.Equal(17, guide.SelectNodes("/tv/programme").Count);
+                Assert.Equal("Morning News", guide.SelectSingleNode("/tv/programme/title[@lang='en']").InnerText);
+                // a second run finds the shows it wrote, in the language it gave them
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.DoesNotContain("Unable to update channel", run.Log);
+                Assert.Equal(17, run.Xml("guide.xml").SelectNodes("/tv/programme").Count);
+            }
+        }
+
+        [Fact]
         public void SiteIni_DebugWritesThePageAndABadLineEndsWith4000()
         {
             using (GrabberRun run = new GrabberRun().Mode(""))
@@ -145,6 +170,12 @@ namespace BraneRen.Tests
                 Assert.Contains("stubtv.ini", run.Log);
                 Assert.Contains("line: 15", run.Log);
                 Assert.Contains("No end of the command line } found", run.Log);
+
+                // a regex line that ends after its condition is a syntax error too
+                Edit(run, Ini, "|</span>|</span>\nindex_description", "|</span>|</span>}\nindex_title.modify {regex(debug)\nindex_description");
+                run.Run();
+                Assert.Equal(4000 % 256, run.ExitCode);
+                Assert.Contains("Expected a |", run.Log);
             }
         }
 
