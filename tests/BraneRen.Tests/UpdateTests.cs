@@ -82,6 +82,18 @@ namespace BraneRen.Tests
                 Assert.Equal(Titles(old, "StubOne.stub", " and title!='Yesterday'"), Titles(Guide(run.Run()), "StubOne.stub"));
                 Assert.Contains("Existing guide data restored!", run.Log);
 
+                // a channel with no shows first: StubOne's fetched shows still go after the channels;
+                // a kept description with a marker inside keeps its end
+                old.SelectSingleNode("/tv/programme[@channel='StubTwo.stub']/desc").InnerText = "old (r) and new";
+                old.Save(Path.Combine(run.Folder, "guide.xml"));
+                WriteConfig(run, "  <timespan>1</timespan>\n" +
+                    "  <channel update=\"f\" site=\"stubtv\" site_id=\"gone\" xmltv_id=\"Zero.stub\">Zero</channel>\n" +
+                    "  <channel update=\"f\" site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"StubOne.stub\">Stub One</channel>\n" +
+                    "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"StubTwo.stub\">Stub Two</channel>\n");
+                XmlDocument ordered = Guide(run.Run());
+                Assert.Null(ordered.SelectSingleNode("/tv/programme/following-sibling::channel"));
+                Assert.Equal("old (r) and new", ordered.SelectSingleNode("/tv/programme[@channel='StubTwo.stub']/desc").InnerText);
+
                 // a channel group overrides the global timespan and update: StubTwo today only, all
                 // fetched again (force), while StubOne keeps the global incremental update and, by
                 // the global keeppastdays, yesterday's show
