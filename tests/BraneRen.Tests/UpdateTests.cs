@@ -116,6 +116,9 @@ namespace BraneRen.Tests
         {
             using (GrabberRun run = new GrabberRun())
             {
+                // stubnodesc: the stub site read without descriptions
+                string ini = Path.Combine(run.Folder, "siteini.user", "stubtv.ini");
+                File.WriteAllLines(Path.Combine(run.Folder, "siteini.user", "stubnodesc.ini"), File.ReadAllLines(ini).Where(l => !l.StartsWith("index_description")));
                 WriteConfig(run, "  <timespan>1</timespan>\n  <update>i</update>\n" +
                     "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"Mornings.stub\" period=\"07:00-10:00\">Mornings</channel>\n" +
                     "  <channel site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"Nights.stub\" period=\"21:30-06:30\">Nights</channel>\n" +
@@ -123,6 +126,8 @@ namespace BraneRen.Tests
                     "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"Cartoons.stub\" include=\"cartoon\">Cartoons</channel>\n" +
                     "  <channel site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"Combo.stub\" period=\"06:00-08:00\">Combo</channel>\n" +
                     "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"Combo.stub\" period=\"07:30-13:00\">Combo</channel>\n" +
+                    "  <channel site=\"stubnodesc\" site_id=\"ch1\" xmltv_id=\"ComboNoDesc.stub\" period=\"06:00-08:00\">Combo</channel>\n" +
+                    "  <channel site=\"stubtv\" site_id=\"ch2\" xmltv_id=\"ComboNoDesc.stub\" period=\"07:30-13:00\">Combo</channel>\n" +
                     "  <channel same_as=\"Mornings.stub\" offset=\"1\" xmltv_id=\"MorningsPlus1.stub\">Mornings +1</channel>\n" +
                     "  <channel same_as=\"Combo.stub\" xmltv_id=\"ComboToo.stub\">Combo too</channel>\n");
                 XmlDocument guide = Guide(run.Run());
@@ -137,9 +142,11 @@ namespace BraneRen.Tests
                 Assert.Equal(new[] { "Cartoon Time", "Cartoon Time" }, Titles(guide, "Cartoons.stub"));
 
                 // two sites merged under one xmltv_id: the later one fits its shows between the
-                // earlier one's, so the channel's shows follow each other without overlap
+                // earlier one's, so the channel's shows follow each other without overlap, also
+                // where the earlier one's shows have no description
                 Assert.Equal(new[] { "Morning News", "Garden Hour", "Wild Coasts", "Midday Report", "Morning News", "Cooking Together", "Wild Coasts", "Midday Report" },
                              Titles(guide, "Combo.stub"));
+                Assert.Equal(Titles(guide, "Combo.stub"), Titles(guide, "ComboNoDesc.stub"));
                 string stop = "";
                 foreach (XmlElement show in guide.SelectNodes("/tv/programme[@channel='Combo.stub']"))
                 {
