@@ -60,7 +60,7 @@ namespace LorveTro
 
             /// <summary>
             /// Fills every element from the given settings node. Unlike the path constructor, this
-            /// one does no null or file checks and reads the "system" attribute for episode-num.
+            /// one does no null or file checks.
             /// </summary>
             public RexConfig(System.Xml.XmlNode Settings)
             {
@@ -206,7 +206,7 @@ namespace LorveTro
                     scrub = Settings.SelectNodes("star-rating");
                     m_xstarrating = ElementContent(scrub, "system");
                     scrub = Settings.SelectNodes("episode-num");
-                    m_xepisode = ElementContent(scrub, "");
+                    m_xepisode = ElementContent(scrub, "system");
                     scrub = Settings.SelectNodes("icon");
                     m_xshowicon = ElementContent(scrub, "src");
                     scrub = Settings.SelectNodes("review");
