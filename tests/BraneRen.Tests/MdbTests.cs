@@ -37,9 +37,10 @@ namespace BraneRen.Tests
         {
             using (GrabberRun run = new GrabberRun(site: "mdbstub"))
             {
+                // the episode's episode-num has no system attribute, so it is onscreen
                 string guide = Prepare(run,
                     "  <programme start=\"DAY070000 +0100\" stop=\"DAY083000 +0100\" channel=\"StubOne.stub\"><title lang=\"en\">Garden Hour</title><sub-title lang=\"en\">Roses in pots</sub-title>"
-                    + "<credits><director>Mark Hollis</director><actor>Jane Fern</actor></credits><category lang=\"en\">Lifestyle</category></programme>\n"
+                    + "<credits><director>Mark Hollis</director><actor>Jane Fern</actor></credits><category lang=\"en\">Lifestyle</category><episode-num>S02E03</episode-num></programme>\n"
                     + "  <programme start=\"DAY210000 +0100\" stop=\"DAY224500 +0100\" channel=\"StubOne.stub\"><title lang=\"en\">City of Glass</title>"
                     + "<credits><director>Hugo Brandt</director><actor>Eva Linde</actor><actor>Karl Moss</actor></credits><category lang=\"en\">Movie</category></programme>\n");
                 run.Run();

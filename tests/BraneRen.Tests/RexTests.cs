@@ -49,6 +49,15 @@ namespace BraneRen.Tests
                 Assert.Contains("Target xmltv file must be different from", run.Log);
                 Assert.Equal(9, run.Xml("guide.xml").SelectNodes("//sub-title").Count);
                 Assert.Empty(run.Xml("rex/guide.xml").SelectNodes("//sub-title"));
+
+                // REX alone on the guide that is there: a description ending in a marker and spaces
+                string guide = Path.Combine(run.Folder, "guide.xml");
+                File.WriteAllText(guide, Regex.Replace(File.ReadAllText(guide), "The news of the morning[^<]*", "The news at noon. (r)      "));
+                string config = Path.Combine(run.Folder, "LorveTro++.config.xml");
+                File.WriteAllText(config, File.ReadAllText(config).Replace("<postprocess run=\"y\">", "<postprocess run=\"y\" grab=\"n\">"));
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Equal("Early edition: The news at noon.  (r)", run.Xml("rex/guide.xml").SelectSingleNode("/tv/programme[title='Morning News']/desc").InnerText);
             }
         }
 
