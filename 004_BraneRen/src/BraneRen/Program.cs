@@ -565,76 +565,76 @@ namespace BraneRen
                                                                 }
                                                                 for (int i = 0; i < headertype.Length; i++)
                                                                 {
-                                                                    string headevalue = pageheaders[i];
-                                                                    StringBuilder tagevalue = new StringBuilder(headevalue);
-                                                                    if (headevalue.StartsWith("postdata"))
+                                                                    string headervalue = pageheaders[i];
+                                                                    StringBuilder tagevalue = new StringBuilder(headervalue);
+                                                                    if (headervalue.StartsWith("postdata"))
                                                                     {
-                                                                        if ((t == 0) && (Chan.UrlIndexPostData != null)) headevalue = Chan.UrlIndexPostData;
+                                                                        if ((t == 0) && (Chan.UrlIndexPostData != null)) headervalue = Chan.UrlIndexPostData;
                                                                         if ((t == 0) & debug)
                                                                         {
                                                                             if (!Chan.ScrubStrings.UrlIndexPostBack || (page != 0))
                                                                             {
                                                                                 Log.LogLine(Log.Lvl.Debug, "url_index.header postdata:", true, Log.OutputType.All);
-                                                                                Log.LogLine(Log.Lvl.Debug, headevalue, true, Log.OutputType.All);
+                                                                                Log.LogLine(Log.Lvl.Debug, headervalue, true, Log.OutputType.All);
                                                                                 Log.LogLine(Log.Lvl.Debug, "\texpanded to :", true, Log.OutputType.All);
                                                                             };
                                                                         };
 
-                                                                        headevalue = headevalue.Replace("'urldate'", Chan.UrlDate[days]);
-                                                                        headevalue = headevalue.Replace("'channel'", Chan.Channel.SiteId);
-                                                                        if (headevalue.Contains("'config_credentials")) { headevalue = headevalue.Replace("'config_credentials_user'", Chan.User).Replace("'config_credentials_password'", Chan.Password); }
+                                                                        headervalue = headervalue.Replace("'urldate'", Chan.UrlDate[days]);
+                                                                        headervalue = headervalue.Replace("'channel'", Chan.Channel.SiteId);
+                                                                        if (headervalue.Contains("'config_credentials")) { headervalue = headervalue.Replace("'config_credentials_user'", Chan.User).Replace("'config_credentials_password'", Chan.Password); }
                                                                         if (!Chan.ScrubStrings.UrlIndexPostBack)
                                                                         {
-                                                                            headevalue = headevalue.Replace("'index_variable_element'", Chan.VariableElement);
+                                                                            headervalue = headervalue.Replace("'index_variable_element'", Chan.VariableElement);
                                                                             foreach (PropertyInfo pi in typeof(RW_GlobalElements).GetProperties())
                                                                             {
-                                                                                headevalue = headevalue.Replace("'global_" + pi.Name + "'",
+                                                                                headervalue = headervalue.Replace("'global_" + pi.Name + "'",
                                                                                     pi.GetValue(Chan.Globals, null).ToString());
                                                                             }
                                                                         };
-                                                                        if (headevalue.Contains("'index_temp"))
+                                                                        if (headervalue.Contains("'index_temp"))
                                                                         {
-                                                                            headevalue = tmpscrub.Compose(headevalue, false);
+                                                                            headervalue = tmpscrub.Compose(headervalue, false);
                                                                         }
 
-                                                                        if (headevalue.Contains("'subpage'") && (Chan.ScrubStrings.SubPageList != null))
+                                                                        if (headervalue.Contains("'subpage'") && (Chan.ScrubStrings.SubPageList != null))
                                                                         {
-                                                                            headevalue = headevalue.Replace("'subpage'", Chan.ScrubStrings.SubPageValue);
+                                                                            headervalue = headervalue.Replace("'subpage'", Chan.ScrubStrings.SubPageValue);
                                                                         };
-                                                                        headertype[i] = headevalue;
+                                                                        headertype[i] = headervalue;
 
-                                                                        if (debug) Log.LogLine(Log.Lvl.Debug, headevalue, true, Log.OutputType.All);
+                                                                        if (debug) Log.LogLine(Log.Lvl.Debug, headervalue, true, Log.OutputType.All);
                                                                     }
                                                                     else
                                                                     {
                                                                         bool isglobal = false;
                                                                         foreach (PropertyInfo pi in typeof(RW_GlobalElements).GetProperties())
                                                                         {
-                                                                            if (headevalue.Contains("'global_" + pi.Name + "'"))
+                                                                            if (headervalue.Contains("'global_" + pi.Name + "'"))
                                                                             {
                                                                                 isglobal = true;
                                                                                 break;
                                                                             }
                                                                         }
 
-                                                                        if ((headevalue.Contains("'index_variable_element'")) || (headevalue.Contains("'index_temp")) || (headevalue.Contains("config_credentials")) || (headevalue.Contains("'channel'")) || isglobal)
+                                                                        if ((headervalue.Contains("'index_variable_element'")) || (headervalue.Contains("'index_temp")) || (headervalue.Contains("config_credentials")) || (headervalue.Contains("'channel'")) || isglobal)
                                                                         {
                                                                             if (debug)
                                                                             {
                                                                                 if (!Chan.ScrubStrings.UrlIndexPostBack || (page != 0))
                                                                                 {
                                                                                     Log.LogLine(Log.Lvl.Debug, "url_index.header:", true, Log.OutputType.All);
-                                                                                    Log.LogLine(Log.Lvl.Debug, headevalue, true, Log.OutputType.All);
+                                                                                    Log.LogLine(Log.Lvl.Debug, headervalue, true, Log.OutputType.All);
                                                                                     Log.LogLine(Log.Lvl.Debug, "\texpanded to :", true, Log.OutputType.All);
                                                                                 };
                                                                             };
 
                                                                             tagevalue.Replace("'channel'", Chan.Channel.SiteId);
-                                                                            headevalue = tmpscrub.Compose(tagevalue.ToString(), false);
+                                                                            headervalue = tmpscrub.Compose(tagevalue.ToString(), false);
 
-                                                                            if (debug) Log.LogLine(Log.Lvl.Debug, headevalue, true, Log.OutputType.All);
+                                                                            if (debug) Log.LogLine(Log.Lvl.Debug, headervalue, true, Log.OutputType.All);
                                                                         };
-                                                                        headertype[i] = headevalue;
+                                                                        headertype[i] = headervalue;
                                                                     };
                                                                 }
                                                             }
@@ -1140,11 +1140,11 @@ namespace BraneRen
             {
                 // add the additional name as display-name at position
                 XmlNode chanNode = xTarget.XTarget.DocumentElement.SelectSingleNode("/tv/channel[@id = \"" + Chan.AsChannel + "\"]");
-                XmlNodeList nodez = chanNode.SelectNodes("display-name");
-                XmlNode previousChild = nodez[0];
+                XmlNodeList displaynames = chanNode.SelectNodes("display-name");
+                XmlNode previousChild = displaynames[0];
                 // The new name is inserted after the last display-name, so existing names keep
                 // their order.
-                XmlNode ourChild = nodez[nodez.Count - 1];    // last element, insert after last
+                XmlNode ourChild = displaynames[displaynames.Count - 1];    // last element, insert after last
 
                 XmlNode newChild = previousChild.Clone();
                 newChild.InnerText = Chan.Channel.Name;
@@ -1864,33 +1864,33 @@ namespace BraneRen
 
                                     for (int i = 0; i < Chan.ScrubStrings.ShowUrlHeaders.Length; i++)
                                     {
-                                        string headevalue = Chan.ScrubStrings.ShowUrlHeaders[i];
-                                        if ((headevalue.StartsWith("postdata=")) && (Chan.UrlShowPostData != null)) headevalue = Chan.UrlShowPostData;
+                                        string headervalue = Chan.ScrubStrings.ShowUrlHeaders[i];
+                                        if ((headervalue.StartsWith("postdata=")) && (Chan.UrlShowPostData != null)) headervalue = Chan.UrlShowPostData;
 
                                         bool isglobal = false;
                                         foreach (PropertyInfo pi in Chan.Globals.GetType().GetProperties())
                                         {
-                                            if (headevalue.Contains("'global_" + pi.Name + "'"))
+                                            if (headervalue.Contains("'global_" + pi.Name + "'"))
                                             {
                                                 isglobal = true;
                                                 break;
                                             }
                                         }
 
-                                        if ((headevalue.Contains("'index_variable_element'")) || (headevalue.Contains("'index_temp"))
-                                             || (headevalue.Contains("'temp")) || (headevalue.Contains("config_credentials")) || isglobal)
+                                        if ((headervalue.Contains("'index_variable_element'")) || (headervalue.Contains("'index_temp"))
+                                             || (headervalue.Contains("'temp")) || (headervalue.Contains("config_credentials")) || isglobal)
                                         {
                                             if (debug)
                                             {
                                                 Log.LogLine(Log.Lvl.Debug, "index_urlshow.header:", true, Log.OutputType.All);
-                                                Log.LogLine(Log.Lvl.Debug, headevalue, true, Log.OutputType.All);
+                                                Log.LogLine(Log.Lvl.Debug, headervalue, true, Log.OutputType.All);
                                                 Log.LogLine(Log.Lvl.Debug, "\texpanded to :", true, Log.OutputType.All);
                                             };
-                                            headevalue = sc.Compose(headevalue, false);
+                                            headervalue = sc.Compose(headervalue, false);
 
-                                            if (debug) Log.LogLine(Log.Lvl.Debug, headevalue, true, Log.OutputType.All);
+                                            if (debug) Log.LogLine(Log.Lvl.Debug, headervalue, true, Log.OutputType.All);
                                         };
-                                        headertype[i] = headevalue;
+                                        headertype[i] = headervalue;
                                     }
                                     headerscoll.Add(0, headertype);
                                 }
@@ -1927,34 +1927,34 @@ namespace BraneRen
 
                                     for (int i = 0; i < Chan.ScrubStrings.IndexSubdetailUrlHeaders.Length; i++)
                                     {
-                                        string headevalue = Chan.ScrubStrings.IndexSubdetailUrlHeaders[i];
-                                        if ((headevalue.StartsWith("postdata=")) && (Chan.UrlSubdetailPostData != null)) headevalue = Chan.UrlSubdetailPostData;
+                                        string headervalue = Chan.ScrubStrings.IndexSubdetailUrlHeaders[i];
+                                        if ((headervalue.StartsWith("postdata=")) && (Chan.UrlSubdetailPostData != null)) headervalue = Chan.UrlSubdetailPostData;
 
                                         bool isglobal = false;
                                         foreach (PropertyInfo pi in Chan.Globals.GetType().GetProperties())
                                         {
-                                            if (headevalue.Contains("'global_" + pi.Name + "'"))
+                                            if (headervalue.Contains("'global_" + pi.Name + "'"))
                                             {
                                                 isglobal = true;
                                                 break;
                                             }
                                         }
 
-                                        if ((headevalue.Contains("'index_variable_element'")) || (headevalue.Contains("'index_temp"))
-                                             || (headevalue.Contains("'temp")) || (headevalue.Contains("'subdetail_temp"))
-                                             || (headevalue.Contains("config_credentials")) || isglobal)
+                                        if ((headervalue.Contains("'index_variable_element'")) || (headervalue.Contains("'index_temp"))
+                                             || (headervalue.Contains("'temp")) || (headervalue.Contains("'subdetail_temp"))
+                                             || (headervalue.Contains("config_credentials")) || isglobal)
                                         {
                                             if (debug)
                                             {
                                                 Log.LogLine(Log.Lvl.Debug, "index_urlsubdetail.header:", true, Log.OutputType.All);
-                                                Log.LogLine(Log.Lvl.Debug, headevalue, true, Log.OutputType.All);
+                                                Log.LogLine(Log.Lvl.Debug, headervalue, true, Log.OutputType.All);
                                                 Log.LogLine(Log.Lvl.Debug, "\texpanded to :", true, Log.OutputType.All);
                                             };
-                                            headevalue = sc.Compose(headevalue, false);
+                                            headervalue = sc.Compose(headervalue, false);
 
-                                            if (debug) Log.LogLine(Log.Lvl.Debug, headevalue, true, Log.OutputType.All);
+                                            if (debug) Log.LogLine(Log.Lvl.Debug, headervalue, true, Log.OutputType.All);
                                         };
-                                        headerssubdetail[i] = headevalue;
+                                        headerssubdetail[i] = headervalue;
                                     }
                                     headerscollsub.Add(0, headerssubdetail);
                                 }
@@ -1986,34 +1986,34 @@ namespace BraneRen
 
                                     for (int i = 0; i < Chan.ScrubStrings.SubdetailUrlHeaders.Length; i++)
                                     {
-                                        string headevalue = Chan.ScrubStrings.SubdetailUrlHeaders[i];
-                                        if ((headevalue.StartsWith("postdata")) && (Chan.UrlSubdetailPostData != null)) headevalue = Chan.UrlSubdetailPostData;
+                                        string headervalue = Chan.ScrubStrings.SubdetailUrlHeaders[i];
+                                        if ((headervalue.StartsWith("postdata")) && (Chan.UrlSubdetailPostData != null)) headervalue = Chan.UrlSubdetailPostData;
 
                                         bool isglobal = false;
                                         foreach (PropertyInfo pi in Chan.Globals.GetType().GetProperties())
                                         {
-                                            if (headevalue.Contains("'global_" + pi.Name + "'"))
+                                            if (headervalue.Contains("'global_" + pi.Name + "'"))
                                             {
                                                 isglobal = true;
                                                 break;
                                             }
                                         }
 
-                                        if ((headevalue.Contains("'index_variable_element'")) || (headevalue.Contains("'index_temp"))
-                                             || (headevalue.Contains("'temp")) || (headevalue.Contains("'subdetail_temp"))
-                                             || (headevalue.Contains("config_credentials")) || isglobal)
+                                        if ((headervalue.Contains("'index_variable_element'")) || (headervalue.Contains("'index_temp"))
+                                             || (headervalue.Contains("'temp")) || (headervalue.Contains("'subdetail_temp"))
+                                             || (headervalue.Contains("config_credentials")) || isglobal)
                                         {
                                             if (debug)
                                             {
                                                 Log.LogLine(Log.Lvl.Debug, "urlsubdetail.header:", true, Log.OutputType.All);
-                                                Log.LogLine(Log.Lvl.Debug, headevalue, true, Log.OutputType.All);
+                                                Log.LogLine(Log.Lvl.Debug, headervalue, true, Log.OutputType.All);
                                                 Log.LogLine(Log.Lvl.Debug, "\texpanded to :", true, Log.OutputType.All);
                                             };
-                                            headevalue = sc.Compose(headevalue, false);
+                                            headervalue = sc.Compose(headervalue, false);
 
-                                            if (debug) Log.LogLine(Log.Lvl.Debug, headevalue, true, Log.OutputType.All);
+                                            if (debug) Log.LogLine(Log.Lvl.Debug, headervalue, true, Log.OutputType.All);
                                         };
-                                        headerssubdetail[i] = headevalue;
+                                        headerssubdetail[i] = headervalue;
                                     }
                                     headerscollsub[0] = headerssubdetail;
                                 }
