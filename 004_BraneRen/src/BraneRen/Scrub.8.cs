@@ -625,7 +625,7 @@ namespace BraneRen
                                             }
                                         }
                                     }
-                                    int iank = 0;
+                                    int blockindex = 0;
                                     // Every block string is given a leading '|' so the blocks can
                                     // be joined with no separator for multi; for example "a" and
                                     // "b|c" become "|a|b|c".
@@ -636,9 +636,9 @@ namespace BraneRen
                                         // does not change.
                                         if (!s.StartsWith("|"))
                                         {
-                                            items_separated_temp[iank] = "|" + s;
+                                            items_separated_temp[blockindex] = "|" + s;
                                         }
-                                        iank++;
+                                        blockindex++;
                                     }
                                     // log the scrub components
                                     if (debug && !Silent)

@@ -891,8 +891,8 @@ namespace BraneRen
                             {
                                 // "debug.N" limits debug output to the index show numbered N.
                                 // Outside index scrubbing the number is ignored.
-                                int bbb = Convert.ToInt32(FENRIREL.Common.Utils.ConvertToDouble(moditems[0].Split(new string[] { "debug.", ")" }, StringSplitOptions.None)[1]));
-                                if ((IndexScrub) && (bbb != n))
+                                int debugshow = Convert.ToInt32(FENRIREL.Common.Utils.ConvertToDouble(moditems[0].Split(new string[] { "debug.", ")" }, StringSplitOptions.None)[1]));
+                                if ((IndexScrub) && (debugshow != n))
                                     debug = false;
                             }
                         }

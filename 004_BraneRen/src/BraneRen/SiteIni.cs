@@ -1731,43 +1731,43 @@ namespace BraneRen
                         }
                         else
                         {
-                            int kom1 = line.IndexOf("(");
-                            int kom2 = line.IndexOf("|");
-                            if ((kom1 != -1) && ((kom2 > kom1) || (kom2 == -1)))
+                            int parenpos = line.IndexOf("(");
+                            int pipepos = line.IndexOf("|");
+                            if ((parenpos != -1) && ((pipepos > parenpos) || (pipepos == -1)))
                             {
                                 int debugindx = line.IndexOf("debug");
-                                if ((debugindx > kom1))
+                                if ((debugindx > parenpos))
                                 {
                                     int debuglevelpos = 5;
                                     if (line.Contains("debug."))
                                     {
                                         debuglevelpos = line.Substring(debugindx).Split(new string[] { " ", ")" }, StringSplitOptions.None)[0].Length;
                                     }
-                                    kom1 = debugindx + debuglevelpos;
-                                    line = line.Insert(kom1, " ");
+                                    parenpos = debugindx + debuglevelpos;
+                                    line = line.Insert(parenpos, " ");
                                 }
                                 if (splitindex)
                                 {
-                                    operations[i] = line.Insert(kom1 + 1, scopestring2 + " ");
+                                    operations[i] = line.Insert(parenpos + 1, scopestring2 + " ");
                                 }
                                 else
                                 {
-                                    operations[i] = line.Insert(kom1 + 1, scopestring + " ");
+                                    operations[i] = line.Insert(parenpos + 1, scopestring + " ");
                                 }
                             }
                             else
                             {
-                                if (kom2 == -1)
+                                if (pipepos == -1)
                                 {
-                                    kom2 = line.Length;
+                                    pipepos = line.Length;
                                 }
                                 if (splitindex)
                                 {
-                                    operations[i] = line.Insert(kom2, "(" + scopestring2 + ")");
+                                    operations[i] = line.Insert(pipepos, "(" + scopestring2 + ")");
                                 }
                                 else
                                 {
-                                    operations[i] = line.Insert(kom2, "(" + scopestring + ")");
+                                    operations[i] = line.Insert(pipepos, "(" + scopestring + ")");
                                 }
                             }
                         }
