@@ -441,7 +441,7 @@ namespace BraneRen
                     days.Add(Config.UpdateType.Smart, dt.AddDays(2).ToString("yyyyMMdd"));
                     days.Add(Config.UpdateType.Force, dt.AddDays(30).ToString("yyyyMMdd"));
 
-                    int xtrot = 0;
+                    int obsoletecount = 0;
                     // Each channel uses its own update type, which already holds the update mode
                     // of its group or of the global settings.
                     foreach (ConfigGroupChannel chan in configChannels)
@@ -455,21 +455,21 @@ namespace BraneRen
                         // and the shows before those days are not restored for a failed channel either
                         foreach (XmlElement s in new Isolator(loaded.SelectNodes("/tv/programme[substring(@start,1,8) < " + past + "]")))
                         { if (s.GetAttribute("channel") == chan.XmltvId) s.ParentNode.RemoveChild(s); }
-                        XmlNodeList xtro;
+                        XmlNodeList obsoleteshows;
                         if (chan.XmltvId.Contains("\""))
                         {
-                            xtro = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < '" + days[chan.UpdateT] + "' and not(substring(@start,1,8) >= '" + past + "' and substring(@start,1,8) < '" + days[Config.UpdateType.None] + "') and @channel = '" + chan.XmltvId + "']");
+                            obsoleteshows = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < '" + days[chan.UpdateT] + "' and not(substring(@start,1,8) >= '" + past + "' and substring(@start,1,8) < '" + days[Config.UpdateType.None] + "') and @channel = '" + chan.XmltvId + "']");
                         }
                         else
                         {
-                            xtro = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < \"" + days[chan.UpdateT] + "\" and not(substring(@start,1,8) >= \"" + past + "\" and substring(@start,1,8) < \"" + days[Config.UpdateType.None] + "\") and @channel = \"" + chan.XmltvId + "\"]");
+                            obsoleteshows = m_xsource.SelectNodes("/tv/programme[substring(@start,1,8) < \"" + days[chan.UpdateT] + "\" and not(substring(@start,1,8) >= \"" + past + "\" and substring(@start,1,8) < \"" + days[Config.UpdateType.None] + "\") and @channel = \"" + chan.XmltvId + "\"]");
                         }
 
-                        xtrot += xtro.Count;
-                        foreach (XmlNode xnr in new Isolator(xtro))
+                        obsoletecount += obsoleteshows.Count;
+                        foreach (XmlNode xnr in new Isolator(obsoleteshows))
                         { xnr.ParentNode.RemoveChild(xnr); }
                     }
-                    Log.LogLine(Log.Lvl.Info, Convert.ToString(xtrot) + " superfluous shows removed", true, Log.OutputType.LogFile);
+                    Log.LogLine(Log.Lvl.Info, Convert.ToString(obsoletecount) + " superfluous shows removed", true, Log.OutputType.LogFile);
 
                     Log.LogRaw(Log.Lvl.Info, ".", Log.OutputType.Console);
 
