@@ -359,7 +359,7 @@ namespace BraneRen
             {
                 // Netscape hot_cookie format is:
                 // Domain \t  IncludeSubDomainForCookie \t  Path \t HTTPSRequired \t Expires \t CookieName \t CookieValue
-                long unixtime = (cookie.Expires.Ticks - 621356004000000000) / 10000000;
+                long unixtime = (cookie.Expires.Ticks - 621356004000000000) / TimeSpan.TicksPerSecond;
                 cookiedata = cookie.Domain + "\t" + cookie.Discard.ToString() + "\t" + cookie.Path + "\t" + cookie.Secure.ToString() + "\t" + unixtime + "\t" + cookie.Name + "\t" + cookie.Value;
                 sw.WriteLine(cookiedata);
             }

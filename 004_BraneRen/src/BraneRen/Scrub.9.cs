@@ -587,7 +587,7 @@ namespace BraneRen {
           FENRIREL.Common.Log.LogLine(FENRIREL.Common.Log.Lvl.Error, "duration scrubbed " + tss, true);
           FENRIREL.Common.Log.LogLine(FENRIREL.Common.Log.Lvl.Error, "execution stopped", true);
           Program.summaries.SiteIniSummaries[ch.Channel.Site].DateTimeError = 1;
-          FENRIREL.Common.Utils.Wait((double)10 / 2);  //wait 5 seconds
+          FENRIREL.Common.Utils.Wait(5);  //wait 5 seconds
           Environment.Exit(1);
         }
         return ts;

@@ -1947,7 +1947,7 @@ namespace BraneRen
                             {
                                 Log.LogLine(Log.Lvl.Warning, "Irregular value (Expires) " + expires + " in cookie:", true, Log.OutputType.All);
                                 Log.LogLine(Log.Lvl.Warning, line, true, Log.OutputType.All);
-                                Log.LogLine(Log.Lvl.Warning, "Value should be a number, defaulting to " + (DateTime.Now.AddDays(1).Ticks - 621356004000000000) / 10000000, true, Log.OutputType.All);
+                                Log.LogLine(Log.Lvl.Warning, "Value should be a number, defaulting to " + (DateTime.Now.AddDays(1).Ticks - 621356004000000000) / TimeSpan.TicksPerSecond, true, Log.OutputType.All);
                             }
 
                             if (unix > 253402300799)          // just the datetime.Max Unix value
@@ -2464,7 +2464,7 @@ namespace BraneRen
                                 DateTime v = dt.Add(DateNumberOffset);
                                 v = v.Add(TimeSpan.FromDays(day));
                                 long ticks = v.Ticks;
-                                long origin = 621355968000000000;
+                                long origin = DateTime.UnixEpoch.Ticks;
                                 switch (m_datenumbertype)
                                 {
                                     case "vba":
@@ -2475,13 +2475,13 @@ namespace BraneRen
 
                                     case "unix":
                                         {
-                                            datevalue = ((ticks - origin) / 10000000).ToString();
+                                            datevalue = ((ticks - origin) / TimeSpan.TicksPerSecond).ToString();
                                             break;
                                         }
 
                                     case "java":
                                         {
-                                            datevalue = ((ticks - origin) / 10000).ToString();
+                                            datevalue = ((ticks - origin) / TimeSpan.TicksPerMillisecond).ToString();
                                             break;
                                         }
 

@@ -51,7 +51,7 @@ namespace BraneRen
 		{
 			// create new doc, converted channels added here
 			m_xtarget = new XmlDocument();
-			XmlElement el = (XmlElement)m_xtarget.CreateElement("tv");
+			XmlElement el = m_xtarget.CreateElement("tv");
 			el.SetAttribute("generator-info-name", ProgramInfo.NameVersionAuthor);
 			el.SetAttribute("generator-info-url", "http://www.tvguide-grabber.example");
 			m_xtarget.AppendChild(el);
@@ -95,11 +95,11 @@ namespace BraneRen
 		public void WriteChannelListFile(string chans, string ids, ChannelToUpdate channeltoupdate, string nameversionauthor)
 		{
 			XmlDocument xd = new XmlDocument();  // create channellist file
-			XmlElement el = (XmlElement)xd.CreateElement("site");
+			XmlElement el = xd.CreateElement("site");
 			el.SetAttribute("generator-info-name", nameversionauthor);
 			el.SetAttribute("site", channeltoupdate.ScrubStrings.SiteUrl);
 			xd.AppendChild(el);
-			XmlElement prog = (XmlElement)xd.CreateElement("channels");
+			XmlElement prog = xd.CreateElement("channels");
 			el.AppendChild(prog);
 			string[] Chans = chans.Split('|');
 			string[] Ids = ids.Split('|');
@@ -166,7 +166,7 @@ namespace BraneRen
 					strxmltvid = strxmltvid.Replace("\"", "¨");
 				if ((strdisname.Contains("'") && strdisname.Contains("\"")))
 					strdisname = strdisname.Replace("\"", "¨");
-				XmlElement chan = (XmlElement)xd.CreateElement("channel");
+				XmlElement chan = xd.CreateElement("channel");
 				chan.InnerText = strdisname;
 				chan.SetAttribute("update", "i");
 				chan.SetAttribute("site", channeltoupdate.Channel.Site);

@@ -705,12 +705,12 @@ namespace BraneRen
         case "unix":
           // The constant is the tick count of 1970/01/01 00:00. Dividing by 10,000,000 ticks per
           // second gives Unix seconds, so 1970/01/02 gives 86400.
-          number = (((time.Ticks) - 621355968000000000) / 10000000).ToString();
+          number = (((time.Ticks) - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerSecond).ToString();
           break;
         case "java":
           // The same epoch shift, divided by 10,000 ticks per millisecond, gives Java
           // milliseconds, so 1970/01/02 gives 86400000.
-          number = (((time.Ticks) - 621355968000000000) / 10000).ToString();
+          number = (((time.Ticks) - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerMillisecond).ToString();
           break;
         case "ticks":
           number = (time.Ticks).ToString();
@@ -786,7 +786,7 @@ namespace BraneRen
             {
               do { element -= 24; } while (element >= 24);
             }
-            result1 = Convert.ToInt64((((double)element) * 60 * 60) * (1 * 10 * 1000 * 1000));
+            result1 = Convert.ToInt64((element * 60 * 60) * (1 * 10 * 1000 * 1000));
             TimeSpan mytimespan = new TimeSpan(result1);
             if (mytimespan.Seconds < 30)
               mytimespan = mytimespan.Add(-new TimeSpan(0, 0, mytimespan.Seconds));
@@ -807,7 +807,7 @@ namespace BraneRen
             // Unix seconds are converted to ticks (10,000,000 per second) and shifted by the 1970
             // epoch.
             element *= 1 * 10 * 1000 * 1000;
-            element += 621355968000000000;
+            element += DateTime.UnixEpoch.Ticks;
             result1 = (DateTime.FromBinary(Convert.ToInt64(element))).Ticks;
           }
           else if (element < 2000000000000 && element > 1000000000000)
@@ -815,7 +815,7 @@ namespace BraneRen
             // Java milliseconds are converted to ticks (10,000 per millisecond) and shifted by the
             // 1970 epoch.
             element *= 1 * 10 * 1000;
-            element += 621355968000000000;
+            element += DateTime.UnixEpoch.Ticks;
             result1 = (DateTime.FromBinary(Convert.ToInt64(element))).Ticks;
           }
           else if (element > 599266080000000000)
@@ -843,18 +843,18 @@ namespace BraneRen
           if (datetimeformat == "days")
           {
             if (ismin)
-              result2 = 600000000 * element;
+              result2 = TimeSpan.TicksPerMinute * element;
             else
-              result2 = 864000000000 * element;
+              result2 = TimeSpan.TicksPerDay * element;
             restime2 = new TimeSpan((long)result2);
             result = restime2.Days + ":" + restime2.Hours + ":" + restime2.Minutes + ":" + "0";
           }
           if (datetimeformat == "hours")
           {
             if (ismin)
-              result2 = 600000000 * element;
+              result2 = TimeSpan.TicksPerMinute * element;
             else
-              result2 = 36000000000 * element;
+              result2 = TimeSpan.TicksPerHour * element;
             restime2 = new TimeSpan((long)result2);
             result = restime2.Hours + ":" + restime2.Minutes + ":" + "0";
           }

@@ -21,7 +21,7 @@ namespace FENRIREL.Common
             get
             {
                 if (cnt_leave > 0)
-                    return sum_avg_ticks / (long)cnt_leave;
+                    return sum_avg_ticks / cnt_leave;
 
                 return 0;
             }
