@@ -470,31 +470,31 @@ namespace BraneRen
                 }
                 if (m_nomatchmovies.Count > 0)
                 {
-                    string[] myarrray = new string[m_nomatchmovies.Count];
+                    string[] nomatches = new string[m_nomatchmovies.Count];
                     foreach (KeyValuePair<int, string> kvp in m_nomatchmovies)
                     {
                         // Keys were assigned as 0..Count-1 in AddNoMatch, so each key is a valid,
                         // unique array index and the array comes out in insertion order.
-                        myarrray[kvp.Key] = kvp.Value;
+                        nomatches[kvp.Key] = kvp.Value;
                     }
                     // Repeated search strings are collapsed so each unmatched show is listed once.
-                    myarrray = Utils.RemoveDuplicates(myarrray, "equal", 100, false, "all", "keepfirst");
-                    Log.LogLine(Log.Lvl.Debug, "\nNo match found for the following (" + myarrray.Length + ") Movie-candidate(s):", true, Log.OutputType.All);
-                    foreach (string s in myarrray)
+                    nomatches = Utils.RemoveDuplicates(nomatches, "equal", 100, false, "all", "keepfirst");
+                    Log.LogLine(Log.Lvl.Debug, "\nNo match found for the following (" + nomatches.Length + ") Movie-candidate(s):", true, Log.OutputType.All);
+                    foreach (string s in nomatches)
                     {
                         Log.LogLine(Log.Lvl.Debug, "\t" + s, true, Log.OutputType.All);
                     }
                 }
                 if (m_nomatchseries.Count > 0)
                 {
-                    string[] myarrray = new string[m_nomatchseries.Count];
+                    string[] nomatches = new string[m_nomatchseries.Count];
                     foreach (KeyValuePair<int, string> kvp in m_nomatchseries)
                     {
-                        myarrray[kvp.Key] = kvp.Value;
+                        nomatches[kvp.Key] = kvp.Value;
                     }
-                    myarrray = Utils.RemoveDuplicates(myarrray, "equal", 100, false, "all", "keepfirst");
-                    Log.LogLine(Log.Lvl.Debug, "\nNo match found for the following (" + myarrray.Length + ") Serie-candidate(s):", true, Log.OutputType.All);
-                    foreach (string s in myarrray)
+                    nomatches = Utils.RemoveDuplicates(nomatches, "equal", 100, false, "all", "keepfirst");
+                    Log.LogLine(Log.Lvl.Debug, "\nNo match found for the following (" + nomatches.Length + ") Serie-candidate(s):", true, Log.OutputType.All);
+                    foreach (string s in nomatches)
                     {
                         Log.LogLine(Log.Lvl.Debug, "\t" + s, true, Log.OutputType.All);
                     }
@@ -578,12 +578,11 @@ namespace BraneRen
             }
             public void Add2LocalMdb(XmlDocument xlmdb, XmlNode xn, MdbScrub ms, string type)
             {
-                bool newitem = false;
+                bool conflictfound = false;
 
                 // Only the part of the current show id before the first '/' is used, both for this
                 // lookup and when the id is stored.
                 string xpathbase = string.Format("/shows/show/showid[.={0}]", Utils.XPathEscapeDoubleQuotes(ms.ShowIds[ms.MdbRun].Split('/')[0]));
-                string xpathmovie = string.Format("/shows/show/sub-title[.={0}]", Utils.XPathEscapeDoubleQuotes(ms.mdb.subtitle));
 
                 switch (type)
                 {
@@ -592,15 +591,14 @@ namespace BraneRen
                         {
                             foreach (XmlNode xnnode in xlmdb.SelectNodes("/shows/show"))
                             {
-                                XmlNode xqq = xnnode.SelectSingleNode("showid");
-                                XmlNode xqq2 = xnnode.SelectSingleNode("episodeid");
+                                XmlNode showidnode = xnnode.SelectSingleNode("showid");
+                                XmlNode episodeidnode = xnnode.SelectSingleNode("episodeid");
                                 // A show with the same base id and no episodeid counts as an
-                                // existing movie. In that case newitem is set and the add is
-                                // refused. Despite its name, newitem means that a conflict was
-                                // found.
-                                if (xqq != null && xqq.InnerText == ms.ShowIds[ms.MdbRun].Split('/')[0] && xqq2 == null)
+                                // existing movie. In that case conflictfound is set and the add is
+                                // refused.
+                                if (showidnode != null && showidnode.InnerText == ms.ShowIds[ms.MdbRun].Split('/')[0] && episodeidnode == null)
                                 {
-                                    newitem = true;
+                                    conflictfound = true;
                                 }
                             }
                         }
@@ -610,7 +608,7 @@ namespace BraneRen
                         // already occur. Both must match within the same show element.
                         if (xlmdb.SelectSingleNode(string.Format("/shows/show[showid={0} and sub-title={1}]", Utils.XPathEscapeDoubleQuotes(ms.ShowIds[ms.MdbRun].Split('/')[0]), Utils.XPathEscapeDoubleQuotes(ms.mdb.subtitle))) != null)
                         {
-                            newitem = true;
+                            conflictfound = true;
                         }
                         break;
                     default: break;
@@ -618,7 +616,7 @@ namespace BraneRen
 
                 // The entry is added only when no conflict was found. Otherwise only warnings are
                 // logged.
-                if (!newitem)
+                if (!conflictfound)
                 {
                     Log.LogLine(Log.Lvl.Info, "Added to Local DB", true, Log.OutputType.All);
                     // add to localdb, new complete item
