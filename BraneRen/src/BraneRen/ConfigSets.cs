@@ -97,7 +97,7 @@ namespace BraneRen
         string m_SiteId;
         string m_XmltvId;
         string m_SiteChannel;
-        XmlElement m_XlmElm;
+        XmlElement m_XmlElm;
         string m_Period;
         string m_Exclude;
         string m_Include;
@@ -123,7 +123,7 @@ namespace BraneRen
         public bool IsCombiChannelFirst { get { return m_IsCombiChannelFirst; } set { m_IsCombiChannelFirst = value; } }
         public string SameAs { get { return m_SameAs; } }
         public string Offset { get { return m_Offset; } }
-        public XmlElement XmlElm { get { return m_XlmElm; } }
+        public XmlElement XmlElm { get { return m_XmlElm; } }
 
         /// <summary>
         /// Constructor for the config definition of a LorveTro+Plus xmltv channel definition
@@ -137,7 +137,7 @@ namespace BraneRen
                 throw new InvalidConfigException(new FENRIREL.Common.LogMessage(FENRIREL.Common.Log.Lvl.Error, "Channel must have a name"))
                         { Line = ((PositionXmlElement)elm).LineNumber };
 
-            m_XlmElm = elm;
+            m_XmlElm = elm;
             m_Name = elm.InnerText;
             XmlAttributeCollection lstAttr = elm.Attributes;
             foreach (XmlAttribute n in lstAttr)

@@ -696,15 +696,15 @@ namespace BraneRen
                                     // between the first and second '=' is used as the value.
                                     string headertoname = header.Value.Split(new string[] { "=" }, StringSplitOptions.None)[0].Trim();
                                     string headertovalue = header.Value.Split(new string[] { "=" }, StringSplitOptions.None)[1].Trim();
-                                    bool sethedaderbooleantodotnet = false;
+                                    bool headerboolvalue = false;
                                     bool isboolean = false;
 
                                     // Only the exact values "true" and "false" take this path.
                                     // They are added through Add with bool.ToString, so
                                     // "X-Flag=true" is sent as "X-Flag: True".
                                     if ((headertovalue == "true") || (headertovalue == "false")) isboolean = true;
-                                    if (headertovalue == "true") sethedaderbooleantodotnet = true;
-                                    else if (headertovalue == "false") sethedaderbooleantodotnet = false;
+                                    if (headertovalue == "true") headerboolvalue = true;
+                                    else if (headertovalue == "false") headerboolvalue = false;
 
                                     if (!isboolean)
                                     {
@@ -712,7 +712,7 @@ namespace BraneRen
                                     }
                                     else
                                     {
-                                        wr.Headers.Add(headertoname + ":" + sethedaderbooleantodotnet);
+                                        wr.Headers.Add(headertoname + ":" + headerboolvalue);
                                     }
                                 }
                             }

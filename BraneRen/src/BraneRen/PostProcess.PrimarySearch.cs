@@ -743,7 +743,7 @@ namespace BraneRen
             /// </summary>
             public string GetSearchStrings(XmlNode show, MdbIni mi, string type)
             {
-                string seartch = "";
+                string searchstring = "";
                 foreach (XmlNode xn in show.ChildNodes)
                 {
                     if (xn.Name == "title") m_title = xn.InnerText;
@@ -756,12 +756,12 @@ namespace BraneRen
                             if (xnc.Name == "director" && m_director == "")
                             {
                                 m_director = Utils.RemoveNoNameComponents(xnc.InnerText);
-                                if (seartch == "") seartch = m_director;
+                                if (searchstring == "") searchstring = m_director;
                             }
                             if (xnc.Name == "actor" && m_actor == "")
                             {
                                 m_actor = Utils.RemoveNoNameComponents(xnc.InnerText);
-                                if (seartch == "") seartch = m_actor;
+                                if (searchstring == "") searchstring = m_actor;
                             }
                         }
                     }
@@ -779,7 +779,7 @@ namespace BraneRen
                 }
                 // Empty parts are removed; for example, with no date the "() + " fragment
                 // disappears.
-                seartch = ("\"" + m_title + "\" + \"" + m_subtitle + "\" + (" + m_productiondate + ") + \"" + seartch + "\"")
+                searchstring = ("\"" + m_title + "\" + \"" + m_subtitle + "\" + (" + m_productiondate + ") + \"" + searchstring + "\"")
                     .Replace("() + ", "")
                     .Replace("\"\" +", "");
 
@@ -789,7 +789,7 @@ namespace BraneRen
                 PostProcess.mdbscrub.XActor = m_actor;
                 PostProcess.mdbscrub.XDirector = m_director;
                 PostProcess.mdbscrub.XEpisodeNum = m_episodenum;
-                return seartch;
+                return searchstring;
             }
         }
 
