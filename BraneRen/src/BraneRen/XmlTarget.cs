@@ -185,7 +185,7 @@ namespace BraneRen
 		/// </summary>
 		public void InsertChannelLogo(string channelId, string channelLogo)
 		{
-			XmlNode xnChannel = m_xtarget.SelectSingleNode(channelId.Contains("'") ? "/tv/channel[@id = \"" + channelId + "\"]" : "/tv/channel[@id = '" + channelId + "']");
+			XmlNode xnChannel = m_xtarget.SelectSingleNode("/tv/channel[@id = " + Utils.XPathEscapeDoubleQuotes(channelId) + "]");
 			XmlElement xeIcon = m_xtarget.CreateElement("icon");
 			xeIcon.SetAttribute("src", channelLogo);
 			xnChannel.InsertAfter(xeIcon, xnChannel.FirstChild);
@@ -193,7 +193,7 @@ namespace BraneRen
 
 		public void InsertChannelLogo(string channelId, XmlNode xnIcon)
 		{
-			XmlNode xnChannel = m_xtarget.SelectSingleNode(channelId.Contains("'") ? "/tv/channel[@id = \"" + channelId + "\"]" : "/tv/channel[@id = '" + channelId + "']");
+			XmlNode xnChannel = m_xtarget.SelectSingleNode("/tv/channel[@id = " + Utils.XPathEscapeDoubleQuotes(channelId) + "]");
 			xnChannel.InsertAfter(xnIcon, xnChannel.FirstChild);
 		}
 
