@@ -94,6 +94,26 @@ namespace BraneRen.Tests
                 Assert.Null(ordered.SelectSingleNode("/tv/programme/following-sibling::channel"));
                 Assert.Equal("old (r) and new", ordered.SelectSingleNode("/tv/programme[@channel='StubTwo.stub']/desc").InnerText);
 
+                // two shows inside StubOne's first (06:00-07:00), the later one first: all three
+                // are dropped while the guide loads, and the first is fetched again
+                XmlDocument overlapping = (XmlDocument)old.CloneNode(true);
+                XmlElement firstToday = (XmlElement)overlapping.SelectSingleNode("/tv/programme[@channel='StubOne.stub' and title!='Yesterday']");
+                foreach (string minute in new[] { "30", "45" })
+                {
+                    XmlElement inside = (XmlElement)firstToday.CloneNode(true);
+                    inside.SetAttribute("start", DateTime.Today.ToString("yyyyMMdd") + "06" + minute + "00" + zone);
+                    inside.SetAttribute("stop", DateTime.Today.ToString("yyyyMMdd") + "065900" + zone);
+                    inside["title"].InnerText = "Inside";
+                    firstToday.ParentNode.InsertAfter(inside, firstToday);
+                }
+                overlapping.Save(Path.Combine(run.Folder, "guide.xml"));
+                WriteConfig(run, "  <timespan>1</timespan>\n  <update>i</update>\n" +
+                    "  <channel site=\"stubtv\" site_id=\"ch1\" xmltv_id=\"StubOne.stub\">Stub One</channel>\n");
+                XmlDocument repaired = Guide(run.Run());
+                Assert.Equal(9, Titles(repaired, "StubOne.stub").Length);
+                Assert.Empty(Titles(repaired, "StubOne.stub", " and title='Inside'"));
+                Assert.Contains("removed 3 overlapping shows in StubOne.stub", run.Log);
+
                 // a channel group overrides the global timespan and update: StubTwo today only, all
                 // fetched again (force), while StubOne keeps the global incremental update and, by
                 // the global keeppastdays, yesterday's show

@@ -576,7 +576,8 @@ namespace BraneRen
                             // check also if any the shows are not in a time increasing order, since it messes the whole list
                             if (prevK != -1)
                             {
-                                if (startl < prevStartl)
+                                // a show that went with its overlap block is not removed twice
+                                if (startl < prevStartl && xnp[prevK+1].ParentNode != null)
                                 {
                                     m_xsource.DocumentElement.RemoveChild(xnp[prevK+1]);
                                     addRepair(scatid, stime + "," + ptime);

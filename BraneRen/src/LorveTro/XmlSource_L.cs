@@ -368,7 +368,8 @@ namespace LorveTro
                         }
 
                         // repair step 2 - remove shows that are not in increasing time order
-                        if (ovri != -1 && ovrstart < ovrprevsrt)
+                        // (a show that went with its overlap run is not removed twice)
+                        if (ovri != -1 && ovrstart < ovrprevsrt && xprglista.Item(ovri + 1).ParentNode != null)
                         {
                             m_xsource.DocumentElement.RemoveChild(xprglista.Item(ovri + 1));
                             addRepair(id, srt + "," + ovrlapstop);
