@@ -115,8 +115,8 @@ namespace FENRIREL.common.xmltv
         {
             get { return GetAttribute("system"); }
             // Changing the system re-parses the stored text, so the same text can yield different
-            // numbers, or none, under another system.
-            set { SetAttribute("system", value); Import(GetAttribute("system"), base.Value); }
+            // numbers, or none, under another system; numbers set since (no text) stay.
+            set { SetAttribute("system", value); if (base.Value != null) { Import(GetAttribute("system"), base.Value); } }
         }
         #endregion
 

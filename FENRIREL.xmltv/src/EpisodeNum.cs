@@ -135,7 +135,7 @@ namespace FENRIREL.xmltv {
 
         /// <summary>
         /// Changing the system re-parses the existing raw text under the new system, so the numbers
-        /// can change or become unset.
+        /// can change or become unset. Numbers set since (no raw text) stay.
         /// </summary>
         public string System {
             get {
@@ -144,7 +144,9 @@ namespace FENRIREL.xmltv {
             set {
                 SetAttribute(global::c.q.hi(), value);
 
-                Import(GetAttribute(global::c.q.hi()), base.Value);
+                if (null != base.Value) {
+                    Import(GetAttribute(global::c.q.hi()), base.Value);
+                }
             }
         }
 
