@@ -87,9 +87,8 @@ namespace FENRIREL.common.xmltv
                 XmlElement el = doc.CreateElement("programme");
                 // Attributes
                 el.SetAttribute("start", this.start.ToString());
-                // Calls stop.ToString() without a null check, so a programme built with the
-                // parameterless constructor needs stop assigned before export.
-                if (!String.IsNullOrEmpty(this.stop.ToString())) el.SetAttribute("stop", this.stop.ToString());
+                // Stop is optional: left out when null (never set) or empty.
+                if (this.stop != null && !String.IsNullOrEmpty(this.stop.ToString())) el.SetAttribute("stop", this.stop.ToString());
                 if (!String.IsNullOrEmpty(this.pdc_start)) el.SetAttribute("pdc_start", this.pdc_start);
                 if (!String.IsNullOrEmpty(this.vps_start)) el.SetAttribute("vps_start", this.vps_start);
                 if (!String.IsNullOrEmpty(this.showview)) el.SetAttribute("showview", this.showview);
