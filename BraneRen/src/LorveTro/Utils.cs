@@ -410,15 +410,15 @@ namespace FENRIREL.Common
             I_Title = I_Title.Replace("'", "").Replace(",", "").Replace(";", "").Replace(":", "").Replace("(", "").Replace(")", "").Replace("[", "").Replace("]", "").Replace("{", "").Replace("}", "");
             X_Title = X_Title.Replace("'", "").Replace(",", "").Replace(";", "").Replace(":", "").Replace("(", "").Replace(")", "").Replace("[", "").Replace("]", "").Replace("{", "").Replace("}", "");
             string[] Xs = SplitTitles(X_Title);
+            string[] Is = SplitTitles(I_Title);
             bool numerical = false;
             for (int i = 0; i < Xs.Length; i++)
             {
                 numerical = false;
-                X_Title = Xs[i];
-                string[] Is = SplitTitles(I_Title);
                 for (int k = 0; k < Is.Length; k++)
                 {
                     numerical = false;
+                    X_Title = Xs[i];
                     I_Title = Is[k].Trim(); // case sensitivity removed !  // quotes and replace ' by space etc. before
                     I_Title = RemoveDiacritics(I_Title).ToLower();
                     X_Title = RemoveDiacritics(X_Title).ToLower();
@@ -586,15 +586,15 @@ namespace FENRIREL.Common
             I_Title = I_Title.Replace("'", "").Replace(",", "").Replace(";", "").Replace(":", "").Replace("(", "").Replace(")", "").Replace("[", "").Replace("]", "").Replace("{", "").Replace("}", "");
             X_Title = X_Title.Replace("'", "").Replace(",", "").Replace(";", "").Replace(":", "").Replace("(", "").Replace(")", "").Replace("[", "").Replace("]", "").Replace("{", "").Replace("}", "");
             string[] Xs = SplitTitles(X_Title);
+            string[] Is = SplitTitles(I_Title);
             bool numerical = false;
             for (int i = 0; i < Xs.Length; i++)
             {
                 numerical = false;
-                X_Title = Xs[i];
-                string[] Is = SplitTitles(I_Title);
                 for (int k = 0; k < Is.Length; k++)
                 {
                     numerical = false;
+                    X_Title = Xs[i];
                     I_Title = Is[k].Trim(); // case sensitivity removed !  // quotes and replace ' by space etc. before
                     I_Title = RemoveDiacritics(I_Title).ToLower();
                     X_Title = RemoveDiacritics(X_Title).ToLower();
@@ -948,9 +948,13 @@ public static string UnescapeString (string stIn){
                     char c = (char)skey;
                     if ((skey>127)&&(skey<256))
                     {
-                        c = (char)skey;
-                        stOut += c;
-                        iEnd = iPos + 3;
+                        // a UTF-8 lead byte takes its continuation escapes along (%C3%BB), any
+                        // other byte is a Latin-1 letter (%F6)
+                        int bytes = (skey >= 0xF0) ? 4 : (skey >= 0xE0) ? 3 : (skey >= 0xC0) ? 2 : 1;
+                        string utf8 = (bytes > 1 && iPos + 3 * bytes <= stIn.Length) ? Uri.UnescapeDataString(stIn.Substring(iPos, 3 * bytes)) : "%";
+                        if (utf8.Contains("%")) { utf8 = c.ToString(); bytes = 1; }
+                        stOut += utf8;
+                        iEnd = iPos + 3 * bytes;
                     }
                     else
                     {
@@ -1190,9 +1194,6 @@ public static string UnescapeString (string stIn){
         {
             if (m_logging)
             {
-                // The writer is opened once outside the retry loop; once the using block disposes
-                // it, a failure after that point cannot succeed on a retry.
-                StreamWriter logfilewriter = new StreamWriter(logfile, true, Encoding.GetEncoding("UTF-8", new EncoderReplacementFallback("(?)"), new DecoderReplacementFallback("(error)")));
                 bool locked = true;
                 Stopwatch stpw = new Stopwatch();
                 stpw.Start();
@@ -1200,7 +1201,7 @@ public static string UnescapeString (string stIn){
                 {
                     try
                     {
-                        using (StreamWriter sw = logfilewriter)
+                        using (StreamWriter logfilewriter = new StreamWriter(logfile, true, Encoding.GetEncoding("UTF-8", new EncoderReplacementFallback("(?)"), new DecoderReplacementFallback("(error)"))))
                         {
                             if (show != null)
                             {
