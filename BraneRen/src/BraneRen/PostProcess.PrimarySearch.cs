@@ -250,6 +250,7 @@ namespace BraneRen
                         }
                     }
                     m_xnlmdb = xntry[j];
+                    scores = BestSerieInLdb(m_xnlmdb, musthavesubtitle, musthaveepisodenum, usetitle);
                     quality = (int) scores[1];
                     // Without a required title, the title still counts in the scores, so one is
                     // taken off to keep the count in line with the must elements.
