@@ -102,6 +102,16 @@ namespace BraneRen.Tests
                 Assert.Equal(start, ((XmlElement)guide.SelectSingleNode("/tv/programme[title='Midday Report']")).GetAttribute("start"));
                 Assert.Equal(new[] { "News and weather at noon (c)", "A concert recorded last summer (n)" },
                              guide.SelectNodes("/tv/programme/desc[contains(., ')')]").Cast<XmlNode>().Select(n => n.InnerText));
+
+                // a multi title scrub gives tomorrow's Wild Coasts as "Wild Coasts|Wilde Kusten"; the guide has it
+                // as "Sea Life|Wild Coasts": its second title is the site's first, so the show is kept as it is
+                Edit(run, Ini, "index_title.scrub {single|<span class=\"title\">||</span>|</span>}", "index_title.scrub {multi||<span class=\"title\">|</span>|}");
+                guide.SelectNodes("/tv/programme[title='Wild Coasts']")[1]["title"].InnerText = "Sea Life|Wild Coasts";
+                guide.Save(Path.Combine(run.Folder, "guide.xml"));
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Equal(new[] { "Whales off the western islands" },
+                             run.Xml("guide.xml").SelectNodes("/tv/programme[title='Sea Life|Wild Coasts']/desc").Cast<XmlNode>().Select(n => n.InnerText));
             }
         }
 
