@@ -86,6 +86,21 @@ namespace BraneRen.Tests
                 Assert.Equal(run.Xml("guide.xml").SelectNodes("/tv/programme").Cast<XmlNode>().Select(n => n.OuterXml),
                              run.Xml("mdb/guide-mdb.xml").SelectNodes("/tv/programme").Cast<XmlNode>().Select(n => n.OuterXml));
                 Assert.Equal(2, run.Xml("mdb/lmdb.xml").SelectNodes("/shows/no-match").Count);
+
+                // a second run with the episode number required: no local entry has Colour Lab's
+                // number, so the first entry (City of Glass) is not taken on the score of the last one
+                // (a film whose two titles, 90 apart so a run keeps both, each match the guide's)
+                Prepare(run, "  <programme start=\"DAY090000 +0100\" stop=\"DAY100000 +0100\" channel=\"StubOne.stub\"><title lang=\"en\">Colour Lab</title><sub-title lang=\"en\">Blue</sub-title>"
+                    + "<category lang=\"en\">Lifestyle</category><episode-num system=\"onscreen\">S01E02</episode-num></programme>\n");
+                string config = Path.Combine(run.Folder, "mdb", "mdb.config.xml");
+                File.WriteAllText(config, File.ReadAllText(config).Replace("mustmatch=\"title,sub-title\"", "mustmatch=\"title,episode-num\""));
+                File.WriteAllText(Path.Combine(run.Folder, "mdb", "lmdb.xml"), "<shows><show><entry-date>" + Day + "</entry-date><showid>101</showid><titles><title>City of Glass</title></titles>"
+                    + "<credits><director>Hugo Brandt</director></credits><star-rating>7.4</star-rating></show><show><entry-date>" + Day + "</entry-date><showid>505</showid>"
+                    + "<titles><title>Colour Lab</title><title>Color Lab</title></titles></show></shows>");
+                run.Run();
+                Assert.True(run.ExitCode == 0, run.Output);
+                Assert.Equal(run.Xml("guide.xml").SelectNodes("/tv/programme").Cast<XmlNode>().Select(n => n.OuterXml),
+                             run.Xml("mdb/guide-mdb.xml").SelectNodes("/tv/programme").Cast<XmlNode>().Select(n => n.OuterXml));
             }
         }
     }
